@@ -71,7 +71,7 @@ namespace Nooj
 	    MessageBox.Show(e.Message, "NooJ: cannot load project");
 	 }
 
-	 p.ListOfForms = new ArrayList();
+	 if (p != null) p.ListOfForms = new ArrayList();
 	 return p;
       }
 
@@ -378,7 +378,7 @@ namespace Nooj
 			// save the source nof's
 			foreach(string s in Dictionary.GetAllNofFiles(sourcefile))
 			{
-			    string nffile = Path.Combine(filedir, s);
+			    string nffile = Path.Combine(Path.GetDirectoryName(sourcefile), s);
 			    string nfsavefile = Path.Combine(projectDir, "-" + language + "-LA-"+ "00" + s);
 			    if (File.Exists(nffile) && !File.Exists(nfsavefile))
 				File.Copy(nffile, nfsavefile);
