@@ -3,4 +3,4 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build tests/Nooj.Tests -c Release -nologo -v q
-xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/Nooj.Tests/bin/Release/net48/Nooj.Tests.dll -noshadow
+xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/Nooj.Tests/bin/Release/net48/Nooj.Tests.dll -noshadow -parallel none

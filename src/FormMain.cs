@@ -24,6 +24,7 @@ namespace Nooj
 		private MainMenu		mainMenu;
 		private MenuItem		FileMenu;
 		private MenuItem		miFileExit;
+		private MenuItem		miFileOpenText, miFileSaveText, miFileNewCorpus, miFileOpenCorpus, miFileAddTexts, miFileSaveCorpus;
 		public MenuItem			GrammarMenu;
 		public MenuItem			miGrammarShowStructure;
 		public MenuItem			miGrammarShowContract;
@@ -66,6 +67,12 @@ namespace Nooj
 			this.mainMenu = new MainMenu ();
 			this.FileMenu = new MenuItem ("&File");
 			this.miFileExit = new MenuItem ("E&xit");
+			this.miFileOpenText = new MenuItem ("&Open Text...", new EventHandler (this.miFileOpenText_Click));
+			this.miFileSaveText = new MenuItem ("&Save Text", new EventHandler (this.miFileSaveText_Click));
+			this.miFileNewCorpus = new MenuItem ("&New Corpus...", new EventHandler (this.miFileNewCorpus_Click));
+			this.miFileOpenCorpus = new MenuItem ("Open &Corpus...", new EventHandler (this.miFileOpenCorpus_Click));
+			this.miFileAddTexts = new MenuItem ("&Add Texts to Corpus...", new EventHandler (this.miFileAddTexts_Click));
+			this.miFileSaveCorpus = new MenuItem ("Save Co&rpus", new EventHandler (this.miFileSaveCorpus_Click));
 			this.GrammarMenu = new MenuItem ("&Grammar");
 			this.miGrammarShowStructure = new MenuItem ("Show Structure");
 			this.miGrammarShowContract = new MenuItem ("Show Contract");
@@ -79,7 +86,10 @@ namespace Nooj
 			// menus
 			//
 			this.miFileExit.Click += new EventHandler (this.miFileExit_Click);
-			this.FileMenu.MenuItems.Add (this.miFileExit);
+			this.FileMenu.MenuItems.AddRange (new MenuItem[] {
+				this.miFileOpenText, this.miFileSaveText, new MenuItem ("-"),
+				this.miFileNewCorpus, this.miFileOpenCorpus, this.miFileAddTexts, this.miFileSaveCorpus, new MenuItem ("-"),
+				this.miFileExit });
 			this.GrammarMenu.MenuItems.AddRange (new MenuItem[] {
 				this.miGrammarShowStructure, this.miGrammarShowContract, this.miGrammarDebug });
 			this.GrammarMenu.Visible = false;
@@ -107,6 +117,153 @@ namespace Nooj
 			this.Text = "Linguistic Workbench";
 		}
 		#endregion
+
+		//------------------------------------------------------------------
+		// FormMain.NewEngine: an engine for a language, with the main window's folders and preferences
+		//------------------------------------------------------------------
+		public Engine NewEngine(Language lan)
+		{
+			return new Engine (lan, applicationDir, docDir, projectDir, projectMode, preferences, backgroundWorking, backgroundWorker);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.OpenText: a .not, or a plain text file in the default language; null on failure
+		//------------------------------------------------------------------
+		public FormText OpenText(string fullname)
+		{
+			Ntext text;
+			if (Path.GetExtension (fullname) == ".not")
+			{
+				string lbuffer;
+				text = Ntext.Load (fullname, preferences.deflanguage, out lbuffer);
+			}
+			else
+			{
+				text = new Ntext (preferences.deflanguage);
+				try
+				{
+					text.buffer = TextIO.LoadText (this, fullname, 0, null, "N/A", text.Lan.chartable);
+				}
+				catch (Exception)
+				{
+					text = null;
+				}
+			}
+			if (text == null)
+			{
+				MessageBox.Show ("Cannot open text " + fullname, "Open Text");
+				return null;
+			}
+			Engine engine = NewEngine (text.Lan);
+			if (text.mft == null) text.DelimitTextUnits (engine);
+			FormText ft = new FormText (this, null, fullname, text);
+			ft.engine = engine;
+			ft.Show ();
+			return ft;
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileOpenText_Click
+		//------------------------------------------------------------------
+		private void miFileOpenText_Click(object sender, EventArgs e)
+		{
+			OpenFileDialog d = new OpenFileDialog ();
+			d.Filter = "Texts (*.not;*.txt)|*.not;*.txt|All files (*.*)|*.*";
+			if (d.ShowDialog () == DialogResult.OK) OpenText (d.FileName);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileSaveText_Click: a text that is not a .not yet is saved under a new name
+		//------------------------------------------------------------------
+		private void miFileSaveText_Click(object sender, EventArgs e)
+		{
+			FormText ft = ActiveMdiChild as FormText;
+			if (ft == null) return;
+			if (Path.GetExtension (ft.FullName) != ".not")
+			{
+				SaveFileDialog d = new SaveFileDialog ();
+				d.Filter = "Text (*.not)|*.not";
+				d.FileName = Path.GetFileNameWithoutExtension (ft.FullName) + ".not";
+				if (d.ShowDialog () != DialogResult.OK) return;
+				ft.FullName = d.FileName;
+			}
+			ft.Save ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.NewCorpus: an empty corpus, saved at once in fullname
+		//------------------------------------------------------------------
+		public FormCorpus NewCorpus(string fullname, string languagename, string delimpattern, string[] xmlnodes)
+		{
+			if (Directory.Exists (fullname + "_dir")) Directory.Delete (fullname + "_dir", true);
+			Directory.CreateDirectory (fullname + "_dir");
+			Corpus corpus = new Corpus (delimpattern, xmlnodes, 0, null, "N/A", languagename);
+			FormCorpus fc = new FormCorpus (this, fullname, corpus);
+			fc.Save ();
+			fc.Show ();
+			return fc;
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileNewCorpus_Click
+		//------------------------------------------------------------------
+		private void miFileNewCorpus_Click(object sender, EventArgs e)
+		{
+			DialogNewCorpus dnc = new DialogNewCorpus (this);
+			if (dnc.ShowDialog () != DialogResult.OK) return;
+			SaveFileDialog d = new SaveFileDialog ();
+			d.Filter = "Corpus (*.noc)|*.noc";
+			if (d.ShowDialog () != DialogResult.OK) return;
+			NewCorpus (d.FileName, (string) dnc.cbLanguage.SelectedItem, dnc.tbDelimiter.Text, dnc.XmlNodes ());
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.OpenCorpus: null on failure
+		//------------------------------------------------------------------
+		public FormCorpus OpenCorpus(string fullname)
+		{
+			Corpus corpus = Corpus.Load (fullname, preferences.deflanguage);
+			if (corpus == null)
+			{
+				MessageBox.Show ("Cannot open corpus " + fullname, "Open Corpus");
+				return null;
+			}
+			FormCorpus fc = new FormCorpus (this, fullname, corpus);
+			fc.Show ();
+			return fc;
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileOpenCorpus_Click
+		//------------------------------------------------------------------
+		private void miFileOpenCorpus_Click(object sender, EventArgs e)
+		{
+			OpenFileDialog d = new OpenFileDialog ();
+			d.Filter = "Corpus (*.noc)|*.noc";
+			if (d.ShowDialog () == DialogResult.OK) OpenCorpus (d.FileName);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileAddTexts_Click
+		//------------------------------------------------------------------
+		private void miFileAddTexts_Click(object sender, EventArgs e)
+		{
+			FormCorpus fc = ActiveMdiChild as FormCorpus;
+			if (fc == null) return;
+			OpenFileDialog d = new OpenFileDialog ();
+			d.Filter = "Texts (*.txt;*.xml;*.not)|*.txt;*.xml;*.not|All files (*.*)|*.*";
+			d.Multiselect = true;
+			if (d.ShowDialog () == DialogResult.OK) fc.AddTexts (d.FileNames);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileSaveCorpus_Click
+		//------------------------------------------------------------------
+		private void miFileSaveCorpus_Click(object sender, EventArgs e)
+		{
+			FormCorpus fc = ActiveMdiChild as FormCorpus;
+			if (fc != null) fc.Save ();
+		}
 
 		//------------------------------------------------------------------
 		// FormMain.miFileExit_Click

@@ -1,0 +1,240 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+
+namespace Nooj
+{
+	/// <summary>
+	/// Ntext: a text, its text units and its annotations. Saved as a .not file (BinaryFormatter);
+	/// a corpus text is saved without its annotations, which belong to the corpus.
+	/// </summary>
+	[Serializable]
+	public class Ntext
+	{
+		public string		buffer;
+		public string		LanguageName;
+		[NonSerialized] public Language	Lan;
+		public Mft			mft;
+		public string		DelimPattern;	// regular expression between text units
+		public string[]		XmlNodes;		// XML elements whose contents are the text units; null: plain text
+		public int			nbOfTextUnits;
+		public ArrayList	annotations;	// annotation strings; an annotation's id is its index
+		public Hashtable	hLexemes, hUnknowns, hPhrases;
+		public ArrayList	aColors;
+		[NonSerialized] public Hashtable	hAmbiguities;
+
+		//------------------------------------------------------------------
+		// Ntext.Ntext
+		//------------------------------------------------------------------
+		public Ntext(string languagename)
+		{
+			LanguageName	= languagename;
+			Lan				= new Language (languagename);
+			DelimPattern	= "\n";
+			annotations		= new ArrayList ();
+			hLexemes		= new Hashtable ();
+			hUnknowns		= new Hashtable ();
+			hPhrases		= new Hashtable ();
+			aColors			= new ArrayList ();
+		}
+
+		//------------------------------------------------------------------
+		// Ntext.Ntext: a text of a corpus shares the corpus's annotations
+		//------------------------------------------------------------------
+		internal Ntext(Corpus corpus) : this (corpus.LanguageName)
+		{
+			Lan			= corpus.Lan;
+			annotations	= corpus.annotations;
+			hLexemes	= corpus.hLexemes;
+			hPhrases	= corpus.hPhrases;
+		}
+
+		//------------------------------------------------------------------
+		// Ntext.Save: a single text, with its annotations
+		//------------------------------------------------------------------
+		public void Save(string fullname)
+		{
+			using (FileStream fs = new FileStream (fullname, FileMode.Create))
+				new BinaryFormatter ().Serialize (fs, this);
+		}
+
+		//------------------------------------------------------------------
+		// Ntext.SaveForCorpus: a text of a corpus, without the corpus's annotations
+		//------------------------------------------------------------------
+		public void SaveForCorpus(string fullname)
+		{
+			ArrayList a = annotations;
+			Hashtable l = hLexemes, u = hUnknowns, p = hPhrases;
+			annotations = null;
+			hLexemes = hUnknowns = hPhrases = null;
+			try
+			{
+				Save (fullname);
+			}
+			finally
+			{
+				annotations = a;
+				hLexemes = l; hUnknowns = u; hPhrases = p;
+			}
+		}
+
+		//------------------------------------------------------------------
+		// Ntext.Load: a .not file; null on failure
+		//------------------------------------------------------------------
+		internal static Ntext Load(string fullname, string languagename, out string lbuffer)
+		{
+			lbuffer = null;
+			Ntext text;
+			try
+			{
+				using (FileStream fs = new FileStream (fullname, FileMode.Open, FileAccess.Read))
+					text = (Ntext) new BinaryFormatter ().Deserialize (fs);
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+			if (text.LanguageName == null) text.LanguageName = languagename;
+			text.Lan = new Language (text.LanguageName);
+			if (text.annotations == null) text.annotations = new ArrayList ();
+			if (text.hLexemes == null) text.hLexemes = new Hashtable ();
+			if (text.hUnknowns == null) text.hUnknowns = new Hashtable ();
+			if (text.hPhrases == null) text.hPhrases = new Hashtable ();
+			lbuffer = text.buffer;
+			return text;
+		}
+
+		//------------------------------------------------------------------
+		// Ntext.LoadForCorpus: a text of a corpus; null on failure
+		//------------------------------------------------------------------
+		public static Ntext LoadForCorpus(string fullname, Language lan)
+		{
+			string lbuffer;
+			Ntext text = Load (fullname, lan.IsoName, out lbuffer);
+			if (text != null) text.Lan = lan;
+			return text;
+		}
+
+		//------------------------------------------------------------------
+		// Ntext.LoadJustBufferForCorpus: only the buffer is read by the callers
+		//------------------------------------------------------------------
+		public static Ntext LoadJustBufferForCorpus(string fullname, Language lan)
+		{
+			return LoadForCorpus (fullname, lan);
+		}
+
+		//------------------------------------------------------------------
+		// Ntext.DelimitTextUnits: units between the matches of DelimPattern
+		//------------------------------------------------------------------
+		internal void DelimitTextUnits(Engine engine)
+		{
+			mft = engine.Delimit (this);
+			nbOfTextUnits = mft.tuAddresses.Length - 1;
+		}
+
+		//------------------------------------------------------------------
+		// Ntext.DelimitXmlTextUnitsAndImportXmlTags: units are the contents of the xmlNodes elements;
+		// each element inside a unit becomes a syntactic annotation "content,SYNTAX,TAG+attr=value"
+		//------------------------------------------------------------------
+		internal void DelimitXmlTextUnitsAndImportXmlTags(Corpus corpus, Engine engine, string[] xmlNodes, ArrayList annotations, Hashtable hLexemes, Hashtable hPhrases)
+		{
+			ArrayList addresses = new ArrayList (), lengths = new ArrayList ();
+			int pos = 0;
+			while (pos < buffer.Length)
+			{
+				int beg = -1, end = -1, next = buffer.Length;
+				foreach (string node in xmlNodes)
+				{
+					int b = FindStartTag (node, pos);
+					if (b == -1 || b > next) continue;
+					int c = buffer.IndexOf ('>', b);
+					int e = buffer.IndexOf ("</" + node + ">", c + 1);
+					if (c == -1 || e == -1) continue;
+					next = b; beg = c + 1; end = e;
+				}
+				if (beg == -1) break;
+				addresses.Add (beg);
+				lengths.Add (end - beg);
+				pos = end;
+			}
+			mft = new Mft (addresses, lengths);
+			nbOfTextUnits = addresses.Count;
+			for (int tunb = 1; tunb <= nbOfTextUnits; tunb++)
+				ImportXmlTags (tunb, annotations, hPhrases);
+		}
+
+		// index of the start tag <node> or <node ...> from pos, or -1
+		int FindStartTag(string node, int pos)
+		{
+			for (int b = buffer.IndexOf ("<" + node, pos); b != -1; b = buffer.IndexOf ("<" + node, b + 1))
+			{
+				int a = b + node.Length + 1;
+				if (a < buffer.Length && (buffer[a] == '>' || Char.IsWhiteSpace (buffer[a]))) return b;
+			}
+			return -1;
+		}
+
+		//------------------------------------------------------------------
+		// Ntext.ImportXmlTags: the elements inside one text unit
+		//------------------------------------------------------------------
+		void ImportXmlTags(int tunb, ArrayList annotations, Hashtable hPhrases)
+		{
+			int tuaddress = mft.tuAddresses[tunb], tuend = tuaddress + mft.tuLengths[tunb];
+			ArrayList open = new ArrayList ();	// { tag name, info, content start }
+			for (int i = tuaddress; i < tuend; i++)
+			{
+				if (buffer[i] != '<') continue;
+				int c = buffer.IndexOf ('>', i);
+				if (c == -1 || c >= tuend) break;
+				string tag = buffer.Substring (i + 1, c - i - 1).Trim ();
+				if (tag.StartsWith ("/"))
+				{
+					string name = tag.Substring (1).Trim ();
+					for (int k = open.Count - 1; k >= 0; k--)
+					{
+						object[] o = (object[]) open[k];
+						if ((string) o[0] != name) continue;
+						int beg = (int) o[2];
+						string content = Dictionary.CleanupText (StripTags (buffer.Substring (beg, i - beg)), false).Trim ();
+						string annotation = content + ",SYNTAX," + (string) o[1];
+						if (hPhrases[annotation] == null)
+						{
+							hPhrases[annotation] = annotations.Count;
+							annotations.Add (annotation);
+						}
+						mft.AddTransition (tunb, (beg - tuaddress) * 100, (int) hPhrases[annotation], (i - tuaddress) * 100);
+						open.RemoveRange (k, open.Count - k);
+						break;
+					}
+				}
+				else if (!tag.EndsWith ("/") && !tag.StartsWith ("?") && !tag.StartsWith ("!"))
+					open.Add (new object[] { XmlTagName (tag), XmlTagInfo (tag), c + 1 });
+				i = c;
+			}
+		}
+
+		static string XmlTagName(string tag)
+		{
+			int sp = 0;
+			while (sp < tag.Length && !Char.IsWhiteSpace (tag[sp])) sp++;
+			return tag.Substring (0, sp);
+		}
+
+		// <NP type="x" n=2> -> NP+type=x+n=2
+		static string XmlTagInfo(string tag)
+		{
+			StringBuilder sb = new StringBuilder (XmlTagName (tag));
+			string rest = tag.Substring (sb.Length);
+			foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches (rest, "([^\\s=]+)\\s*=\\s*(\"[^\"]*\"|'[^']*'|\\S+)"))
+				sb.Append ("+" + m.Groups[1].Value + "=" + m.Groups[2].Value.Trim ('"', '\''));
+			return sb.ToString ();
+		}
+
+		static string StripTags(string s)
+		{
+			return System.Text.RegularExpressions.Regex.Replace (s, "<[^>]*>", "");
+		}
+	}
+}
