@@ -25,6 +25,7 @@ namespace Nooj
 		private MenuItem		FileMenu;
 		private MenuItem		miFileExit;
 		private MenuItem		miFileOpenText, miFileSaveText, miFileNewCorpus, miFileOpenCorpus, miFileAddTexts, miFileSaveCorpus;
+		private MenuItem		LabMenu, miLabMorphology;
 		public MenuItem			GrammarMenu;
 		public MenuItem			miGrammarShowStructure;
 		public MenuItem			miGrammarShowContract;
@@ -73,6 +74,8 @@ namespace Nooj
 			this.miFileOpenCorpus = new MenuItem ("Open &Corpus...", new EventHandler (this.miFileOpenCorpus_Click));
 			this.miFileAddTexts = new MenuItem ("&Add Texts to Corpus...", new EventHandler (this.miFileAddTexts_Click));
 			this.miFileSaveCorpus = new MenuItem ("Save Co&rpus", new EventHandler (this.miFileSaveCorpus_Click));
+			this.LabMenu = new MenuItem ("&Lab");
+			this.miLabMorphology = new MenuItem ("&Morphology", new EventHandler (this.miLabMorphology_Click));
 			this.GrammarMenu = new MenuItem ("&Grammar");
 			this.miGrammarShowStructure = new MenuItem ("Show Structure");
 			this.miGrammarShowContract = new MenuItem ("Show Contract");
@@ -90,13 +93,14 @@ namespace Nooj
 				this.miFileOpenText, this.miFileSaveText, new MenuItem ("-"),
 				this.miFileNewCorpus, this.miFileOpenCorpus, this.miFileAddTexts, this.miFileSaveCorpus, new MenuItem ("-"),
 				this.miFileExit });
+			this.LabMenu.MenuItems.Add (this.miLabMorphology);
 			this.GrammarMenu.MenuItems.AddRange (new MenuItem[] {
 				this.miGrammarShowStructure, this.miGrammarShowContract, this.miGrammarDebug });
 			this.GrammarMenu.Visible = false;
 			this.ConcordanceMenu.MenuItems.AddRange (new MenuItem[] {
 				this.miConcordanceAnnotate, this.miConcordanceSyntacticTree });
 			this.ConcordanceMenu.Visible = false;
-			this.mainMenu.MenuItems.AddRange (new MenuItem[] { this.FileMenu, this.GrammarMenu, this.ConcordanceMenu });
+			this.mainMenu.MenuItems.AddRange (new MenuItem[] { this.FileMenu, this.LabMenu, this.GrammarMenu, this.ConcordanceMenu });
 			//
 			// backgroundWorker
 			//
@@ -263,6 +267,14 @@ namespace Nooj
 		{
 			FormCorpus fc = ActiveMdiChild as FormCorpus;
 			if (fc != null) fc.Save ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miLabMorphology_Click
+		//------------------------------------------------------------------
+		private void miLabMorphology_Click(object sender, EventArgs e)
+		{
+			new LabFlex (this).Show ();
 		}
 
 		//------------------------------------------------------------------

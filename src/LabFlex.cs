@@ -570,7 +570,7 @@ namespace Nooj
 							// by each paradigm string exactly as returned. The rest of the
 							// original line is not kept.
 							f2.Write(s + ",ALU");
-							foreach (string t in ar) { f2.Write(t); }
+							foreach (string t in ar) { f2.Write("+FLX=" + t); }
 							f2.WriteLine();
 							found++;
 						} else {

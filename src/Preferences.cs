@@ -29,7 +29,7 @@ namespace Nooj
 			languages.Add (deflanguage);
 			ldic		= new Hashtable ();
 			lsyn		= new Hashtable ();
-			ldic[deflanguage] = new ArrayList ();
+			ldic[deflanguage] = new ArrayList (new string[] { "01english.nod" });
 			lsyn[deflanguage] = new ArrayList ();
 			TFont		= new Font ("Times New Roman", 12);
 			DFont		= new Font ("Courier New", 10);

@@ -1,0 +1,223 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Text;
+
+namespace Nooj
+{
+	/// <summary>
+	/// Engine: the dictionaries (.nod, text lines "entry,lemma,CAT+FLX=NAME+feat") and their
+	/// paradigms (.nof, "NAME = expression ;"), each entry inflected when it is loaded.
+	/// </summary>
+	public partial class Engine
+	{
+		public Hashtable	paradigms;		// paradigm name -> Gram
+		Hashtable			paradigmCategories;	// paradigm name -> ArrayList of the categories that use it
+		Hashtable			hEntries;		// lower-case form -> ArrayList of the dictionary entries that give it
+		Hashtable			hDelaf;			// lower-case form -> ArrayList of its analyses "form,lemma,CAT+feat"
+
+		//------------------------------------------------------------------
+		// Engine.ResourcePath: a resource "NN" + file name of the preferences, where it is found
+		//------------------------------------------------------------------
+		string ResourcePath(string resource, string folder, string tag)
+		{
+			if (projectMode) return Path.Combine (projectDir, "-" + Lan.IsoName + "-" + tag + "-" + resource);
+			return Path.Combine (Path.Combine (Path.Combine (docDir, Lan.IsoName), folder), resource.Substring (2));
+		}
+
+		//------------------------------------------------------------------
+		// Engine.LoadResources: the lexical resources (and syntactic ones) selected for the language
+		//------------------------------------------------------------------
+		public bool LoadResources(ArrayList lexical, ArrayList syntactic, bool flag, out string errorMessage)
+		{
+			errorMessage = null;
+			paradigms = new Hashtable ();
+			paradigmCategories = new Hashtable ();
+			hEntries = new Hashtable ();
+			hDelaf = new Hashtable ();
+			if (lexical == null) return true;
+			ArrayList sorted = new ArrayList (lexical);
+			sorted.Sort ();
+			foreach (string resource in sorted)
+			{
+				string fullname = ResourcePath (resource, "Lexical Analysis", "LA");
+				if (Path.GetExtension (fullname) != ".nod") continue;
+				if (!LoadDictionary (fullname, out errorMessage)) return false;
+			}
+			return true;
+		}
+
+		//------------------------------------------------------------------
+		// Engine.LoadDictionary: a .nod, with the .nof files it uses
+		//------------------------------------------------------------------
+		bool LoadDictionary(string fullname, out string errorMessage)
+		{
+			errorMessage = null;
+			string[] lines;
+			try
+			{
+				lines = File.ReadAllLines (fullname);
+				foreach (string nof in Dictionary.GetAllNofFiles (fullname))
+				{
+					string nofname = Path.Combine (Path.GetDirectoryName (fullname), nof);
+					if (projectMode) nofname = Path.Combine (projectDir, "-" + Lan.IsoName + "-LA-00" + nof);
+					if (!LoadParadigms (nofname, out errorMessage)) return false;
+				}
+			}
+			catch (Exception e)
+			{
+				errorMessage = "Cannot load dictionary " + fullname + ": " + e.Message;
+				return false;
+			}
+			foreach (string line in lines)
+			{
+				if (line.Trim () == "" || line[0] == '#') continue;
+				ArrayList pairs = InflectEntry (line, out errorMessage);
+				if (pairs == null)
+				{
+					errorMessage = fullname + ": " + errorMessage;
+					return false;
+				}
+				for (int i = 0; i < pairs.Count; i += 2)
+				{
+					string key = ((string) pairs[i]).ToLower (Lan.CultureInfo);
+					AddTo (hDelaf, key, (string) pairs[i] + "," + (string) pairs[i + 1]);
+					AddTo (hEntries, key, line);
+				}
+			}
+			return true;
+		}
+
+		static void AddTo(Hashtable h, string key, string value)
+		{
+			ArrayList l = (ArrayList) h[key];
+			if (l == null) h[key] = l = new ArrayList ();
+			if (!l.Contains (value)) l.Add (value);
+		}
+
+		//------------------------------------------------------------------
+		// Engine.LoadParadigms: a .nof file, "NAME = expression ;" ('#' starts a comment line)
+		//------------------------------------------------------------------
+		bool LoadParadigms(string fullname, out string errorMessage)
+		{
+			errorMessage = null;
+			StringBuilder sb = new StringBuilder ();
+			foreach (string line in File.ReadAllLines (fullname))
+				if (!line.TrimStart ().StartsWith ("#")) sb.Append (line).Append (' ');
+			foreach (string rule in sb.ToString ().Split (';'))
+			{
+				if (rule.Trim () == "") continue;
+				int eq = rule.IndexOf ('=');
+				if (eq == -1)
+				{
+					errorMessage = fullname + ": invalid paradigm \"" + rule.Trim () + "\"";
+					return false;
+				}
+				paradigms[rule.Substring (0, eq).Trim ()] = new Regexp (rule.Substring (eq + 1).Trim ()).Grm.PrepareForParsing ();
+			}
+			return true;
+		}
+
+		//------------------------------------------------------------------
+		// Engine.InflectEntry: the pairs (form, "lemma,CAT+feat+inflection") of a dictionary entry;
+		// null and a message when it cannot be inflected
+		//------------------------------------------------------------------
+		ArrayList InflectEntry(string entry, out string errorMessage)
+		{
+			errorMessage = null;
+			string form, lemma, category;
+			string[] features;
+			if (!Dictionary.ParseDELAF (entry, out form, out lemma, out category, out features))
+			{
+				errorMessage = "invalid entry \"" + entry + "\"";
+				return null;
+			}
+			string flx = Dictionary.LookFor ("FLX", features);
+			StringBuilder info = new StringBuilder (category);
+			if (features != null)
+				foreach (string f in features)
+					if (!f.StartsWith ("FLX=")) info.Append ('+').Append (f);
+			ArrayList res = new ArrayList ();
+			if (flx == null)
+			{
+				res.Add (form);
+				res.Add (lemma + "," + info);
+				return res;
+			}
+			Gram g = (Gram) paradigms[flx];
+			if (g == null)
+			{
+				errorMessage = "unknown paradigm " + flx + " in \"" + entry + "\"";
+				return null;
+			}
+			if (paradigmCategories[flx] == null) paradigmCategories[flx] = new ArrayList ();
+			if (!((ArrayList) paradigmCategories[flx]).Contains (category)) ((ArrayList) paradigmCategories[flx]).Add (category);
+			string[] forms, suffixes;
+			if (!g.Inflect (Lan, form, out forms, out suffixes, paradigms, out errorMessage)) return null;
+			for (int i = 0; i < forms.Length; i++)
+			{
+				res.Add (forms[i]);
+				res.Add (lemma + "," + info + (suffixes[i] == "" ? "" : "+" + suffixes[i]));
+			}
+			return res;
+		}
+
+		//------------------------------------------------------------------
+		// Engine.LookupAllSDics: the dictionary entries that give the word form (simple or compound)
+		//------------------------------------------------------------------
+		public ArrayList LookupAllSDics(string word)
+		{
+			if (hEntries == null) return null;
+			return (ArrayList) hEntries[word.Trim ().ToLower (Lan.CultureInfo)];
+		}
+
+		//------------------------------------------------------------------
+		// Engine.InflectSolutions: [form0, label0, form1, label1, ...] for all the forms of the entries
+		//------------------------------------------------------------------
+		public ArrayList InflectSolutions(ArrayList lexEntries)
+		{
+			ArrayList res = new ArrayList ();
+			foreach (string entry in lexEntries)
+			{
+				string errorMessage;
+				ArrayList pairs = InflectEntry (entry, out errorMessage);
+				if (pairs != null) res.AddRange (pairs);
+			}
+			return res;
+		}
+
+		//------------------------------------------------------------------
+		// Engine.GetInflectionalParadigms: the names of the loaded paradigms that inflect lemma into
+		// every form given in fields[1..], and that entries of the category given there use
+		//------------------------------------------------------------------
+		public ArrayList GetInflectionalParadigms(Language lan, string lemma, string[] fields)
+		{
+			ArrayList res = new ArrayList ();
+			if (paradigms == null) return res;
+			ArrayList names = new ArrayList (paradigms.Keys);
+			names.Sort ();
+			foreach (string name in names)
+			{
+				string[] forms, suffixes;
+				string errorMessage;
+				if (!((Gram) paradigms[name]).Inflect (lan, lemma, out forms, out suffixes, paradigms, out errorMessage)) continue;
+				bool fits = true;
+				for (int i = 1; i < fields.Length && fits; i++)
+				{
+					string f = fields[i].Trim ();
+					if (f == "") continue;
+					if (Char.IsUpper (f[0]))
+					{
+						ArrayList cats = (ArrayList) paradigmCategories[name];
+						int plus = f.IndexOf ('+');
+						fits = cats == null || cats.Contains (plus == -1 ? f : f.Substring (0, plus));
+					}
+					else
+						fits = Array.IndexOf (forms, f) != -1;
+				}
+				if (fits) res.Add (name);
+			}
+			return res;
+		}
+	}
+}
