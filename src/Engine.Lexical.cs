@@ -219,5 +219,80 @@ namespace Nooj
 			}
 			return res;
 		}
+
+		//------------------------------------------------------------------
+		// Engine.Tokenize: splits each text unit into tokens (word forms, digits, delimiters), adds
+		// the analyses of every word form and compound as annotations with their transitions, and
+		// records the word forms that have none in hUnknowns. hTokenTexts counts the tokens.
+		//------------------------------------------------------------------
+		public bool Tokenize(Corpus corpus, Ntext text, ArrayList annotations, Hashtable hTokenTexts, out string errorMessage)
+		{
+			errorMessage = null;
+			if (hDelaf == null)
+			{
+				errorMessage = "No linguistic resources are loaded";
+				return false;
+			}
+			Hashtable hLexemes = corpus != null ? corpus.hLexemes : text.hLexemes;
+			Hashtable hUnknowns = corpus != null ? corpus.hUnknowns : text.hUnknowns;
+			if (hLexemes == null) hLexemes = new Hashtable ();
+			if (hUnknowns == null) hUnknowns = new Hashtable ();
+			if (corpus != null) { corpus.hLexemes = hLexemes; corpus.hUnknowns = hUnknowns; }
+			else { text.hLexemes = hLexemes; text.hUnknowns = hUnknowns; }
+			string buffer = text.buffer;
+			text.nbOfTokens = text.nbOfWords = 0;
+			for (int tunb = 1; tunb < text.mft.tuAddresses.Length; tunb++)
+			{
+				int tuaddress = text.mft.tuAddresses[tunb], tuend = tuaddress + text.mft.tuLengths[tunb];
+				ArrayList words = new ArrayList ();	// begin and end of each word form
+				for (int i = tuaddress; i < tuend; )
+				{
+					int end = i + 1;
+					if (Char.IsWhiteSpace (buffer[i])) { i++; continue; }
+					if (Language.IsLetter (buffer[i]))
+					{
+						while (end < tuend && Language.IsLetter (buffer[end])) end++;
+						words.Add (i);
+						words.Add (end);
+						text.nbOfWords++;
+					}
+					text.nbOfTokens++;
+					string token = buffer.Substring (i, end - i);
+					hTokenTexts[token] = hTokenTexts[token] == null ? 1 : (int) hTokenTexts[token] + 1;
+					i = end;
+				}
+				for (int w = 0; w < words.Count; w += 2)
+				{
+					int beg = (int) words[w];
+					bool known = false;
+					// the word form alone, then the compounds that start with it (up to 6 words)
+					for (int w2 = w; w2 < words.Count && w2 < w + 12; w2 += 2)
+					{
+						int end = (int) words[w2 + 1];
+						string form = buffer.Substring (beg, end - beg);
+						if (w2 > w && form.IndexOf ('\n') != -1) break;
+						ArrayList analyses = (ArrayList) hDelaf[form.ToLower (Lan.CultureInfo)];
+						if (analyses == null) continue;
+						if (w2 == w) known = true;
+						foreach (string analysis in analyses)
+						{
+							string annotation = form.Replace (",", "\\,") + analysis.Substring (analysis.IndexOf (','));
+							if (hLexemes[annotation] == null)
+							{
+								hLexemes[annotation] = annotations.Count;
+								annotations.Add (annotation);
+							}
+							text.mft.AddTransition (tunb, (beg - tuaddress) * 100, (int) hLexemes[annotation], (end - tuaddress) * 100);
+						}
+					}
+					if (!known)
+					{
+						string form = buffer.Substring (beg, (int) words[w + 1] - beg);
+						hUnknowns[form] = hUnknowns[form] == null ? 1 : (int) hUnknowns[form] + 1;
+					}
+				}
+			}
+			return true;
+		}
 	}
 }

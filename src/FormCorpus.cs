@@ -132,6 +132,38 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
+		// FormCorpus.LinguisticAnalysis: applies the resources selected for the corpus's language to
+		// each of its texts, which share the corpus's annotations; false and a message on failure
+		//------------------------------------------------------------------
+		public bool LinguisticAnalysis(out string errorMessage)
+		{
+			engine = formMain.NewEngine (Corpus.Lan);
+			if (!engine.LoadResources ((ArrayList) formMain.preferences.ldic[Corpus.Lan.IsoName],
+				(ArrayList) formMain.preferences.lsyn[Corpus.Lan.IsoName], true, out errorMessage)) return false;
+			if (Corpus.annotations == null) Corpus.annotations = new ArrayList ();
+			Corpus.hTokens = new Hashtable ();
+			Corpus.nbOfTokens = Corpus.nbOfWords = 0;
+			foreach (string fname in Corpus.ListOfFileTexts)
+			{
+				string fullname = Path.Combine (FullName + "_dir", fname);
+				Ntext text = Ntext.LoadForCorpus (fullname, Corpus.Lan);
+				if (text == null || text.mft == null) continue;
+				text.annotations = Corpus.annotations;
+				if (!engine.Tokenize (Corpus, text, Corpus.annotations, Corpus.hTokens, out errorMessage)) return false;
+				Corpus.nbOfTokens += text.nbOfTokens;
+				Corpus.nbOfWords += text.nbOfWords;
+				text.SaveForCorpus (fullname);
+			}
+			Corpus.nbOfDiffTokens = Corpus.hTokens.Count;
+			if (formText != null) formText.Close ();
+			Modified = true;
+			UpdateTitle ();
+			UpdateStats ();
+			UpdateResults ();
+			return true;
+		}
+
+		//------------------------------------------------------------------
 		// FormCorpus.UpdateTitle
 		//------------------------------------------------------------------
 		public void UpdateTitle()
@@ -153,8 +185,11 @@ namespace Nooj
 				nbtu += text.nbOfTextUnits;
 				nbchars += text.buffer.Length;
 			}
+			Corpus.nbOfTextUnits = nbtu;
 			lStats.Text = Corpus.Lan.EngName + " corpus: " + Corpus.ListOfFileTexts.Count + " texts, "
 				+ nbchars + " characters, " + nbtu + " text units";
+			if (Corpus.nbOfTokens >= 0)
+				lStats.Text += "\n" + Corpus.nbOfTokens + " tokens (" + Corpus.nbOfDiffTokens + " different), " + Corpus.nbOfWords + " word forms";
 		}
 
 		//------------------------------------------------------------------
@@ -163,7 +198,10 @@ namespace Nooj
 		public void UpdateResults()
 		{
 			int n = Corpus.annotations == null ? 0 : Corpus.annotations.Count;
-			lResults.Text = n + " different annotations";
+			lResults.Text = n + " different annotations: "
+				+ (Corpus.hLexemes == null ? 0 : Corpus.hLexemes.Count) + " lexemes, "
+				+ (Corpus.hPhrases == null ? 0 : Corpus.hPhrases.Count) + " phrases; "
+				+ (Corpus.hUnknowns == null ? 0 : Corpus.hUnknowns.Count) + " unknown words";
 		}
 
 		//------------------------------------------------------------------

@@ -26,6 +26,7 @@ namespace Nooj
 		private MenuItem		miFileExit;
 		private MenuItem		miFileOpenText, miFileSaveText, miFileNewCorpus, miFileOpenCorpus, miFileAddTexts, miFileSaveCorpus;
 		private MenuItem		LabMenu, miLabMorphology;
+		private MenuItem		TextMenu, miTextLinguisticAnalysis;
 		public MenuItem			GrammarMenu;
 		public MenuItem			miGrammarShowStructure;
 		public MenuItem			miGrammarShowContract;
@@ -74,6 +75,8 @@ namespace Nooj
 			this.miFileOpenCorpus = new MenuItem ("Open &Corpus...", new EventHandler (this.miFileOpenCorpus_Click));
 			this.miFileAddTexts = new MenuItem ("&Add Texts to Corpus...", new EventHandler (this.miFileAddTexts_Click));
 			this.miFileSaveCorpus = new MenuItem ("Save Co&rpus", new EventHandler (this.miFileSaveCorpus_Click));
+			this.TextMenu = new MenuItem ("&Text");
+			this.miTextLinguisticAnalysis = new MenuItem ("&Linguistic Analysis", new EventHandler (this.miTextLinguisticAnalysis_Click));
 			this.LabMenu = new MenuItem ("&Lab");
 			this.miLabMorphology = new MenuItem ("&Morphology", new EventHandler (this.miLabMorphology_Click));
 			this.GrammarMenu = new MenuItem ("&Grammar");
@@ -93,6 +96,7 @@ namespace Nooj
 				this.miFileOpenText, this.miFileSaveText, new MenuItem ("-"),
 				this.miFileNewCorpus, this.miFileOpenCorpus, this.miFileAddTexts, this.miFileSaveCorpus, new MenuItem ("-"),
 				this.miFileExit });
+			this.TextMenu.MenuItems.Add (this.miTextLinguisticAnalysis);
 			this.LabMenu.MenuItems.Add (this.miLabMorphology);
 			this.GrammarMenu.MenuItems.AddRange (new MenuItem[] {
 				this.miGrammarShowStructure, this.miGrammarShowContract, this.miGrammarDebug });
@@ -100,7 +104,7 @@ namespace Nooj
 			this.ConcordanceMenu.MenuItems.AddRange (new MenuItem[] {
 				this.miConcordanceAnnotate, this.miConcordanceSyntacticTree });
 			this.ConcordanceMenu.Visible = false;
-			this.mainMenu.MenuItems.AddRange (new MenuItem[] { this.FileMenu, this.LabMenu, this.GrammarMenu, this.ConcordanceMenu });
+			this.mainMenu.MenuItems.AddRange (new MenuItem[] { this.FileMenu, this.TextMenu, this.LabMenu, this.GrammarMenu, this.ConcordanceMenu });
 			//
 			// backgroundWorker
 			//
@@ -267,6 +271,20 @@ namespace Nooj
 		{
 			FormCorpus fc = ActiveMdiChild as FormCorpus;
 			if (fc != null) fc.Save ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miTextLinguisticAnalysis_Click: the active text or corpus
+		//------------------------------------------------------------------
+		private void miTextLinguisticAnalysis_Click(object sender, EventArgs e)
+		{
+			string errorMessage = null;
+			bool ok = true;
+			Cursor = Cursors.WaitCursor;
+			if (ActiveMdiChild is FormText) ok = ((FormText) ActiveMdiChild).LinguisticAnalysis (out errorMessage);
+			else if (ActiveMdiChild is FormCorpus) ok = ((FormCorpus) ActiveMdiChild).LinguisticAnalysis (out errorMessage);
+			Cursor = Cursors.Default;
+			if (!ok) MessageBox.Show (errorMessage, "Linguistic Analysis");
 		}
 
 		//------------------------------------------------------------------

@@ -23,6 +23,12 @@ namespace Nooj
 
 		private Label			lStats;
 		private Panel			pTop;
+		private Panel			pMftBack;		// the visible frame of the annotation structure
+		private Panel			pMft;			// the annotation structure of one text unit
+		private Label			lComment;		// the selected annotation
+		private TuGraph			tuGraph;
+		private int				mftTunb;		// the text unit shown in pMft
+		private int				selectedAddress;
 		private FormMain		formMain;
 		private FormCorpus		formCorpus;
 
@@ -49,6 +55,9 @@ namespace Nooj
 			this.cbMft = new CheckBox ();
 			this.lStats = new Label ();
 			this.pTop = new Panel ();
+			this.pMftBack = new Panel ();
+			this.pMft = new Panel ();
+			this.lComment = new Label ();
 			this.pTop.SuspendLayout ();
 			this.SuspendLayout ();
 			//
@@ -59,17 +68,34 @@ namespace Nooj
 			//
 			// cbMft
 			//
-			this.cbMft.Dock = DockStyle.Right;
+			this.cbMft.Dock = DockStyle.Bottom;
 			this.cbMft.Name = "cbMft";
 			this.cbMft.Text = "Show Text Annotation Structure";
-			this.cbMft.Width = 220;
+			this.cbMft.CheckedChanged += new EventHandler (this.cbMft_CheckedChanged);
+			//
+			// pMftBack, pMft, lComment
+			//
+			this.pMftBack.AutoScroll = true;
+			this.pMftBack.BackColor = Color.White;
+			this.pMftBack.BorderStyle = BorderStyle.Fixed3D;
+			this.pMftBack.Controls.Add (this.pMft);
+			this.pMftBack.Dock = DockStyle.Bottom;
+			this.pMftBack.Height = 220;
+			this.pMftBack.Visible = false;
+			this.pMft.Controls.Add (this.lComment);
+			this.pMft.Location = new Point (0, 0);
+			this.pMft.Paint += new PaintEventHandler (this.pMft_Paint);
+			this.pMft.MouseDown += new MouseEventHandler (this.pMft_MouseDown);
+			this.lComment.AutoSize = true;
+			this.lComment.BackColor = Color.LightYellow;
+			this.lComment.Visible = false;
 			//
 			// pTop
 			//
 			this.pTop.Controls.Add (this.lStats);
 			this.pTop.Controls.Add (this.cbMft);
 			this.pTop.Dock = DockStyle.Top;
-			this.pTop.Height = 40;
+			this.pTop.Height = 58;
 			//
 			// rtbText
 			//
@@ -78,11 +104,13 @@ namespace Nooj
 			this.rtbText.Name = "rtbText";
 			this.rtbText.ReadOnly = true;
 			this.rtbText.BackColor = Color.White;
+			this.rtbText.SelectionChanged += new EventHandler (this.rtbText_SelectionChanged);
 			//
 			// FormText
 			//
 			this.ClientSize = new Size (640, 420);
 			this.Controls.Add (this.rtbText);
+			this.Controls.Add (this.pMftBack);
 			this.Controls.Add (this.pTop);
 			this.Name = "FormText";
 			this.Closing += new System.ComponentModel.CancelEventHandler (this.FormText_Closing);
@@ -120,6 +148,23 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
+		// FormText.LinguisticAnalysis: loads the resources selected for the text's language, and
+		// applies them; false and a message on failure
+		//------------------------------------------------------------------
+		public bool LinguisticAnalysis(out string errorMessage)
+		{
+			engine = formMain.NewEngine (MyText.Lan);
+			if (!engine.LoadResources ((ArrayList) formMain.preferences.ldic[MyText.Lan.IsoName],
+				(ArrayList) formMain.preferences.lsyn[MyText.Lan.IsoName], true, out errorMessage)) return false;
+			if (MyText.mft == null) MyText.DelimitTextUnits (engine);
+			if (!engine.Tokenize (null, MyText, MyText.annotations, new Hashtable (), out errorMessage)) return false;
+			cbMft.Checked = false;
+			UpdateStats ();
+			Modify ();
+			return true;
+		}
+
+		//------------------------------------------------------------------
 		// FormText.UpdateTitle
 		//------------------------------------------------------------------
 		public void UpdateTitle()
@@ -135,6 +180,12 @@ namespace Nooj
 			string s = MyText.Lan.EngName + " text: " + MyText.buffer.Length + " characters";
 			if (MyText.mft != null)
 				s += ", " + MyText.nbOfTextUnits + " text units";
+			int nbtransitions = 0;
+			if (MyText.mft != null)
+				for (int tunb = 1; tunb < MyText.mft.transitions.Length; tunb++) nbtransitions += MyText.mft.transitions[tunb].Count;
+			if (nbtransitions > 0 || MyText.nbOfTokens > 0)
+				s += "\n" + MyText.nbOfTokens + " tokens, " + MyText.nbOfWords + " word forms, " + nbtransitions + " annotations ("
+					+ MyText.hLexemes.Count + " different lexemes, " + MyText.hPhrases.Count + " phrases), " + MyText.hUnknowns.Count + " unknown words";
 			lStats.Text = s;
 		}
 
@@ -196,6 +247,73 @@ namespace Nooj
 				else hi = mid - 1;
 			}
 			return res;
+		}
+
+		//------------------------------------------------------------------
+		// FormText.cbMft_CheckedChanged: shows or hides the annotation structure
+		//------------------------------------------------------------------
+		private void cbMft_CheckedChanged(object sender, EventArgs e)
+		{
+			pMftBack.Visible = cbMft.Checked;
+			mftTunb = 0;
+			if (cbMft.Checked) ShowMft ();
+		}
+
+		//------------------------------------------------------------------
+		// FormText.rtbText_SelectionChanged: the structure follows the caret's text unit
+		//------------------------------------------------------------------
+		private void rtbText_SelectionChanged(object sender, EventArgs e)
+		{
+			if (cbMft.Checked) ShowMft ();
+		}
+
+		//------------------------------------------------------------------
+		// FormText.ShowMft: lays out the annotations of the text unit at the caret
+		//------------------------------------------------------------------
+		private void ShowMft()
+		{
+			if (MyText.mft == null) return;
+			int tunb = LocateTextUnit (rtbText.SelectionStart);
+			if (tunb == 0 || tunb == mftTunb) return;
+			mftTunb = tunb;
+			tuGraph = new TuGraph ();
+			foreach (int[] t in MyText.mft.transitions[tunb])
+				tuGraph.AddTransition (t[0], t[1], t[2]);
+			using (Graphics g = pMft.CreateGraphics ())
+				tuGraph.ComputeDrawing (MyText.annotations, pMft, g);
+			// the panel is one frame wide; the graph is paged across it
+			pMft.Width = pMftBack.ClientSize.Width;
+			pMft.RightToLeft = rtbText.RightToLeft;
+			selectedAddress = tuGraph.stPositions.Count > 0 ? (int) tuGraph.stPositions[tuGraph.stateNumber[0]] : 0;
+			tuGraph.ComputeXYcoord (pMft, pMftBack, selectedAddress, 0);
+			lComment.Visible = false;
+			pMft.Invalidate ();
+		}
+
+		//------------------------------------------------------------------
+		// FormText.pMft_Paint
+		//------------------------------------------------------------------
+		private void pMft_Paint(object sender, PaintEventArgs e)
+		{
+			if (tuGraph == null) return;
+			tuGraph.Draw (MyText.annotations, selectedAddress, pMft, pMftBack, e.Graphics);
+			int id = tuGraph.selectedannotation_tokenid;
+			lComment.Visible = id >= 0 && id < MyText.annotations.Count;
+			if (!lComment.Visible) return;
+			lComment.Text = (string) MyText.annotations[id];
+			lComment.Location = new Point (tuGraph.xcoord, tuGraph.ycoord + 4);
+		}
+
+		//------------------------------------------------------------------
+		// FormText.pMft_MouseDown: selects the column left of the click, and the arrow at its height
+		//------------------------------------------------------------------
+		private void pMft_MouseDown(object sender, MouseEventArgs e)
+		{
+			int address;
+			if (tuGraph == null || !tuGraph.GetSelectedAnnotation (e.X, e.Y, pMft, out address)) return;
+			selectedAddress = address;
+			tuGraph.ComputeXYcoord (pMft, pMftBack, selectedAddress, e.Y);
+			pMft.Invalidate ();
 		}
 
 		//------------------------------------------------------------------

@@ -20,6 +20,7 @@ namespace Nooj
 		public string		DelimPattern;	// regular expression between text units
 		public string[]		XmlNodes;		// XML elements whose contents are the text units; null: plain text
 		public int			nbOfTextUnits;
+		public int			nbOfTokens, nbOfWords;	// counted by the linguistic analysis
 		public ArrayList	annotations;	// annotation strings; an annotation's id is its index
 		public Hashtable	hLexemes, hUnknowns, hPhrases;
 		public ArrayList	aColors;
