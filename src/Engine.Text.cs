@@ -89,5 +89,39 @@ namespace Nooj
 			}
 			return address != start;
 		}
+
+		//------------------------------------------------------------------
+		// Engine.AddLexemeToText: registers the annotation once (hPhrases: string -> id) and adds its
+		// transition [beg100, end100) in unit tunb
+		//------------------------------------------------------------------
+		public int AddLexemeToText(ArrayList annotations, Hashtable hPhrases, string annotation, Mft mft, int tunb, int beg100, int end100)
+		{
+			if (hPhrases[annotation] == null)
+			{
+				hPhrases[annotation] = annotations.Count;
+				annotations.Add (annotation);
+			}
+			int id = (int) hPhrases[annotation];
+			mft.AddTransition (tunb, beg100, id, end100);
+			return id;
+		}
+
+		//------------------------------------------------------------------
+		// Engine.AddLexemeToCorpus: the same, in the corpus's annotations
+		//------------------------------------------------------------------
+		public void AddLexemeToCorpus(ArrayList annotations, Hashtable hPhrases, string annotation, Mft mft, int tunb, int beg100, int end100)
+		{
+			AddLexemeToText (annotations, hPhrases, annotation, mft, tunb, beg100, end100);
+		}
+
+		//------------------------------------------------------------------
+		// Engine.AddSyntaxToCorpus: the same for a syntactic annotation, whose id joins aColors (the
+		// annotations shown in colour)
+		//------------------------------------------------------------------
+		public void AddSyntaxToCorpus(ArrayList annotations, ArrayList aColors, Hashtable hPhrases, string annotation, Mft mft, int tunb, int beg100, int end100, bool flag)
+		{
+			int id = AddLexemeToText (annotations, hPhrases, annotation, mft, tunb, beg100, end100);
+			if (aColors != null && !aColors.Contains (id)) aColors.Add (id);
+		}
 	}
 }

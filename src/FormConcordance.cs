@@ -81,8 +81,8 @@ namespace Nooj {
         /// Used for every column except "Before", which is sorted by TheColumnAlphaInvSorter (see
         /// lvConcordance_ColumnClick).
         /// </summary>
-        private ConcordanceItemComparer TheColumnAlphaSorter;
-        private ConcordanceItemInvComparer TheColumnAlphaInvSorter;
+        private FormAmbiguities.TokenItemComparer TheColumnAlphaSorter;
+        private FormAmbiguities.TokenItemInvComparer TheColumnAlphaInvSorter;
 
 		protected override void Dispose( bool disposing ) {
 			if( disposing ) {
@@ -598,8 +598,8 @@ namespace Nooj {
 					lvConcordance.RightToLeft = RightToLeft.No;
 				}
 			}
-			TheColumnAlphaSorter = new ConcordanceItemComparer( ft.MyText.Lan );
-            TheColumnAlphaInvSorter = new ConcordanceItemInvComparer(ft.MyText.Lan);
+			TheColumnAlphaSorter = new FormAmbiguities.TokenItemComparer( ft.MyText.Lan );
+            TheColumnAlphaInvSorter = new FormAmbiguities.TokenItemInvComparer(ft.MyText.Lan);
             // Starts the default sort on display column 1.
             TheColumnAlphaSorter.CurrentColumn = 1;
 			TheItems = new ArrayList();
@@ -643,8 +643,8 @@ namespace Nooj {
 			} else {
 				lvConcordance.RightToLeft = RightToLeft.No;
 			}
-            TheColumnAlphaSorter = new ConcordanceItemComparer( fc.Corpus.Lan );
-            TheColumnAlphaInvSorter = new ConcordanceItemInvComparer(fc.Corpus.Lan);
+            TheColumnAlphaSorter = new FormAmbiguities.TokenItemComparer( fc.Corpus.Lan );
+            TheColumnAlphaInvSorter = new FormAmbiguities.TokenItemInvComparer(fc.Corpus.Lan);
             TheColumnAlphaSorter.CurrentColumn = 1;
 			TheItems = new ArrayList();
 		} // FormConcordance
@@ -1242,7 +1242,7 @@ namespace Nooj {
 		/// lines back.
 		/// </summary>
 		public void mFilterOutUnselected_Click(object sender, System.EventArgs e) {
-			foreach (ListViewItem lvi in lvConcordance.Items) {
+			foreach (ListViewItem lvi in new ArrayList(lvConcordance.Items)) {
 				if (!lvi.Selected) {
 					lvi.Remove();
 				}
@@ -1270,7 +1270,7 @@ namespace Nooj {
 		/// from the rows that remain, linked through the shared Tag reference.
 		/// </summary>
 		public void mFilterOut_Click(object sender, System.EventArgs e) {
-			foreach (ListViewItem lvi in lvConcordance.Items) {
+			foreach (ListViewItem lvi in new ArrayList(lvConcordance.Items)) {
 				if (lvi.Selected) {
 					lvi.Remove();
 				}
@@ -1767,10 +1767,10 @@ namespace Nooj {
 
 						for (int i = 4; i < seqofannotations.Count; i += 3) {
 							int globalbegposition = (int)seqofannotations[i];
-							int localbegposition = (globalbegposition / 100);
+							int localbegposition = (globalbegposition / 100) + formText.MyText.mft.tuAddresses[tunb];
 
 							int globalendposition = (int)seqofannotations[i + 2];
-							int localendposition = globalendposition / 100;
+							int localendposition = globalendposition / 100 + formText.MyText.mft.tuAddresses[tunb];
 
 							// Here the zero-width test compares the positions after dividing by
 							// 100, so two positions inside the same character count as equal.
@@ -2548,7 +2548,7 @@ namespace Nooj {
 		/// the remaining rows so a refresh does not bring the removed ones back.
 		/// </summary>
 		public void miHideHapaxes_Click(object sender, System.EventArgs e) {
-			foreach (ListViewItem lvi in lvConcordance.Items) {
+			foreach (ListViewItem lvi in new ArrayList(lvConcordance.Items)) {
 				if ( ! OnlyOne(lvi) ) {
 					continue;
 				}

@@ -20,6 +20,9 @@ namespace Nooj
 		public bool				IsColored;
 		public bool				Modified;
 		public bool				BeingClosed;
+		public FormConcordance	formConcordance;
+		public FormAmbiguities	formAmbiguities;
+		public DialogExportXml	dialogExportXml;
 
 		private Label			lStats;
 		private Label			lResults;
@@ -240,6 +243,9 @@ namespace Nooj
 		{
 			BeingClosed = true;
 			if (formText != null) formText.Close ();
+			if (formConcordance != null) formConcordance.Close ();
+			if (formAmbiguities != null) formAmbiguities.Close ();
+			if (dialogExportXml != null) dialogExportXml.Close ();
 		}
 	}
 }

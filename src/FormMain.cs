@@ -26,7 +26,8 @@ namespace Nooj
 		private MenuItem		miFileExit;
 		private MenuItem		miFileOpenText, miFileSaveText, miFileNewCorpus, miFileOpenCorpus, miFileAddTexts, miFileSaveCorpus;
 		private MenuItem		LabMenu, miLabMorphology;
-		private MenuItem		TextMenu, miTextLinguisticAnalysis;
+		private MenuItem		TextMenu, miTextLinguisticAnalysis, miTextAmbiguities, miTextExportXml;
+		private MenuItem		miConcordanceOpen, miConcordanceSave, miConcordanceExportIndex;
 		public MenuItem			GrammarMenu;
 		public MenuItem			miGrammarShowStructure;
 		public MenuItem			miGrammarShowContract;
@@ -77,6 +78,11 @@ namespace Nooj
 			this.miFileSaveCorpus = new MenuItem ("Save Co&rpus", new EventHandler (this.miFileSaveCorpus_Click));
 			this.TextMenu = new MenuItem ("&Text");
 			this.miTextLinguisticAnalysis = new MenuItem ("&Linguistic Analysis", new EventHandler (this.miTextLinguisticAnalysis_Click));
+			this.miTextAmbiguities = new MenuItem ("Show &Ambiguities", new EventHandler (this.miTextAmbiguities_Click));
+			this.miTextExportXml = new MenuItem ("&Export Annotated Text as XML...", new EventHandler (this.miTextExportXml_Click));
+			this.miConcordanceOpen = new MenuItem ("&Add Concordance from File...", new EventHandler (this.miConcordance_Click));
+			this.miConcordanceSave = new MenuItem ("&Save Concordance...", new EventHandler (this.miConcordance_Click));
+			this.miConcordanceExportIndex = new MenuItem ("Export &Index...", new EventHandler (this.miConcordance_Click));
 			this.LabMenu = new MenuItem ("&Lab");
 			this.miLabMorphology = new MenuItem ("&Morphology", new EventHandler (this.miLabMorphology_Click));
 			this.GrammarMenu = new MenuItem ("&Grammar");
@@ -86,6 +92,8 @@ namespace Nooj
 			this.ConcordanceMenu = new MenuItem ("&Concordance");
 			this.miConcordanceAnnotate = new MenuItem ("Annotate Text");
 			this.miConcordanceSyntacticTree = new MenuItem ("Show Syntactic Tree");
+			this.miConcordanceAnnotate.Click += new EventHandler (this.miConcordance_Click);
+			this.miConcordanceSyntacticTree.Click += new EventHandler (this.miConcordance_Click);
 			this.backgroundWorker = new BackgroundWorker ();
 			this.openDicDialog = new OpenFileDialog ();
 			//
@@ -96,12 +104,13 @@ namespace Nooj
 				this.miFileOpenText, this.miFileSaveText, new MenuItem ("-"),
 				this.miFileNewCorpus, this.miFileOpenCorpus, this.miFileAddTexts, this.miFileSaveCorpus, new MenuItem ("-"),
 				this.miFileExit });
-			this.TextMenu.MenuItems.Add (this.miTextLinguisticAnalysis);
+			this.TextMenu.MenuItems.AddRange (new MenuItem[] { this.miTextLinguisticAnalysis, this.miTextAmbiguities, this.miTextExportXml });
 			this.LabMenu.MenuItems.Add (this.miLabMorphology);
 			this.GrammarMenu.MenuItems.AddRange (new MenuItem[] {
 				this.miGrammarShowStructure, this.miGrammarShowContract, this.miGrammarDebug });
 			this.GrammarMenu.Visible = false;
 			this.ConcordanceMenu.MenuItems.AddRange (new MenuItem[] {
+				this.miConcordanceOpen, this.miConcordanceSave, this.miConcordanceExportIndex,
 				this.miConcordanceAnnotate, this.miConcordanceSyntacticTree });
 			this.ConcordanceMenu.Visible = false;
 			this.mainMenu.MenuItems.AddRange (new MenuItem[] { this.FileMenu, this.TextMenu, this.LabMenu, this.GrammarMenu, this.ConcordanceMenu });
@@ -123,6 +132,8 @@ namespace Nooj
 			this.Menu = this.mainMenu;
 			this.Name = "FormMain";
 			this.Text = "Linguistic Workbench";
+			this.Closing += new CancelEventHandler (this.FormMain_Closing);
+			this.MdiChildActivate += new EventHandler (this.FormMain_MdiChildActivate);
 		}
 		#endregion
 
@@ -285,6 +296,135 @@ namespace Nooj
 			else if (ActiveMdiChild is FormCorpus) ok = ((FormCorpus) ActiveMdiChild).LinguisticAnalysis (out errorMessage);
 			Cursor = Cursors.Default;
 			if (!ok) MessageBox.Show (errorMessage, "Linguistic Analysis");
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.ComputeAmbiguities: the tokens of an analysed text that have several analyses;
+		// key "<lemma,CAT+f><lemma,CAT+f>", value { absBeg, absEnd, text unit } per occurrence
+		//------------------------------------------------------------------
+		public void ComputeAmbiguities(FormText ft)
+		{
+			ft.MyText.hAmbiguities = new Hashtable ();
+			AddAmbiguities (ft.MyText, ft.MyText.annotations, null, ft.MyText.hAmbiguities);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.ComputeAmbiguities: the same for each text of a corpus; value { absBeg, absEnd,
+		// file name, text unit } per occurrence
+		//------------------------------------------------------------------
+		public void ComputeAmbiguities(FormCorpus fc)
+		{
+			fc.Corpus.hAmbiguities = new Hashtable ();
+			foreach (string fname in fc.Corpus.ListOfFileTexts)
+			{
+				Ntext text = Ntext.LoadForCorpus (Path.Combine (fc.FullName + "_dir", fname), fc.Corpus.Lan);
+				if (text != null && text.mft != null) AddAmbiguities (text, fc.Corpus.annotations, fname, fc.Corpus.hAmbiguities);
+			}
+		}
+
+		static void AddAmbiguities(Ntext text, ArrayList annotations, string fname, Hashtable hAmbiguities)
+		{
+			for (int tunb = 1; tunb < text.mft.transitions.Length; tunb++)
+			{
+				Hashtable spans = new Hashtable ();	// "beg end" -> sorted list of the analyses
+				foreach (int[] t in text.mft.transitions[tunb])
+				{
+					string entry, lemma, info;
+					if (!Dictionary.ParseDELAF ((string) annotations[t[1]], out entry, out lemma, out info) || lemma == "SYNTAX") continue;
+					string span = t[0] + " " + t[2];
+					if (spans[span] == null) spans[span] = new ArrayList ();
+					string symbol = "<" + lemma + "," + info + ">";
+					if (!((ArrayList) spans[span]).Contains (symbol)) ((ArrayList) spans[span]).Add (symbol);
+				}
+				foreach (string span in spans.Keys)
+				{
+					ArrayList symbols = (ArrayList) spans[span];
+					if (symbols.Count < 2) continue;
+					symbols.Sort (StringComparer.Ordinal);
+					string key = String.Join ("", (string[]) symbols.ToArray (typeof (string)));
+					if (hAmbiguities[key] == null) hAmbiguities[key] = new ArrayList ();
+					ArrayList locations = (ArrayList) hAmbiguities[key];
+					string[] begend = span.Split (' ');
+					locations.Add (text.mft.tuAddresses[tunb] + Int32.Parse (begend[0]) / 100);
+					locations.Add (text.mft.tuAddresses[tunb] + Int32.Parse (begend[1]) / 100);
+					if (fname != null) locations.Add (fname);
+					locations.Add (tunb);
+				}
+			}
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miTextAmbiguities_Click: the ambiguities of the active text or corpus
+		//------------------------------------------------------------------
+		private void miTextAmbiguities_Click(object sender, EventArgs e)
+		{
+			FormText ft = ActiveMdiChild as FormText;
+			FormCorpus fc = ActiveMdiChild as FormCorpus;
+			if (ft != null)
+			{
+				if (ft.formAmbiguities == null) ft.formAmbiguities = new FormAmbiguities (this, ft, ft.MyText.Lan);
+				ft.formAmbiguities.ComputeTheData (false);
+				ft.formAmbiguities.FillInTheTokens (false);
+				ft.formAmbiguities.Show ();
+			}
+			else if (fc != null)
+			{
+				if (fc.formAmbiguities == null) fc.formAmbiguities = new FormAmbiguities (this, fc, fc.Corpus.Lan);
+				fc.formAmbiguities.ComputeTheData (true);
+				fc.formAmbiguities.FillInTheTokens (true);
+				fc.formAmbiguities.Show ();
+			}
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miTextExportXml_Click: the XML export of the active text or corpus
+		//------------------------------------------------------------------
+		private void miTextExportXml_Click(object sender, EventArgs e)
+		{
+			FormText ft = ActiveMdiChild as FormText;
+			FormCorpus fc = ActiveMdiChild as FormCorpus;
+			if (ft != null)
+			{
+				if (ft.dialogExportXml == null) ft.dialogExportXml = new DialogExportXml (ft, this);
+				ft.dialogExportXml.Show ();
+			}
+			else if (fc != null)
+			{
+				if (fc.dialogExportXml == null) fc.dialogExportXml = new DialogExportXml (fc, this);
+				fc.dialogExportXml.Show ();
+			}
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miConcordance_Click: the Concordance menu runs the active concordance's commands
+		//------------------------------------------------------------------
+		private void miConcordance_Click(object sender, EventArgs e)
+		{
+			FormConcordance fc = ActiveMdiChild as FormConcordance;
+			if (fc == null) return;
+			if (sender == miConcordanceOpen) fc.LoadConcordance ();
+			else if (sender == miConcordanceSave) fc.SaveConcordance ();
+			else if (sender == miConcordanceExportIndex) fc.ExportIndex ();
+			else if (sender == miConcordanceAnnotate) fc.mAnnotate_Click (sender, e);
+			else if (sender == miConcordanceSyntacticTree) fc.mSyntacticTree_Click (sender, e);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.FormMain_MdiChildActivate: the Concordance menu shows while a concordance is
+		// active (under Mono an MDI child's Enter and Leave do not always fire)
+		//------------------------------------------------------------------
+		private void FormMain_MdiChildActivate(object sender, EventArgs e)
+		{
+			ConcordanceMenu.Visible = ActiveMdiChild is FormConcordance;
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.FormMain_Closing: texts and corpora close first, with the windows that depend on them
+		//------------------------------------------------------------------
+		private void FormMain_Closing(object sender, CancelEventArgs e)
+		{
+			foreach (Form f in MdiChildren)
+				if (f is FormText || f is FormCorpus) f.Close ();
 		}
 
 		//------------------------------------------------------------------

@@ -17,6 +17,9 @@ namespace Nooj
 		public RichTextBox		rtbText;
 		public CheckBox			cbMft;
 		public bool				BeingClosed;
+		public FormConcordance	formConcordance;
+		public FormAmbiguities	formAmbiguities;
+		public DialogExportXml	dialogExportXml;
 		public ArrayList		cs, absbegaddresses, absendaddresses;	// colours and spans of partial colouring
 		public bool				IsColored;
 		public bool				Modified;
@@ -322,6 +325,9 @@ namespace Nooj
 		private void FormText_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			BeingClosed = true;
+			if (formConcordance != null) formConcordance.Close ();
+			if (formAmbiguities != null) formAmbiguities.Close ();
+			if (dialogExportXml != null) dialogExportXml.Close ();
 			if (formCorpus != null && formCorpus.formText == this) formCorpus.formText = null;
 		}
 	}

@@ -237,5 +237,110 @@ namespace Nooj
 		{
 			return System.Text.RegularExpressions.Regex.Replace (s, "<[^>]*>", "");
 		}
+
+		//------------------------------------------------------------------
+		// Ntext.BuildXmlTaggedText: writes unit tuNb (tuText, from start) with the chosen annotations
+		// as XML elements <CAT LEMMA="lemma" name="value" FEATURES="+f+g">...</CAT>; xmlAnnotations is { "<SYNTAX>" } for every
+		// syntactic annotation, or categories such as "<NP>", "<N>"; "<TRANS+FR>" writes the value of
+		// property FR of the TRANS annotations in place of their text. With filterout, only the tagged
+		// stretches are written, one per line.
+		//------------------------------------------------------------------
+		public void BuildXmlTaggedText(string tuText, int start, bool filterout, TextWriter sw, int tuNb, ArrayList annotations, string[] xmlAnnotations, Language lan, bool flag)
+		{
+			// the chosen annotations, as { beg, end, open tag, close tag or null for a replacement }
+			ArrayList tags = new ArrayList ();
+			foreach (int[] t in mft.transitions[tuNb])
+			{
+				string entry, lemma, category;
+				string[] features;
+				if (!Dictionary.ParseDELAF ((string) annotations[t[1]], out entry, out lemma, out category, out features)) continue;
+				foreach (string x in xmlAnnotations)
+				{
+					string wanted = x.Trim ('<', '>');
+					int plus = wanted.IndexOf ('+');
+					string field = plus == -1 ? null : wanted.Substring (plus + 1);
+					if (plus != -1) wanted = wanted.Substring (0, plus);
+					if (wanted == "SYNTAX" ? lemma != "SYNTAX" : wanted != category) continue;
+					if (field != null)
+					{
+						string value = Dictionary.LookFor (field, features);
+						if (value != null) tags.Add (new object[] { t[0] / 100, t[2] / 100, value, null });
+						break;
+					}
+					StringBuilder otag = new StringBuilder ("<" + category);
+					if (lemma != "SYNTAX") otag.Append (" LEMMA=\"" + XmlValue (lemma) + "\"");
+					StringBuilder flags = new StringBuilder ();
+					if (features != null)
+						foreach (string f in features)
+						{
+							string n, v;
+							Dictionary.GetPropertyNameValue (f, out n, out v);
+							if (v == null) flags.Append ("+" + n);
+							else otag.Append (" " + n + "=\"" + XmlValue (v) + "\"");
+						}
+					if (flags.Length > 0) otag.Append (" FEATURES=\"" + XmlValue (flags.ToString ()) + "\"");
+					tags.Add (new object[] { t[0] / 100, t[2] / 100, otag + ">", "</" + category + ">" });
+					break;
+				}
+			}
+			// outer elements first; an element that crosses an open one is left out
+			tags.Sort (new TagComparer ());
+			ArrayList open = new ArrayList ();
+			int pos = start;
+			foreach (object[] tag in tags)
+			{
+				int beg = (int) tag[0], end = (int) tag[1];
+				while (open.Count > 0 && (int) ((object[]) open[open.Count - 1])[1] <= beg)
+					pos = Close (tuText, pos, (object[]) Pop (open), filterout, open.Count == 0, sw);
+				if (beg < pos || (open.Count > 0 && end > (int) ((object[]) open[open.Count - 1])[1])) continue;
+				if (open.Count > 0 || !filterout) sw.Write (tuText.Substring (pos, beg - pos));
+				pos = beg;
+				if (tag[3] == null)
+				{
+					sw.Write ((string) tag[2]);
+					pos = end;
+					if (filterout && open.Count == 0) sw.WriteLine ();
+					continue;
+				}
+				sw.Write ((string) tag[2]);
+				open.Add (tag);
+			}
+			while (open.Count > 0)
+				pos = Close (tuText, pos, (object[]) Pop (open), filterout, open.Count == 0, sw);
+			if (!filterout) sw.Write (tuText.Substring (pos));
+		}
+
+		static object Pop(ArrayList stack)
+		{
+			object o = stack[stack.Count - 1];
+			stack.RemoveAt (stack.Count - 1);
+			return o;
+		}
+
+		// writes the rest of an element's text and its close tag; returns the position after it
+		static int Close(string tuText, int pos, object[] tag, bool filterout, bool outermost, TextWriter sw)
+		{
+			int end = (int) tag[1];
+			sw.Write (tuText.Substring (pos, end - pos));
+			sw.Write ((string) tag[3]);
+			if (filterout && outermost) sw.WriteLine ();
+			return end;
+		}
+
+		static string XmlValue(string s)
+		{
+			return s.Replace ("&", "&amp;").Replace ("\"", "&quot;").Replace ("<", "&lt;");
+		}
+
+		// by begin, then longest first
+		class TagComparer : IComparer
+		{
+			public int Compare(object x, object y)
+			{
+				object[] a = (object[]) x, b = (object[]) y;
+				if ((int) a[0] != (int) b[0]) return (int) a[0] - (int) b[0];
+				return (int) b[1] - (int) a[1];
+			}
+		}
 	}
 }
