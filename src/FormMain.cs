@@ -24,6 +24,7 @@ namespace Nooj
 		private MainMenu		mainMenu;
 		private MenuItem		FileMenu;
 		private MenuItem		miFileExit;
+		private MenuItem		miFileOpenGrammar, miFileSaveGrammar, miGrammarAlignment, miGrammarLock;
 		private MenuItem		miFileOpenText, miFileSaveText, miFileNewCorpus, miFileOpenCorpus, miFileAddTexts, miFileSaveCorpus;
 		private MenuItem		LabMenu, miLabMorphology;
 		private MenuItem		TextMenu, miTextLinguisticAnalysis, miTextAmbiguities, miTextExportXml;
@@ -76,6 +77,10 @@ namespace Nooj
 			this.miFileOpenCorpus = new MenuItem ("Open &Corpus...", new EventHandler (this.miFileOpenCorpus_Click));
 			this.miFileAddTexts = new MenuItem ("&Add Texts to Corpus...", new EventHandler (this.miFileAddTexts_Click));
 			this.miFileSaveCorpus = new MenuItem ("Save Co&rpus", new EventHandler (this.miFileSaveCorpus_Click));
+			this.miFileOpenGrammar = new MenuItem ("Open &Grammar...", new EventHandler (this.miFileOpenGrammar_Click));
+			this.miFileSaveGrammar = new MenuItem ("Save Gra&mmar", new EventHandler (this.miFileSaveGrammar_Click));
+			this.miGrammarAlignment = new MenuItem ("&Alignment...", new EventHandler (this.miGrammarAlignment_Click));
+			this.miGrammarLock = new MenuItem ("&Lock...", new EventHandler (this.miGrammarLock_Click));
 			this.TextMenu = new MenuItem ("&Text");
 			this.miTextLinguisticAnalysis = new MenuItem ("&Linguistic Analysis", new EventHandler (this.miTextLinguisticAnalysis_Click));
 			this.miTextAmbiguities = new MenuItem ("Show &Ambiguities", new EventHandler (this.miTextAmbiguities_Click));
@@ -103,10 +108,12 @@ namespace Nooj
 			this.FileMenu.MenuItems.AddRange (new MenuItem[] {
 				this.miFileOpenText, this.miFileSaveText, new MenuItem ("-"),
 				this.miFileNewCorpus, this.miFileOpenCorpus, this.miFileAddTexts, this.miFileSaveCorpus, new MenuItem ("-"),
+				this.miFileOpenGrammar, this.miFileSaveGrammar, new MenuItem ("-"),
 				this.miFileExit });
 			this.TextMenu.MenuItems.AddRange (new MenuItem[] { this.miTextLinguisticAnalysis, this.miTextAmbiguities, this.miTextExportXml });
 			this.LabMenu.MenuItems.Add (this.miLabMorphology);
 			this.GrammarMenu.MenuItems.AddRange (new MenuItem[] {
+				this.miGrammarAlignment, this.miGrammarLock,
 				this.miGrammarShowStructure, this.miGrammarShowContract, this.miGrammarDebug });
 			this.GrammarMenu.Visible = false;
 			this.ConcordanceMenu.MenuItems.AddRange (new MenuItem[] {
@@ -410,12 +417,85 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
-		// FormMain.FormMain_MdiChildActivate: the Concordance menu shows while a concordance is
-		// active (under Mono an MDI child's Enter and Leave do not always fire)
+		// FormMain.OpenGrammar: null on failure
+		//------------------------------------------------------------------
+		public FormGrammar OpenGrammar(string fullname)
+		{
+			string errorMessage;
+			Grammar grammar = Grammar.Load (fullname, out errorMessage);
+			if (grammar == null)
+			{
+				MessageBox.Show (errorMessage, "Open Grammar");
+				return null;
+			}
+			FormGrammar fg = new FormGrammar (this, grammar);
+			fg.Show ();
+			return fg;
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileOpenGrammar_Click
+		//------------------------------------------------------------------
+		private void miFileOpenGrammar_Click(object sender, EventArgs e)
+		{
+			OpenFileDialog d = new OpenFileDialog ();
+			d.Filter = "Grammars (*.nog;*.nom)|*.nog;*.nom";
+			if (d.ShowDialog () == DialogResult.OK) OpenGrammar (d.FileName);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileSaveGrammar_Click
+		//------------------------------------------------------------------
+		private void miFileSaveGrammar_Click(object sender, EventArgs e)
+		{
+			FormGrammar fg = ActiveMdiChild as FormGrammar;
+			if (fg != null) fg.Save ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miGrammarAlignment_Click: the alignment dialog of the active grammar
+		//------------------------------------------------------------------
+		private void miGrammarAlignment_Click(object sender, EventArgs e)
+		{
+			FormGrammar fg = ActiveMdiChild as FormGrammar;
+			if (fg == null) return;
+			if (fg.dialogAlignment == null) fg.dialogAlignment = new DialogAlignment (this, fg);
+			fg.dialogAlignment.Show ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miGrammarLock_Click: locks or unlocks the active grammar
+		//------------------------------------------------------------------
+		private void miGrammarLock_Click(object sender, EventArgs e)
+		{
+			FormGrammar fg = ActiveMdiChild as FormGrammar;
+			if (fg == null) return;
+			DialogEnterPassword d = new DialogEnterPassword (this);
+			if (d.ShowDialog (fg.Grammar.Author, fg.Grammar.LockType) != DialogResult.OK) return;
+			string errorMessage = fg.Grammar.ChangeLock (!d.cbLock.Checked ? 0 : d.rbCommunity.Checked ? 2 : 1, d.ComputePassword ());
+			if (errorMessage != null)
+			{
+				MessageBox.Show (errorMessage, "Lock Grammar");
+				return;
+			}
+			fg.UpdateMenus ();
+			fg.Modify ("lock", false, false);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.FormMain_MdiChildActivate: the Concordance and Grammar menus show while a
+		// concordance or a grammar is active (under Mono an MDI child's Enter and Leave do not always fire)
 		//------------------------------------------------------------------
 		private void FormMain_MdiChildActivate(object sender, EventArgs e)
 		{
 			ConcordanceMenu.Visible = ActiveMdiChild is FormConcordance;
+			FormGrammar fg = ActiveMdiChild as FormGrammar;
+			GrammarMenu.Visible = fg != null;
+			if (fg == null) return;
+			fg.UpdateMenus ();
+			miGrammarShowContract.Enabled = fg.miShowContract.Enabled;
+			miGrammarDebug.Enabled = fg.miGrammarDebug.Enabled;
+			miGrammarShowStructure.Enabled = fg.miShowStructure.Enabled;
 		}
 
 		//------------------------------------------------------------------

@@ -1,0 +1,136 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Xml;
+
+namespace Nooj
+{
+	/// <summary>
+	/// Grammar: a set of graphs, "Main" first, saved as a .nog (or .nom) XML file:
+	/// &lt;grammar type="SYNTAX" language="en" lock="0" password="" author="" grid="false"&gt;
+	///   &lt;graph name="Main"&gt; &lt;node label="&lt;DET&gt;" x="100" y="80" to="3 4"/&gt; ... &lt;/graph&gt;
+	/// &lt;/grammar&gt;
+	/// Node 0 is the initial node and node 1 the final node of each graph; "to" lists the nodes a
+	/// node leads to. Grams, what the engine runs, is derived from the graphs.
+	/// </summary>
+	public class Grammar
+	{
+		public GramType		GramType;
+		public string		ILanguage;
+		public int			LockType;		// 0: not locked; 1: locked, not displayed; 2: locked, community
+		public string		Password;		// hash of the lock's password
+		public string		Author;
+		public bool			DispGrid;
+		public string		FullName;
+		public ArrayList	Graphs;
+
+		//------------------------------------------------------------------
+		// Grammar.Grams: graph name -> Gram
+		//------------------------------------------------------------------
+		public Hashtable Grams
+		{
+			get
+			{
+				Hashtable h = new Hashtable ();
+				foreach (Graph g in Graphs) h[g.Name] = g.ToGram ();
+				return h;
+			}
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.Load: null and a message on failure
+		//------------------------------------------------------------------
+		public static Grammar Load(string fullname, out string errorMessage)
+		{
+			errorMessage = null;
+			try
+			{
+				XmlDocument doc = new XmlDocument ();
+				doc.Load (fullname);
+				XmlElement root = doc.DocumentElement;
+				Grammar g = new Grammar ();
+				g.FullName	= fullname;
+				g.GramType	= (GramType) Enum.Parse (typeof (GramType), root.GetAttribute ("type"));
+				g.ILanguage	= root.GetAttribute ("language");
+				g.LockType	= root.GetAttribute ("lock") == "" ? 0 : Int32.Parse (root.GetAttribute ("lock"));
+				g.Password	= root.GetAttribute ("password");
+				g.Author	= root.GetAttribute ("author");
+				g.DispGrid	= root.GetAttribute ("grid") == "true";
+				g.Graphs	= new ArrayList ();
+				foreach (XmlElement xg in root.GetElementsByTagName ("graph"))
+				{
+					Graph graph = new Graph (xg.GetAttribute ("name"));
+					XmlNodeList nodes = xg.GetElementsByTagName ("node");
+					foreach (XmlElement n in nodes)
+					{
+						int k = graph.AddNode (n.GetAttribute ("label"), Int32.Parse (n.GetAttribute ("x")), Int32.Parse (n.GetAttribute ("y")));
+						foreach (string to in n.GetAttribute ("to").Split (new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+						{
+							int target = Int32.Parse (to);
+							if (target < 0 || target >= nodes.Count) throw new FormatException ("graph " + graph.Name + ": no node " + to);
+							((ArrayList) graph.Transitions[k]).Add (target);
+						}
+					}
+					if (graph.Labels.Count < 2) throw new FormatException ("graph " + graph.Name + " has no initial and final nodes");
+					if (graph.Name == "Main") g.Graphs.Insert (0, graph);
+					else g.Graphs.Add (graph);
+				}
+				if (g.Graphs.Count == 0 || ((Graph) g.Graphs[0]).Name != "Main") throw new FormatException ("no Main graph");
+				return g;
+			}
+			catch (Exception e)
+			{
+				errorMessage = "Cannot load grammar " + fullname + ": " + e.Message;
+				return null;
+			}
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.Save
+		//------------------------------------------------------------------
+		public void Save(string fullname)
+		{
+			XmlDocument doc = new XmlDocument ();
+			XmlElement root = doc.CreateElement ("grammar");
+			doc.AppendChild (root);
+			root.SetAttribute ("type", GramType.ToString ());
+			root.SetAttribute ("language", ILanguage);
+			root.SetAttribute ("lock", LockType.ToString ());
+			root.SetAttribute ("password", Password);
+			root.SetAttribute ("author", Author);
+			root.SetAttribute ("grid", DispGrid ? "true" : "false");
+			foreach (Graph graph in Graphs)
+			{
+				XmlElement xg = doc.CreateElement ("graph");
+				xg.SetAttribute ("name", graph.Name);
+				root.AppendChild (xg);
+				for (int k = 0; k < graph.Labels.Count; k++)
+				{
+					XmlElement n = doc.CreateElement ("node");
+					n.SetAttribute ("label", (string) graph.Labels[k]);
+					n.SetAttribute ("x", graph.PosX[k].ToString ());
+					n.SetAttribute ("y", graph.PosY[k].ToString ());
+					string[] to = new string[((ArrayList) graph.Transitions[k]).Count];
+					for (int t = 0; t < to.Length; t++) to[t] = ((ArrayList) graph.Transitions[k])[t].ToString ();
+					n.SetAttribute ("to", String.Join (" ", to));
+					xg.AppendChild (n);
+				}
+			}
+			doc.Save (fullname);
+			FullName = fullname;
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.ChangeLock: a locked grammar changes its lock only with its password (hash);
+		// null, or the reason of a refusal
+		//------------------------------------------------------------------
+		public string ChangeLock(int locktype, string hash)
+		{
+			if (LockType != 0 && hash != Password) return "Wrong password: the lock of the grammar is unchanged";
+			LockType = locktype;
+			Password = locktype == 0 ? "" : hash;
+			if (locktype != 0 && (Author == null || Author == "")) Author = Environment.UserName;
+			return null;
+		}
+	}
+}
