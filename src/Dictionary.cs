@@ -516,5 +516,25 @@ namespace Nooj
 			}
 			return res;
 		}
+
+		//------------------------------------------------------------------
+		// Dictionary.NormalizeLexemeSymbol: the lexemes "form,lemma,CAT+feat" that a value stands
+		// for: a lexeme symbol, a lexeme, or the analyses of a word form; lexemes stays null if none
+		//------------------------------------------------------------------
+		public static void NormalizeLexemeSymbol(string value, Engine engine, ref ArrayList lexemes)
+		{
+			if (value == null) return;
+			ArrayList res;
+			if (IsALexeme (value)) res = new ArrayList (new string[] { value.Substring (1, value.Length - 2) });
+			else if (IsALexicalAnnotation (value)) res = new ArrayList (new string[] { value });
+			else
+			{
+				string errorMessage;
+				res = engine.LookupAndAnalyzeSimpleOrCompound (value, out errorMessage);
+			}
+			if (res == null || res.Count == 0) return;
+			if (lexemes == null) lexemes = new ArrayList ();
+			lexemes.AddRange (res);
+		}
 	}
 }

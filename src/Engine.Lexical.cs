@@ -15,6 +15,7 @@ namespace Nooj
 		Hashtable			paradigmCategories;	// paradigm name -> ArrayList of the categories that use it
 		Hashtable			hEntries;		// lower-case form -> ArrayList of the dictionary entries that give it
 		Hashtable			hDelaf;			// lower-case form -> ArrayList of its analyses "form,lemma,CAT+feat"
+		public Hashtable	HashForms;		// lemma -> its forms and analyses, computed once
 
 		//------------------------------------------------------------------
 		// Engine.ResourcePath: a resource "NN" + file name of the preferences, where it is found
@@ -35,7 +36,11 @@ namespace Nooj
 			paradigmCategories = new Hashtable ();
 			hEntries = new Hashtable ();
 			hDelaf = new Hashtable ();
+			synGrms = new ArrayList ();
+			morphGrms = new ArrayList ();
+			if (!LoadGrammars (syntactic, "Syntactic Analysis", "SA", ".nog", synGrms, out errorMessage)) return false;
 			if (lexical == null) return true;
+			if (!LoadGrammars (lexical, "Lexical Analysis", "LA", ".nom", morphGrms, out errorMessage)) return false;
 			ArrayList sorted = new ArrayList (lexical);
 			sorted.Sort ();
 			foreach (string resource in sorted)
@@ -285,14 +290,99 @@ namespace Nooj
 							text.mft.AddTransition (tunb, (beg - tuaddress) * 100, (int) hLexemes[annotation], (end - tuaddress) * 100);
 						}
 					}
-					if (!known)
+					if (known) continue;
+					int wend = (int) words[w + 1];
+					string word = buffer.Substring (beg, wend - beg);
+					foreach (string analysis in Analyze (word))
 					{
-						string form = buffer.Substring (beg, (int) words[w + 1] - beg);
-						hUnknowns[form] = hUnknowns[form] == null ? 1 : (int) hUnknowns[form] + 1;
+						known = true;
+						AddLexemeToText (annotations, hLexemes, word.Replace (",", "\\,") + "," + analysis, text.mft, tunb, (beg - tuaddress) * 100, (wend - tuaddress) * 100);
 					}
+					if (!known) hUnknowns[word] = hUnknowns[word] == null ? 1 : (int) hUnknowns[word] + 1;
 				}
 			}
 			return true;
+		}
+
+		//------------------------------------------------------------------
+		// Engine.LookupAndAnalyzeSimpleOrCompound: the analyses "form,lemma,CAT+feat" of a word
+		// form, simple or compound, from the dictionaries and the morphological grammars
+		//------------------------------------------------------------------
+		internal ArrayList LookupAndAnalyzeSimpleOrCompound(string word, out string errorMessage)
+		{
+			errorMessage = null;
+			ArrayList res = new ArrayList ();
+			if (hDelaf == null) return res;
+			ArrayList analyses = (ArrayList) hDelaf[word.Trim ().ToLower (Lan.CultureInfo)];
+			if (analyses != null) res.AddRange (analyses);
+			if (res.Count == 0)
+				foreach (string a in Analyze (word.Trim ())) res.Add (word.Trim () + "," + a);
+			return res;
+		}
+
+		//------------------------------------------------------------------
+		// Engine.Derive: the analyses "form,lemma,CAT+feat" of every form of the lexeme's lemma that
+		// agrees with the constraint (such as "N+p" or "V+PP")
+		//------------------------------------------------------------------
+		ArrayList Derive(string lexeme, string constraint)
+		{
+			ArrayList res = new ArrayList ();
+			string form, lemma, info, cat, lem;
+			string[] fs;
+			bool negation;
+			if (lexeme == null || hEntries == null || !Dictionary.ParseDELAF (lexeme, out form, out lemma, out info)) return res;
+			Dictionary.ParseLexicalConstraintRightSide (constraint, out cat, out lem, out fs, out negation);
+			if (HashForms == null) HashForms = new Hashtable ();
+			ArrayList pairs = (ArrayList) HashForms[lemma];
+			if (pairs == null)
+			{
+				pairs = new ArrayList ();
+				ArrayList entries = (ArrayList) hEntries[lemma.ToLower (Lan.CultureInfo)];
+				if (entries != null) pairs = InflectSolutions (entries);
+				HashForms[lemma] = pairs;
+			}
+			for (int i = 0; i < pairs.Count; i += 2)
+			{
+				string analysis = (string) pairs[i] + "," + (string) pairs[i + 1];
+				string e, l, c;
+				string[] f;
+				if (Dictionary.ParseDELAF (analysis, out e, out l, out c, out f) && l == lemma
+					&& Mft.Agrees (l, c, f, cat, lem, fs) != negation && !res.Contains (analysis)) res.Add (analysis);
+			}
+			return res;
+		}
+
+		//------------------------------------------------------------------
+		// Engine.ComputeDerivations: operations "_P" give the value of property P of the lexeme;
+		// "$N+p" the forms of its lemma that agree with N+p
+		//------------------------------------------------------------------
+		internal ArrayList ComputeDerivations(string operations, string lexeme, out Language lan, out string errorMessage)
+		{
+			lan = Lan;
+			errorMessage = null;
+			ArrayList res = new ArrayList ();
+			string form, lemma, info;
+			if (lexeme == null || !Dictionary.ParseDELAF (lexeme, out form, out lemma, out info))
+			{
+				errorMessage = "not a lexeme: " + lexeme;
+				return null;
+			}
+			if (operations.StartsWith ("_"))
+			{
+				string value = Dictionary.GetPropertyValue (operations.Substring (1), info);
+				if (value != null) res.Add (value);
+			}
+			else
+				foreach (string analysis in Derive (lexeme, operations.TrimStart ('$')))
+					res.Add (analysis.Substring (0, Dictionary.IndexOf (",", analysis)).Replace ("\\,", ","));
+			return res.Count == 0 ? null : res;
+		}
+
+		internal string[] ComputeDerivations(string operations, ArrayList lexemes, string text, ArrayList positions, out Language lan, int begLabel, int endLabel)
+		{
+			string errorMessage;
+			ArrayList res = ComputeDerivations (operations, lexemes == null || lexemes.Count == 0 ? null : (string) lexemes[0], out lan, out errorMessage);
+			return res == null ? null : (string[]) res.ToArray (typeof (string));
 		}
 	}
 }

@@ -23,6 +23,7 @@ namespace Nooj
 		public FormConcordance	formConcordance;
 		public FormAmbiguities	formAmbiguities;
 		public DialogExportXml	dialogExportXml;
+		public FormLocate		formLocate;
 
 		private Label			lStats;
 		private Label			lResults;
@@ -153,6 +154,7 @@ namespace Nooj
 				if (text == null || text.mft == null) continue;
 				text.annotations = Corpus.annotations;
 				if (!engine.Tokenize (Corpus, text, Corpus.annotations, Corpus.hTokens, out errorMessage)) return false;
+				if (!engine.ApplySyntax (Corpus, text, Corpus.annotations, out errorMessage)) return false;
 				Corpus.nbOfTokens += text.nbOfTokens;
 				Corpus.nbOfWords += text.nbOfWords;
 				text.SaveForCorpus (fullname);
@@ -246,6 +248,7 @@ namespace Nooj
 			if (formConcordance != null) formConcordance.Close ();
 			if (formAmbiguities != null) formAmbiguities.Close ();
 			if (dialogExportXml != null) dialogExportXml.Close ();
+			if (formLocate != null) formLocate.Close ();
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace Nooj
 		private MenuItem		miFileOpenGrammar, miFileSaveGrammar, miGrammarAlignment, miGrammarLock;
 		private MenuItem		miFileOpenText, miFileSaveText, miFileNewCorpus, miFileOpenCorpus, miFileAddTexts, miFileSaveCorpus;
 		private MenuItem		LabMenu, miLabMorphology;
-		private MenuItem		TextMenu, miTextLinguisticAnalysis, miTextAmbiguities, miTextExportXml;
+		private MenuItem		TextMenu, miTextLinguisticAnalysis, miTextLocate, miTextAmbiguities, miTextExportXml;
 		private MenuItem		miConcordanceOpen, miConcordanceSave, miConcordanceExportIndex;
 		public MenuItem			GrammarMenu;
 		public MenuItem			miGrammarShowStructure;
@@ -83,6 +83,7 @@ namespace Nooj
 			this.miGrammarLock = new MenuItem ("&Lock...", new EventHandler (this.miGrammarLock_Click));
 			this.TextMenu = new MenuItem ("&Text");
 			this.miTextLinguisticAnalysis = new MenuItem ("&Linguistic Analysis", new EventHandler (this.miTextLinguisticAnalysis_Click));
+			this.miTextLocate = new MenuItem ("L&ocate...", new EventHandler (this.miTextLocate_Click));
 			this.miTextAmbiguities = new MenuItem ("Show &Ambiguities", new EventHandler (this.miTextAmbiguities_Click));
 			this.miTextExportXml = new MenuItem ("&Export Annotated Text as XML...", new EventHandler (this.miTextExportXml_Click));
 			this.miConcordanceOpen = new MenuItem ("&Add Concordance from File...", new EventHandler (this.miConcordance_Click));
@@ -110,7 +111,7 @@ namespace Nooj
 				this.miFileNewCorpus, this.miFileOpenCorpus, this.miFileAddTexts, this.miFileSaveCorpus, new MenuItem ("-"),
 				this.miFileOpenGrammar, this.miFileSaveGrammar, new MenuItem ("-"),
 				this.miFileExit });
-			this.TextMenu.MenuItems.AddRange (new MenuItem[] { this.miTextLinguisticAnalysis, this.miTextAmbiguities, this.miTextExportXml });
+			this.TextMenu.MenuItems.AddRange (new MenuItem[] { this.miTextLinguisticAnalysis, this.miTextLocate, this.miTextAmbiguities, this.miTextExportXml });
 			this.LabMenu.MenuItems.Add (this.miLabMorphology);
 			this.GrammarMenu.MenuItems.AddRange (new MenuItem[] {
 				this.miGrammarAlignment, this.miGrammarLock,
@@ -380,6 +381,25 @@ namespace Nooj
 				fc.formAmbiguities.ComputeTheData (true);
 				fc.formAmbiguities.FillInTheTokens (true);
 				fc.formAmbiguities.Show ();
+			}
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miTextLocate_Click: the Locate dialog of the active text or corpus
+		//------------------------------------------------------------------
+		private void miTextLocate_Click(object sender, EventArgs e)
+		{
+			FormText ft = ActiveMdiChild as FormText;
+			FormCorpus fc = ActiveMdiChild as FormCorpus;
+			if (ft != null)
+			{
+				if (ft.formLocate == null) ft.formLocate = new FormLocate (this, ft, null);
+				ft.formLocate.Show ();
+			}
+			else if (fc != null)
+			{
+				if (fc.formLocate == null) fc.formLocate = new FormLocate (this, null, fc);
+				fc.formLocate.Show ();
 			}
 		}
 

@@ -20,6 +20,7 @@ namespace Nooj
 		public FormConcordance	formConcordance;
 		public FormAmbiguities	formAmbiguities;
 		public DialogExportXml	dialogExportXml;
+		public FormLocate		formLocate;
 		public ArrayList		cs, absbegaddresses, absendaddresses;	// colours and spans of partial colouring
 		public bool				IsColored;
 		public bool				Modified;
@@ -161,6 +162,7 @@ namespace Nooj
 				(ArrayList) formMain.preferences.lsyn[MyText.Lan.IsoName], true, out errorMessage)) return false;
 			if (MyText.mft == null) MyText.DelimitTextUnits (engine);
 			if (!engine.Tokenize (null, MyText, MyText.annotations, new Hashtable (), out errorMessage)) return false;
+			if (!engine.ApplySyntax (null, MyText, MyText.annotations, out errorMessage)) return false;
 			cbMft.Checked = false;
 			UpdateStats ();
 			Modify ();
@@ -328,6 +330,7 @@ namespace Nooj
 			if (formConcordance != null) formConcordance.Close ();
 			if (formAmbiguities != null) formAmbiguities.Close ();
 			if (dialogExportXml != null) dialogExportXml.Close ();
+			if (formLocate != null) formLocate.Close ();
 			if (formCorpus != null && formCorpus.formText == this) formCorpus.formText = null;
 		}
 	}

@@ -22,7 +22,8 @@ namespace Nooj
 		public string		Author;
 		public bool			DispGrid;
 		public string		FullName;
-		public ArrayList	Graphs;
+		public ArrayList	Graphs;			// null for a grammar given ready to run
+		Hashtable			grams;
 
 		//------------------------------------------------------------------
 		// Grammar.Grams: graph name -> Gram
@@ -31,10 +32,28 @@ namespace Nooj
 		{
 			get
 			{
+				if (Graphs == null) return grams;
 				Hashtable h = new Hashtable ();
 				foreach (Graph g in Graphs) h[g.Name] = g.ToGram ();
 				return h;
 			}
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.Grammar
+		//------------------------------------------------------------------
+		public Grammar()
+		{
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.Grammar: a grammar ready to run, from its Grams
+		//------------------------------------------------------------------
+		public Grammar(Hashtable readyGrams, GramType type, string isoLanguage)
+		{
+			grams		= readyGrams;
+			GramType	= type;
+			ILanguage	= isoLanguage;
 		}
 
 		//------------------------------------------------------------------
@@ -131,6 +150,26 @@ namespace Nooj
 			Password = locktype == 0 ? "" : hash;
 			if (locktype != 0 && (Author == null || Author == "")) Author = Environment.UserName;
 			return null;
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.FilterLexemes: keeps the lexemes "form,lemma,CAT+feat" that have the category,
+		// lemma and signed features asked for (or, with invert, those that do not); the others go
+		// to erased
+		//------------------------------------------------------------------
+		public void FilterLexemes(ref ArrayList lexemes, ref ArrayList erased, string category, string lemma, string[] features, bool invert)
+		{
+			if (erased == null) erased = new ArrayList ();
+			if (lexemes == null) return;
+			for (int i = lexemes.Count - 1; i >= 0; i--)
+			{
+				string e, l, c;
+				string[] f;
+				bool agrees = Dictionary.ParseDELAF ((string) lexemes[i], out e, out l, out c, out f) && Mft.Agrees (l, c, f, category, lemma, features);
+				if (agrees != invert) continue;
+				erased.Add (lexemes[i]);
+				lexemes.RemoveAt (i);
+			}
 		}
 	}
 }

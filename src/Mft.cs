@@ -75,7 +75,7 @@ namespace Nooj
 		}
 
 		// the annotation has the category, the lemma, the +features and not the -features asked for
-		static bool Agrees(string alemma, string acategory, string[] afeatures, string category, string lemma, string[] features)
+		internal static bool Agrees(string alemma, string acategory, string[] afeatures, string category, string lemma, string[] features)
 		{
 			if (category != null && category != acategory) return false;
 			if (lemma != null && lemma != alemma) return false;

@@ -342,5 +342,23 @@ namespace Nooj
 				return (int) b[1] - (int) a[1];
 			}
 		}
+
+		//------------------------------------------------------------------
+		// Ntext.CleanupTAS: removes the transitions whose annotation is not valid, then the orphans
+		//------------------------------------------------------------------
+		public void CleanupTAS(ArrayList annotations)
+		{
+			for (int tunb = 1; tunb < mft.transitions.Length; tunb++)
+			{
+				ArrayList tr = mft.transitions[tunb];
+				for (int i = tr.Count - 1; i >= 0; i--)
+				{
+					string a = (string) annotations[((int[]) tr[i])[1]];
+					string e, l, info;
+					if (!Dictionary.ParseDELAF (a, out e, out l, out info) || info == "INVALIDANNOTATION") tr.RemoveAt (i);
+				}
+				mft.RemoveOrphans (tunb);
+			}
+		}
 	}
 }

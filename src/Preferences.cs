@@ -30,7 +30,7 @@ namespace Nooj
 			ldic		= new Hashtable ();
 			lsyn		= new Hashtable ();
 			ldic[deflanguage] = new ArrayList (new string[] { "01english.nod" });
-			lsyn[deflanguage] = new ArrayList ();
+			lsyn[deflanguage] = new ArrayList (new string[] { "01np.nog" });
 			TFont		= new Font ("Times New Roman", 12);
 			DFont		= new Font ("Courier New", 10);
 		}

@@ -1,0 +1,147 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using Nooj;
+using Xunit;
+
+public class SyntaxTests
+{
+	// a grammar from its graphs: name, then for each node its label and the nodes it leads to
+	internal static Grammar MakeGrammar(params object[] graphs)
+	{
+		StringBuilder sb = new StringBuilder ("<grammar type=\"SYNTAX\" language=\"en\">");
+		for (int g = 0; g < graphs.Length; g += 2)
+		{
+			sb.Append ("<graph name=\"" + graphs[g] + "\">");
+			string[] nodes = (string[]) graphs[g + 1];
+			for (int n = 0; n < nodes.Length; n += 2)
+				sb.Append ("<node label=\"" + System.Security.SecurityElement.Escape (nodes[n]) + "\" x=\"0\" y=\"0\" to=\"" + nodes[n + 1] + "\"/>");
+			sb.Append ("</graph>");
+		}
+		string file = Path.GetTempFileName ();
+		File.WriteAllText (file, sb.Append ("</grammar>").ToString ());
+		string err;
+		Grammar grammar = Grammar.Load (file, out err);
+		Assert.Null (err);
+		return grammar;
+	}
+
+	static Engine engine;
+	static Engine English()
+	{
+		if (engine != null) return engine;
+		FormMain fm = new FormMain ();
+		engine = fm.NewEngine (new Language ("en"));
+		string err;
+		Assert.True (engine.LoadResources ((ArrayList) fm.preferences.ldic["en"], null, true, out err), err);
+		return engine;
+	}
+
+	static Ntext Analysed(string buffer)
+	{
+		Ntext t = new Ntext ("en");
+		t.buffer = buffer;
+		t.mft = English ().Delimit (t);
+		string err;
+		Assert.True (English ().Tokenize (null, t, t.annotations, new Hashtable (), out err), err);
+		return t;
+	}
+
+	[Fact]
+	public void SubgraphVariableAndOutputMatch()
+	{
+		Grammar g = MakeGrammar (
+			"Main", new[] { "<E>", "2", "", "", "$(D/<NP+Det=$D", "3", ":Det", "4", "$)", "5", "<N>", "6", "<E>/>", "1" },
+			"Det", new[] { "<E>", "2", "", "", "the+a", "1" });
+		Ntext t = Analysed ("The tables are green.");
+		ArrayList sols = English ().Solve (g, g.Grams, t, t.annotations, 1, 0, false);
+		Assert.Single (sols);
+		object[] s = (object[]) sols[0];
+		Assert.Equal (1000, s[0]);
+		Assert.Contains ("<NP+Det=The", ((ArrayList) s[3]).ToArray ());
+		ArrayList seq = English ().Locate (g, g.Grams, t, t.annotations, false);
+		Assert.Equal (new object[] { 0, "NP+Det=The", 1000 }, ((ArrayList) ((object[]) seq[0])[3]).GetRange (4, 3).ToArray ());
+	}
+
+	[Fact]
+	public void ExcludeAndLongestMatch()
+	{
+		Grammar longest = MakeGrammar ("Main", new[] { "<E>", "2 3", "", "", "<DET>", "1 3", "<N>", "1" });
+		Ntext t = Analysed ("the table and a man");
+		ArrayList m = English ().Locate (longest, longest.Grams, t, t.annotations, false);
+		Assert.Equal (new object[] { 0, 9 }, new object[] { ((object[]) m[0])[1], ((object[]) m[0])[2] });
+		m = English ().Locate (longest, longest.Grams, t, t.annotations, true);
+		Assert.Equal (3, ((object[]) m[0])[2]);
+		Grammar exclude = MakeGrammar ("Main", new[] { "<E>", "2 3", "", "", "<DET>", "4", "a", "1", "man/EXCLUDE", "1" });
+		t = Analysed ("a table and a man");
+		m = English ().Locate (exclude, exclude.Grams, t, t.annotations, false);
+		Assert.Single (m);
+		Assert.Equal (0, ((object[]) m[0])[1]);
+	}
+
+	[Fact]
+	public void LexicalConstraintKeepsOrRefuses()
+	{
+		Grammar g = MakeGrammar ("Main", new[] { "<E>", "2", "", "", "$(X", "3", "<N>+<V>", "4", "$)/<$X=:V>", "1" });
+		Ntext t = Analysed ("loves table");
+		Engine e = English ();
+		Assert.Single (e.Solve (g, g.Grams, t, t.annotations, 1, 0, false));
+		Assert.Empty (e.Solve (g, g.Grams, t, t.annotations, 1, 6, false));
+	}
+
+	[Fact]
+	public void GrammarsAddSyntacticAnnotations()
+	{
+		FormMain fm = new FormMain ();
+		Engine e = fm.NewEngine (new Language ("en"));
+		string err;
+		Assert.True (e.LoadResources ((ArrayList) fm.preferences.ldic["en"], (ArrayList) fm.preferences.lsyn["en"], true, out err), err);
+		Ntext t = new Ntext ("en");
+		t.buffer = "The artist loves the table.";
+		t.mft = e.Delimit (t);
+		Assert.True (e.Tokenize (null, t, t.annotations, new Hashtable (), out err));
+		Assert.True (e.ApplySyntax (null, t, t.annotations, out err), err);
+		Assert.Equal (3, t.hPhrases.Count);
+		int np = (int) t.hPhrases["the table,SYNTAX,NP"];
+		bool found = false;
+		foreach (int[] tr in t.mft.transitions[1]) found |= tr[1] == np && tr[0] == 1700 && tr[2] == 2600;
+		Assert.True (found);
+		Assert.Contains (np, t.aColors.ToArray ());
+	}
+
+	[Fact]
+	public void LocateFillsTheConcordanceAndAnnotates()
+	{
+		FormMain fm = new FormMain ();
+		fm.Show ();
+		string file = Path.Combine (Path.GetTempPath (), "loc" + Guid.NewGuid ().ToString ("N") + ".txt");
+		File.WriteAllText (file, "The man helps the artist.\nA man stirs.");
+		FormText ft = fm.OpenText (file);
+		string err;
+		Assert.True (ft.LinguisticAnalysis (out err), err);
+		Timer timer = ConcordanceTests.DismissMessageBoxes ();
+		FormLocate fl = new FormLocate (fm, ft, null);
+		fl.rbRegex.Checked = true;
+		fl.tbRegex.Text = "<DET> man";
+		fl.Locate ();
+		Assert.Equal (2, ft.formConcordance.lvConcordance.Items.Count);
+		Assert.Equal ("A man", ft.formConcordance.lvConcordance.Items[1].SubItems[2].Text.Trim ());
+
+		Grammar g = MakeGrammar ("Main", new[] { "<E>", "2", "", "", "<E>/<VP", "3", "<V>", "4", "<E>/>", "5", "<DET>/<DET>", "1" });
+		g.Save (file + ".nog");
+		fl.rbGrammar.Checked = true;
+		fl.tbGrammar.Text = file + ".nog";
+		fl.Locate ();
+		Assert.Single (ft.formConcordance.lvConcordance.Items);
+		int before = ft.MyText.mft.transitions[1].Count;
+		ft.formConcordance.mAnnotate_Click (null, EventArgs.Empty);
+		timer.Stop ();
+		ArrayList a = ft.MyText.annotations;
+		Assert.Contains ("helps,SYNTAX,VP", a.ToArray ());
+		// "helps" gains VP, and the filter <DET> at "the" keeps its DET reading only (it has no other)
+		Assert.Equal (before + 1, ft.MyText.mft.transitions[1].Count);
+	}
+}
