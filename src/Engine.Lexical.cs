@@ -384,5 +384,21 @@ namespace Nooj
 			ArrayList res = ComputeDerivations (operations, lexemes == null || lexemes.Count == 0 ? null : (string) lexemes[0], out lan, out errorMessage);
 			return res == null ? null : (string[]) res.ToArray (typeof (string));
 		}
+
+		//------------------------------------------------------------------
+		// Engine.ComputeDerivations: the lexeme symbols "<form,lemma,CAT+feat>" of the forms of the
+		// lexeme's lemma that agree with target (such as "V+PP")
+		//------------------------------------------------------------------
+		public string[] ComputeDerivations(string lexemeSymbol, string target)
+		{
+			ArrayList lexemes = null;
+			Dictionary.NormalizeLexemeSymbol (lexemeSymbol, this, ref lexemes);
+			if (lexemes == null) return null;
+			ArrayList res = new ArrayList ();
+			foreach (string lexeme in lexemes)
+				foreach (string analysis in Derive (lexeme, target))
+					if (!res.Contains ("<" + analysis + ">")) res.Add ("<" + analysis + ">");
+			return (string[]) res.ToArray (typeof (string));
+		}
 	}
 }

@@ -540,5 +540,52 @@ namespace Nooj
 			text.CleanupTAS (annotations);
 			return ApplyAllGrammars (corpus, null, text, annotations, 1, out errorMessage, out changed);
 		}
+
+		//------------------------------------------------------------------
+		// Engine.New_ProcessConstraintsInStringForTransformed: checks the constraints of a generated
+		// output with the values of hvariables; resoutputs gets the output without them
+		//------------------------------------------------------------------
+		public bool New_ProcessConstraintsInStringForTransformed(string soutput, Hashtable hvariables, int recindex, Grammar grammar,
+			out ArrayList resoutputs, out string errorMessage)
+		{
+			errorMessage = null;
+			resoutputs = null;
+			ArrayList resvariables = new ArrayList ();
+			resvariables.Add (hvariables);
+			string rest = soutput.Substring (recindex);
+			foreach (string c in Constraints (rest))
+			{
+				string inside = c.Substring (1, c.Length - 2).Trim ();
+				bool negation = inside.StartsWith ("!");
+				if (negation) inside = inside.Substring (1).Trim ();
+				int next;
+				ArrayList leftstrings, rightstrings;
+				if (!New_ProcessSingleVariableInString (inside, hvariables, 0, out next, out leftstrings, out errorMessage)) return false;
+				string left = inside.Substring (0, next).Trim ();
+				string op = inside.Substring (next).Trim ();
+				string nop = op.StartsWith ("=:") ? "=:" : op.StartsWith ("!=") ? "!=" : op.StartsWith ("=") ? "=" : null;
+				if (nop == null)
+				{
+					errorMessage = "Invalid constraint " + c;
+					return false;
+				}
+				string right = op.Substring (nop.Length).Trim ();
+				if (right.StartsWith ("$"))
+				{
+					if (!New_ProcessSingleVariableInString (right, hvariables, 0, out next, out rightstrings, out errorMessage)) return false;
+				}
+				else
+					rightstrings = new ArrayList (new string[] { right.Trim ('"') });
+				if (!New_SolveConstraintForTransformed (left, leftstrings, rightstrings, nop, negation, grammar, ref resvariables, out errorMessage))
+				{
+					if (errorMessage == null) errorMessage = "Constraint " + c + " fails";
+					return false;
+				}
+				rest = rest.Replace (c, "");
+			}
+			resoutputs = new ArrayList ();
+			resoutputs.Add (soutput.Substring (0, recindex) + rest);
+			return true;
+		}
 	}
 }

@@ -19,6 +19,8 @@ namespace Nooj
 		public bool				Modified;
 		public MenuItem			miShowStructure, miShowContract, miGrammarDebug;
 		public DialogAlignment	dialogAlignment;
+		public FormGenerate		formGenerate;
+		public FormTransformation	formTransformation;
 
 		private ComboBox		cbGraphs;
 		private Panel			pGraph;
@@ -191,6 +193,14 @@ namespace Nooj
 		//------------------------------------------------------------------
 		private void cbGraphs_SelectedIndexChanged(object sender, EventArgs e)
 		{
+			Graph graph = CurrentGraph;
+			int w = 0, h = 0;
+			for (int k = 0; k < graph.Labels.Count; k++)
+			{
+				w = Math.Max (w, (int) graph.PosX[k] + (int) graph.Wid[k] + 20);
+				h = Math.Max (h, (int) graph.PosY[k] + (int) graph.Hei[k] + 20);
+			}
+			pGraph.AutoScrollMinSize = new Size (w, h);
 			pGraph.Invalidate ();
 		}
 
@@ -201,6 +211,8 @@ namespace Nooj
 		{
 			BeingClosed = true;
 			if (dialogAlignment != null) dialogAlignment.Close ();
+			if (formGenerate != null) formGenerate.Close ();
+			if (formTransformation != null) formTransformation.Close ();
 		}
 	}
 }

@@ -20,11 +20,14 @@ namespace Nooj
 		public BackgroundWorker	backgroundWorker;
 		public bool				backgroundWorking;
 		public OpenFileDialog	openDicDialog;
+		private Timer			activeChildTimer;
+		private Form			activeChild;
 
 		private MainMenu		mainMenu;
 		private MenuItem		FileMenu;
 		private MenuItem		miFileExit;
 		private MenuItem		miFileOpenGrammar, miFileSaveGrammar, miGrammarAlignment, miGrammarLock;
+		private MenuItem		miFileOpenDictionary, miFileSaveDictionary, miGrammarGenerate, miGrammarTransformations;
 		private MenuItem		miFileOpenText, miFileSaveText, miFileNewCorpus, miFileOpenCorpus, miFileAddTexts, miFileSaveCorpus;
 		private MenuItem		LabMenu, miLabMorphology;
 		private MenuItem		TextMenu, miTextLinguisticAnalysis, miTextLocate, miTextAmbiguities, miTextExportXml;
@@ -79,6 +82,10 @@ namespace Nooj
 			this.miFileSaveCorpus = new MenuItem ("Save Co&rpus", new EventHandler (this.miFileSaveCorpus_Click));
 			this.miFileOpenGrammar = new MenuItem ("Open &Grammar...", new EventHandler (this.miFileOpenGrammar_Click));
 			this.miFileSaveGrammar = new MenuItem ("Save Gra&mmar", new EventHandler (this.miFileSaveGrammar_Click));
+			this.miFileOpenDictionary = new MenuItem ("Open &Dictionary...", new EventHandler (this.miFileOpenDictionary_Click));
+			this.miFileSaveDictionary = new MenuItem ("Save Dictionar&y", new EventHandler (this.miFileSaveDictionary_Click));
+			this.miGrammarGenerate = new MenuItem ("&Generate Language...", new EventHandler (this.miGrammarGenerate_Click));
+			this.miGrammarTransformations = new MenuItem ("&Transformations...", new EventHandler (this.miGrammarTransformations_Click));
 			this.miGrammarAlignment = new MenuItem ("&Alignment...", new EventHandler (this.miGrammarAlignment_Click));
 			this.miGrammarLock = new MenuItem ("&Lock...", new EventHandler (this.miGrammarLock_Click));
 			this.TextMenu = new MenuItem ("&Text");
@@ -110,11 +117,12 @@ namespace Nooj
 				this.miFileOpenText, this.miFileSaveText, new MenuItem ("-"),
 				this.miFileNewCorpus, this.miFileOpenCorpus, this.miFileAddTexts, this.miFileSaveCorpus, new MenuItem ("-"),
 				this.miFileOpenGrammar, this.miFileSaveGrammar, new MenuItem ("-"),
+				this.miFileOpenDictionary, this.miFileSaveDictionary, new MenuItem ("-"),
 				this.miFileExit });
 			this.TextMenu.MenuItems.AddRange (new MenuItem[] { this.miTextLinguisticAnalysis, this.miTextLocate, this.miTextAmbiguities, this.miTextExportXml });
 			this.LabMenu.MenuItems.Add (this.miLabMorphology);
 			this.GrammarMenu.MenuItems.AddRange (new MenuItem[] {
-				this.miGrammarAlignment, this.miGrammarLock,
+				this.miGrammarAlignment, this.miGrammarLock, this.miGrammarGenerate, this.miGrammarTransformations,
 				this.miGrammarShowStructure, this.miGrammarShowContract, this.miGrammarDebug });
 			this.GrammarMenu.Visible = false;
 			this.ConcordanceMenu.MenuItems.AddRange (new MenuItem[] {
@@ -142,6 +150,10 @@ namespace Nooj
 			this.Text = "Linguistic Workbench";
 			this.Closing += new CancelEventHandler (this.FormMain_Closing);
 			this.MdiChildActivate += new EventHandler (this.FormMain_MdiChildActivate);
+			this.activeChildTimer = new Timer ();
+			this.activeChildTimer.Interval = 300;
+			this.activeChildTimer.Tick += new EventHandler (this.activeChildTimer_Tick);
+			this.activeChildTimer.Start ();
 		}
 		#endregion
 
@@ -503,11 +515,86 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
-		// FormMain.FormMain_MdiChildActivate: the Concordance and Grammar menus show while a
-		// concordance or a grammar is active (under Mono an MDI child's Enter and Leave do not always fire)
+		// FormMain.miGrammarGenerate_Click: the language of the active grammar
 		//------------------------------------------------------------------
+		private void miGrammarGenerate_Click(object sender, EventArgs e)
+		{
+			FormGrammar fg = ActiveMdiChild as FormGrammar;
+			if (fg == null) return;
+			if (fg.formGenerate == null) fg.formGenerate = new FormGenerate (this, fg);
+			fg.formGenerate.Show ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miGrammarTransformations_Click: the transformations of a phrase by the active grammar
+		//------------------------------------------------------------------
+		private void miGrammarTransformations_Click(object sender, EventArgs e)
+		{
+			FormGrammar fg = ActiveMdiChild as FormGrammar;
+			if (fg == null) return;
+			if (fg.formTransformation == null) fg.formTransformation = new FormTransformation (this, fg);
+			fg.formTransformation.Show ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.LaunchGenerate: Generate on the background worker, then ReactivateOps here
+		//------------------------------------------------------------------
+		public void LaunchGenerate(FormGenerate fg)
+		{
+			if (backgroundWorking) return;
+			DoWorkEventHandler work = null;
+			RunWorkerCompletedEventHandler done = null;
+			work = delegate { fg.Generate (); };
+			done = delegate (object sender, RunWorkerCompletedEventArgs e)
+			{
+				backgroundWorker.DoWork -= work;
+				backgroundWorker.RunWorkerCompleted -= done;
+				backgroundWorking = false;
+				if (e.Error != null) MessageBox.Show (e.Error.Message, "Generate Language");
+				else fg.ReactivateOps ();
+			};
+			backgroundWorker.DoWork += work;
+			backgroundWorker.RunWorkerCompleted += done;
+			backgroundWorking = true;
+			fg.DesactivateOps ();
+			backgroundWorker.RunWorkerAsync ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileOpenDictionary_Click
+		//------------------------------------------------------------------
+		private void miFileOpenDictionary_Click(object sender, EventArgs e)
+		{
+			if (openDicDialog.ShowDialog () != DialogResult.OK) return;
+			FormDictionary fd = new FormDictionary (this, preferences.deflanguage);
+			fd.LoadFromFile (openDicDialog.FileName);
+			fd.Show ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileSaveDictionary_Click
+		//------------------------------------------------------------------
+		private void miFileSaveDictionary_Click(object sender, EventArgs e)
+		{
+			FormDictionary fd = ActiveMdiChild as FormDictionary;
+			if (fd == null) return;
+			fd.Save ();
+			fd.Label.Text = LabDico.Count (fd.rtbText) + " entries.";
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.FormMain_MdiChildActivate: the Concordance and Grammar menus show while a
+		// concordance or a grammar is active (under Mono an MDI child's Enter and Leave do not always
+		// fire, nor MdiChildActivate on a click: activeChildTimer watches the active child too)
+		//------------------------------------------------------------------
+		private void activeChildTimer_Tick(object sender, EventArgs e)
+		{
+			if (ActiveMdiChild != activeChild) FormMain_MdiChildActivate (sender, e);
+		}
+
 		private void FormMain_MdiChildActivate(object sender, EventArgs e)
 		{
+			activeChild = ActiveMdiChild;
 			ConcordanceMenu.Visible = ActiveMdiChild is FormConcordance;
 			FormGrammar fg = ActiveMdiChild as FormGrammar;
 			GrammarMenu.Visible = fg != null;

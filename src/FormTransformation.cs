@@ -1754,6 +1754,7 @@ if(G.GramType == GramType.SYNTAX)
 												if(zs[0] == '+') alpairs.Add(zs.Substring(1));
 												else alpairs.Add(zs);
 												}
+											else alpairs.Add("");
 											}
 										}
 									}

@@ -15,6 +15,7 @@ namespace Nooj
 	{
 		public ArrayList	States;
 		public ArrayList	Labels;
+		[NonSerialized] public bool	missingsome;	// the last generation could not produce every path
 
 		//------------------------------------------------------------------
 		// Gram.Gram: an initial and a final state
@@ -275,6 +276,79 @@ namespace Nooj
 				}
 			}
 			return true;
+		}
+
+		//------------------------------------------------------------------
+		// Gram.GenerateParaphrases: the paths of the graph (the graphs it calls too, unless explore
+		// is -1): for a transformation, the list of pairs (input side, output side), the inputs
+		// separated by blanks with their variables "$(X ... $)"; otherwise one dictionary line
+		// "sequence,output" per path into sw (without the paths that read a symbol such as <N> when
+		// symbols is -1). missingsome tells if a loop or the deadline cut the generation.
+		//------------------------------------------------------------------
+		public ArrayList GenerateParaphrases(FormMain fm, int explore, int symbols, Hashtable grams, DateTime deadline, GramType type,
+			Language lan, bool transformation, System.IO.StreamWriter sw, ref int nlines)
+		{
+			ArrayList paths = new ArrayList ();
+			Generate (this, 0, null, new ArrayList (), "", grams, explore != -1, deadline, paths, 0);
+			if (!transformation)
+			{
+				for (int i = 0; i < paths.Count; i += 2)
+				{
+					StringBuilder sequence = new StringBuilder ();
+					bool symbol = false;
+					foreach (string token in ((string) paths[i]).Split (new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+					{
+						if (token.StartsWith ("$(") || token == "$)") continue;
+						symbol |= token.StartsWith ("<");
+						if (sequence.Length > 0) sequence.Append (' ');
+						sequence.Append (token.Replace ("\\", "").Replace (",", "\\,"));
+					}
+					if (symbol && symbols == -1) continue;
+					string output = (string) paths[i + 1];
+					sw.Write (sequence + (output == "" ? "" : "," + output) + "\n");
+					nlines++;
+				}
+			}
+			return paths;
+		}
+
+		// one path at a time; calls is the stack of { graph, return state }
+		void Generate(Gram g, int state, object[] calls, ArrayList visits, string input, Hashtable grams, bool explore, DateTime deadline,
+			ArrayList paths, int depth)
+		{
+			if (DateTime.Now > deadline || depth > 200 || paths.Count >= 200000) { missingsome = true; return; }
+			if (state == 1)
+			{
+				if (calls == null)
+				{
+					paths.Add (input.Trim ());
+					paths.Add (Outputs (visits));
+				}
+				else Generate ((Gram) calls[0], (int) calls[1], (object[]) calls[2], visits, input, grams, explore, deadline, paths, depth + 1);
+			}
+			foreach (int[] t in (ArrayList) g.States[state])
+			{
+				string key = g.GetHashCode () + ":" + state + ":" + t[0] + ":" + t[1];
+				if (visits.Contains (key)) { missingsome = true; continue; }	// a loop is taken once
+				string label = (string) g.Labels[t[0]], i, o;
+				SplitLabel (label, out i, out o);
+				visits.Add (key);
+				visits.Add (o);
+				if (i.StartsWith (":") && explore && grams[i.Substring (1)] != null)
+					Generate ((Gram) grams[i.Substring (1)], 0, new object[] { g, t[1], calls }, visits, input, grams, explore, deadline, paths, depth + 1);
+				else
+					Generate (g, t[1], calls, visits, i == "" ? input : input + " " + i, grams, explore, deadline, paths, depth + 1);
+				visits.RemoveRange (visits.Count - 2, 2);
+			}
+		}
+
+		// the outputs of the transitions taken, one after the other
+		static string Outputs(ArrayList visits)
+		{
+			StringBuilder sb = new StringBuilder ();
+			for (int k = 1; k < visits.Count; k += 2)
+				if (visits[k] != null) sb.Append ((string) visits[k]);
+			return sb.ToString ();
 		}
 	}
 }

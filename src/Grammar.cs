@@ -24,6 +24,7 @@ namespace Nooj
 		public string		FullName;
 		public ArrayList	Graphs;			// null for a grammar given ready to run
 		Hashtable			grams;
+		public Engine		engine;			// matches the grammar
 
 		//------------------------------------------------------------------
 		// Grammar.Grams: graph name -> Gram
@@ -170,6 +171,116 @@ namespace Nooj
 				erased.Add (lexemes[i]);
 				lexemes.RemoveAt (i);
 			}
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.CompileAndComputeFirst: checks that every label is well formed and that every
+		// graph called exists; null, or the error
+		//------------------------------------------------------------------
+		public string CompileAndComputeFirst(Engine engine, bool b)
+		{
+			this.engine = engine;
+			Hashtable h = Grams;
+			foreach (string name in h.Keys)
+				foreach (string label in ((Gram) h[name]).Labels)
+				{
+					string input, output;
+					Gram.SplitLabel (label, out input, out output);
+					if (input.StartsWith (":") && h[input.Substring (1)] == null) return "Graph " + name + " calls a missing graph " + input;
+					if (input.Split ('<').Length != input.Split ('>').Length) return "Graph " + name + ": invalid label " + label;
+				}
+			return null;
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.OptimizeGrammar: the grammar ready to run, kept with it
+		//------------------------------------------------------------------
+		public void OptimizeGrammar()
+		{
+			grams = Grams;
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.SaveFSTGrammar: the grammar ready to run (.sft, BinaryFormatter of its Grams)
+		//------------------------------------------------------------------
+		public bool SaveFSTGrammar(string fullName, bool b, out string errorMessage)
+		{
+			errorMessage = null;
+			try
+			{
+				using (FileStream fs = new FileStream (fullName, FileMode.Create))
+					new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter ().Serialize (fs, Grams);
+				return true;
+			}
+			catch (Exception e)
+			{
+				errorMessage = e.Message;
+				return false;
+			}
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.LoadFSTGrammar: a grammar saved by SaveFSTGrammar; errorMessage is null on success
+		//------------------------------------------------------------------
+		public static Grammar LoadFSTGrammar(string fullName, Engine engine, GramType type, bool b, string isoLanguage, out string errorMessage)
+		{
+			errorMessage = null;
+			try
+			{
+				using (FileStream fs = new FileStream (fullName, FileMode.Open, FileAccess.Read))
+				{
+					Grammar g = new Grammar ((Hashtable) new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter ().Deserialize (fs), type, isoLanguage);
+					g.FullName = fullName;
+					g.engine = engine;
+					return g;
+				}
+			}
+			catch (Exception e)
+			{
+				errorMessage = e.Message;
+				return null;
+			}
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.CheckSyntaxMatch: the paths of gram that match the text from its start, with
+		// their end (chars), position, output and label traces; returns how many
+		//------------------------------------------------------------------
+		public int CheckSyntaxMatch(string text, Mft mft, ArrayList annotations, Gram gram, out ArrayList lengths, out ArrayList positions,
+			out ArrayList outputs, out ArrayList variables, bool b)
+		{
+			lengths = new ArrayList ();
+			positions = new ArrayList ();
+			outputs = new ArrayList ();
+			variables = new ArrayList ();
+			Hashtable h = (Hashtable) Grams.Clone ();
+			h["Main"] = gram;
+			Ntext t = new Ntext (ILanguage);
+			t.buffer = text;
+			t.mft = mft;
+			foreach (object[] s in engine.Match (h, t, annotations, 1, 0))
+			{
+				lengths.Add ((int) s[0] / 100);
+				positions.Add (s[1]);
+				outputs.Add (s[3]);
+				variables.Add (s[2]);
+			}
+			return lengths.Count;
+		}
+
+		//------------------------------------------------------------------
+		// Grammar.MatchLexeme: the lexeme (form, lemma, category, features) matches the symbol
+		// (<N+Hum>, <be>, <eat,V>) or is the word form
+		//------------------------------------------------------------------
+		public bool MatchLexeme(string form, string lemma, string info, string[] features, string symbol)
+		{
+			if (symbol.Length < 3 || symbol[0] != '<' || symbol[symbol.Length - 1] != '>')
+				return String.Compare (form, symbol, true, new Language (ILanguage).CultureInfo) == 0;
+			if (lemma == null) return false;
+			string annotation = form.Replace (",", "\\,") + "," + lemma + "," + info;
+			if (features != null)
+				foreach (string f in features) annotation += "+" + f;
+			return Engine.MatchSymbol (symbol, annotation);
 		}
 	}
 }

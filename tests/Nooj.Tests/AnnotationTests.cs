@@ -96,8 +96,8 @@ public class AnnotationTests
 		string err;
 		Assert.True (fc.LinguisticAnalysis (out err), err);
 		fm.ComputeAmbiguities (fc);
-		Assert.Equal (new object[] { 3, 8, "one.not", 1 }, ((ArrayList) fc.Corpus.hAmbiguities["<love,N+p><love,V+PR+3+s>"]).ToArray ());
-		Assert.Equal (new object[] { 11, 16, "two.not", 2 }, ((ArrayList) fc.Corpus.hAmbiguities["<help,N+p><help,V+PR+3+s>"]).ToArray ());
+		Assert.Equal (new object[] { 3, 8, "one.not", 1 }, ((ArrayList) fc.Corpus.hAmbiguities["<love,N+p><love,V+tr+PR+3+s>"]).ToArray ());
+		Assert.Equal (new object[] { 11, 16, "two.not", 2 }, ((ArrayList) fc.Corpus.hAmbiguities["<help,N+p><help,V+tr+PR+3+s>"]).ToArray ());
 		Directory.Delete (dir, true);
 	}
 }

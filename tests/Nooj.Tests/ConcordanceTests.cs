@@ -39,7 +39,7 @@ public class ConcordanceTests
 		FormMain fm = new FormMain ();
 		FormText ft = AnalysedText (fm, "The artist loves the table.\nHe helps and loves.");
 		fm.ComputeAmbiguities (ft);
-		ArrayList loves = (ArrayList) ft.MyText.hAmbiguities["<love,N+p><love,V+PR+3+s>"];
+		ArrayList loves = (ArrayList) ft.MyText.hAmbiguities["<love,N+p><love,V+tr+PR+3+s>"];
 		Assert.Equal (new object[] { 11, 16, 1, 41, 46, 2 }, loves.ToArray ());
 		Assert.Equal (2, ft.MyText.hAmbiguities.Count);
 	}
@@ -97,7 +97,7 @@ public class ConcordanceTests
 		ListView lv = (ListView) typeof (FormAmbiguities).GetField ("lvAmbiguities", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (fa);
 		foreach (ListViewItem li in lv.Items) li.Selected = li.SubItems[1].Text.StartsWith ("<love");
 		ComboBox cb = (ComboBox) typeof (FormAmbiguities).GetField ("cbAnalysis", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (fa);
-		cb.Text = "<love,V+PR+3+s>";
+		cb.Text = "<love,V+tr+PR+3+s>";
 		Button red = new Button ();
 		red.BackColor = Color.Red;
 		Timer t = DismissMessageBoxes ();
