@@ -78,6 +78,14 @@ namespace Nooj
 		#endregion
 
 		//------------------------------------------------------------------
+		// FormLocate.ParentFullName: the text or corpus the dialog belongs to
+		//------------------------------------------------------------------
+		public string ParentFullName
+		{
+			get { return formText != null ? formText.FullName : formCorpus.FullName; }
+		}
+
+		//------------------------------------------------------------------
 		// FormLocate.Locate: fills the concordance with the matches of the query
 		//------------------------------------------------------------------
 		public void Locate()

@@ -27,6 +27,7 @@ namespace Nooj
 		private MenuItem		FileMenu;
 		private MenuItem		miFileExit;
 		private MenuItem		miFileOpenGrammar, miFileSaveGrammar, miGrammarAlignment, miGrammarLock;
+		private MenuItem		miFileSaveProject, miFileOpenProject, miFileCloseProject;
 		private MenuItem		miFileOpenDictionary, miFileSaveDictionary, miGrammarGenerate, miGrammarTransformations;
 		private MenuItem		miFileOpenText, miFileSaveText, miFileNewCorpus, miFileOpenCorpus, miFileAddTexts, miFileSaveCorpus;
 		private MenuItem		LabMenu, miLabMorphology;
@@ -82,6 +83,9 @@ namespace Nooj
 			this.miFileSaveCorpus = new MenuItem ("Save Co&rpus", new EventHandler (this.miFileSaveCorpus_Click));
 			this.miFileOpenGrammar = new MenuItem ("Open &Grammar...", new EventHandler (this.miFileOpenGrammar_Click));
 			this.miFileSaveGrammar = new MenuItem ("Save Gra&mmar", new EventHandler (this.miFileSaveGrammar_Click));
+			this.miFileSaveProject = new MenuItem ("Save &Project...", new EventHandler (this.miFileSaveProject_Click));
+			this.miFileOpenProject = new MenuItem ("Open Pro&ject...", new EventHandler (this.miFileOpenProject_Click));
+			this.miFileCloseProject = new MenuItem ("C&lose Project", new EventHandler (this.miFileCloseProject_Click));
 			this.miFileOpenDictionary = new MenuItem ("Open &Dictionary...", new EventHandler (this.miFileOpenDictionary_Click));
 			this.miFileSaveDictionary = new MenuItem ("Save Dictionar&y", new EventHandler (this.miFileSaveDictionary_Click));
 			this.miGrammarGenerate = new MenuItem ("&Generate Language...", new EventHandler (this.miGrammarGenerate_Click));
@@ -118,6 +122,7 @@ namespace Nooj
 				this.miFileNewCorpus, this.miFileOpenCorpus, this.miFileAddTexts, this.miFileSaveCorpus, new MenuItem ("-"),
 				this.miFileOpenGrammar, this.miFileSaveGrammar, new MenuItem ("-"),
 				this.miFileOpenDictionary, this.miFileSaveDictionary, new MenuItem ("-"),
+				this.miFileOpenProject, this.miFileSaveProject, this.miFileCloseProject, new MenuItem ("-"),
 				this.miFileExit });
 			this.TextMenu.MenuItems.AddRange (new MenuItem[] { this.miTextLinguisticAnalysis, this.miTextLocate, this.miTextAmbiguities, this.miTextExportXml });
 			this.LabMenu.MenuItems.Add (this.miLabMorphology);
@@ -580,6 +585,178 @@ namespace Nooj
 			if (fd == null) return;
 			fd.Save ();
 			fd.Label.Text = LabDico.Count (fd.rtbText) + " entries.";
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.ProjectItems: one row per open window (window, file, folder), its Tag its position,
+		// or the DialogStatus of a Locate dialog
+		//------------------------------------------------------------------
+		public ListViewItem[] ProjectItems()
+		{
+			ArrayList items = new ArrayList ();
+			foreach (Form f in MdiChildren)
+			{
+				string type = f is FormText && ((FormText) f).FormCorpus == null ? "Text" : f is FormCorpus ? "Corpus"
+					: f is FormGrammar ? "Grammar" : f is FormDictionary ? "Dictionary" : f is FormLocate ? "Locate" : null;
+				if (type == null || !f.Visible) continue;
+				WindowPosition wp = new WindowPosition (f.Location.X, f.Location.Y, f.Size.Width, f.Size.Height);
+				ListViewItem item;
+				if (f is FormLocate)
+				{
+					FormLocate fl = (FormLocate) f;
+					item = new ListViewItem (new string[] { type, "", "" });
+					item.Tag = new DialogStatus (fl.ParentFullName, wp, fl.tbRegex.Text, fl.tbGrammar.Text, fl.rbRegex.Checked ? "regex" : "grammar");
+				}
+				else
+				{
+					string fullname = f is FormText ? ((FormText) f).FullName : f is FormCorpus ? ((FormCorpus) f).FullName
+						: f is FormGrammar ? ((FormGrammar) f).FullName : ((FormDictionary) f).FullName;
+					if (fullname == null) continue;
+					item = new ListViewItem (new string[] { type, Path.GetFileName (fullname), Path.GetDirectoryName (fullname) });
+					item.Tag = wp;
+				}
+				items.Add (item);
+			}
+			return (ListViewItem[]) items.ToArray (typeof (ListViewItem));
+		}
+
+		// (language, file, priority) for each resource of the preferences
+		ArrayList ResourceTriples(Hashtable resources)
+		{
+			ArrayList res = new ArrayList ();
+			foreach (string lan in preferences.languages)
+			{
+				if (resources[lan] == null) continue;
+				foreach (string r in (ArrayList) resources[lan])
+				{
+					res.Add (lan);
+					res.Add (r.Substring (2));
+					res.Add (Int32.Parse (r.Substring (0, 2)));
+				}
+			}
+			return res;
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.SaveProject: the windows, resources and preferences into one file
+		//------------------------------------------------------------------
+		public void SaveProject(ListView.ListViewItemCollection items, RichTextBox readme, string projname, bool charVariants, bool sources)
+		{
+			new Project ().Save (items, readme, this, projname, docDir, ResourceTriples (preferences.ldic), ResourceTriples (preferences.lsyn), charVariants, sources, false);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.OpenProject: unzipped next to the file; its windows reopen in place, with its
+		// preferences and resources
+		//------------------------------------------------------------------
+		public void OpenProject(string projname)
+		{
+			CloseProject ();
+			string dir = projname + "_dir";
+			if (Directory.Exists (dir)) Directory.Delete (dir, true);
+			Zip.UncompressDir (dir, projname);
+			Project project = Project.Load (dir);
+			if (project == null) return;
+			projectMode = true;
+			projectDir = dir;
+			Preferences p = Preferences.Load (Path.Combine (dir, "Preferences.noj"));
+			if (p != null) preferences = p;
+			Hashtable windows = new Hashtable ();	// file name -> window, for the Locate dialogs
+			for (int i = 0; i < project.ListOfFiles.Count; i += 3)
+			{
+				string type = (string) project.ListOfFiles[i];
+				if (type == "Locate") continue;
+				string fullname = Path.Combine (dir, (string) project.ListOfFiles[i + 1]);
+				Form f = type == "Text" ? (Form) OpenText (fullname) : type == "Corpus" ? (Form) OpenCorpus (fullname)
+					: type == "Grammar" ? (Form) OpenGrammar (fullname) : null;
+				if (type == "Dictionary")
+				{
+					FormDictionary fd = new FormDictionary (this, preferences.deflanguage);
+					fd.LoadFromFile (fullname);
+					fd.Show ();
+					f = fd;
+				}
+				if (f == null) continue;
+				Place (f, (WindowPosition) project.ListOfFiles[i + 2]);
+				windows[project.ListOfFiles[i + 1]] = f;
+			}
+			for (int i = 0; i < project.ListOfFiles.Count; i += 3)
+			{
+				if ((string) project.ListOfFiles[i] != "Locate") continue;
+				DialogStatus ds = (DialogStatus) project.ListOfFiles[i + 2];
+				FormText ft = windows[ds.parentWindowName] as FormText;
+				FormCorpus fc = windows[ds.parentWindowName] as FormCorpus;
+				if (ft == null && fc == null) continue;
+				FormLocate fl = new FormLocate (this, ft, fc);
+				if (ft != null) ft.formLocate = fl; else fc.formLocate = fl;
+				fl.tbRegex.Text = ds.rexp;
+				fl.tbGrammar.Text = ds.gram;
+				fl.rbGrammar.Checked = ds.radioQuery == "grammar";
+				fl.Show ();
+				Place (fl, ds.winp);
+			}
+			string readme = Path.Combine (dir, "ReadMe.txt");
+			if (File.Exists (readme))
+			{
+				Form f = new Form ();
+				RichTextBox rtb = new RichTextBox ();
+				rtb.Dock = DockStyle.Fill;
+				rtb.ReadOnly = true;
+				rtb.Text = File.ReadAllText (readme);
+				f.Controls.Add (rtb);
+				f.MdiParent = this;
+				f.Text = "ReadMe";
+				f.Show ();
+			}
+			Text = "Linguistic Workbench - " + Path.GetFileName (projname);
+		}
+
+		static void Place(Form f, WindowPosition wp)
+		{
+			f.Location = new System.Drawing.Point (wp.PosX, wp.PosY);
+			f.Size = new System.Drawing.Size (wp.Width, wp.Height);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.CloseProject: the windows close, and the preferences of the document folder return
+		//------------------------------------------------------------------
+		public void CloseProject()
+		{
+			foreach (Form f in MdiChildren)
+				if (f is FormText || f is FormCorpus) f.Close ();
+			foreach (Form f in MdiChildren) f.Close ();
+			if (!projectMode) return;
+			projectMode = false;
+			projectDir = null;
+			preferences = Preferences.Load (Path.Combine (docDir, "Preferences.noj"));
+			if (preferences == null) preferences = new Preferences ();
+			Text = "Linguistic Workbench";
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileSaveProject_Click
+		//------------------------------------------------------------------
+		private void miFileSaveProject_Click(object sender, EventArgs e)
+		{
+			new DialogSaveProject (this).ShowDialog ();
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileOpenProject_Click
+		//------------------------------------------------------------------
+		private void miFileOpenProject_Click(object sender, EventArgs e)
+		{
+			OpenFileDialog d = new OpenFileDialog ();
+			d.Filter = "Project (*.nop)|*.nop";
+			if (d.ShowDialog () == DialogResult.OK) OpenProject (d.FileName);
+		}
+
+		//------------------------------------------------------------------
+		// FormMain.miFileCloseProject_Click
+		//------------------------------------------------------------------
+		private void miFileCloseProject_Click(object sender, EventArgs e)
+		{
+			CloseProject ();
 		}
 
 		//------------------------------------------------------------------

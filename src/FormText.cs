@@ -37,6 +37,14 @@ namespace Nooj
 		private FormCorpus		formCorpus;
 
 		//------------------------------------------------------------------
+		// FormText.FormCorpus: the corpus of the text, or null
+		//------------------------------------------------------------------
+		public FormCorpus FormCorpus
+		{
+			get { return formCorpus; }
+		}
+
+		//------------------------------------------------------------------
 		// FormText.FormText: fc is the corpus of the text, or null
 		//------------------------------------------------------------------
 		public FormText(FormMain fm, FormCorpus fc, string fullname, Ntext text)
