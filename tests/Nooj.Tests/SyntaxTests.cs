@@ -144,4 +144,28 @@ public class SyntaxTests
 		// "helps" gains VP, and the filter <DET> at "the" keeps its DET reading only (it has no other)
 		Assert.Equal (before + 1, ft.MyText.mft.transitions[1].Count);
 	}
+
+	[Fact]
+	public void MorphologicalGrammarAnalyzesUnknownWords()
+	{
+		string doc = Path.Combine (Path.GetTempPath (), "nom" + Guid.NewGuid ().ToString ("N"));
+		string la = Path.Combine (doc, "en", "Lexical Analysis");
+		Directory.CreateDirectory (la);
+		string src = Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "docdir", "en", "Lexical Analysis");
+		foreach (string f in new[] { "english.nod", "english.nof" }) File.Copy (Path.Combine (src, f), Path.Combine (la, f));
+		MakeGrammar ("Main", new[] { "<E>", "2", "", "", "re", "3", "$(V", "4", "<V+INF>", "5", "$)/$V,V+RE", "1" }).Save (Path.Combine (la, "re.nom"));
+		Engine e = new Engine (new Language ("en"), null, doc, null, false, new Preferences (), false, null);
+		string err;
+		Assert.True (e.LoadResources (new ArrayList { "01english.nod", "02re.nom" }, null, true, out err), err);
+		Ntext t = new Ntext ("en");
+		t.buffer = "They rehelp or relove.";
+		t.mft = e.Delimit (t);
+		Assert.True (e.Tokenize (null, t, t.annotations, new Hashtable (), out err));
+		Assert.Contains ("rehelp,help,V+RE", t.annotations.ToArray ());
+		Assert.Contains ("relove,love,V+RE", t.annotations.ToArray ());
+		string[] unknowns = (string[]) new ArrayList (t.hUnknowns.Keys).ToArray (typeof (string));
+		Array.Sort (unknowns, StringComparer.Ordinal);
+		Assert.Equal (new[] { "They", "or" }, unknowns);
+		Directory.Delete (doc, true);
+	}
 }
