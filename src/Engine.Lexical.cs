@@ -282,12 +282,7 @@ namespace Nooj
 						foreach (string analysis in analyses)
 						{
 							string annotation = form.Replace (",", "\\,") + analysis.Substring (analysis.IndexOf (','));
-							if (hLexemes[annotation] == null)
-							{
-								hLexemes[annotation] = annotations.Count;
-								annotations.Add (annotation);
-							}
-							text.mft.AddTransition (tunb, (beg - tuaddress) * 100, (int) hLexemes[annotation], (end - tuaddress) * 100);
+							AddLexemeToText (annotations, hLexemes, annotation, text.mft, tunb, (beg - tuaddress) * 100, (end - tuaddress) * 100);
 						}
 					}
 					if (known) continue;

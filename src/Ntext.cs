@@ -163,7 +163,7 @@ namespace Nooj
 			mft = new Mft (addresses, lengths);
 			nbOfTextUnits = addresses.Count;
 			for (int tunb = 1; tunb <= nbOfTextUnits; tunb++)
-				ImportXmlTags (tunb, annotations, hPhrases);
+				ImportXmlTags (engine, tunb, annotations, hPhrases);
 		}
 
 		// index of the start tag <node> or <node ...> from pos, or -1
@@ -180,7 +180,7 @@ namespace Nooj
 		//------------------------------------------------------------------
 		// Ntext.ImportXmlTags: the elements inside one text unit
 		//------------------------------------------------------------------
-		void ImportXmlTags(int tunb, ArrayList annotations, Hashtable hPhrases)
+		void ImportXmlTags(Engine engine, int tunb, ArrayList annotations, Hashtable hPhrases)
 		{
 			int tuaddress = mft.tuAddresses[tunb], tuend = tuaddress + mft.tuLengths[tunb];
 			ArrayList open = new ArrayList ();	// { tag name, info, content start }
@@ -200,12 +200,7 @@ namespace Nooj
 						int beg = (int) o[2];
 						string content = Dictionary.CleanupText (StripTags (buffer.Substring (beg, i - beg)), false).Trim ();
 						string annotation = content + ",SYNTAX," + (string) o[1];
-						if (hPhrases[annotation] == null)
-						{
-							hPhrases[annotation] = annotations.Count;
-							annotations.Add (annotation);
-						}
-						mft.AddTransition (tunb, (beg - tuaddress) * 100, (int) hPhrases[annotation], (i - tuaddress) * 100);
+						engine.AddLexemeToText (annotations, hPhrases, annotation, mft, tunb, (beg - tuaddress) * 100, (i - tuaddress) * 100);
 						open.RemoveRange (k, open.Count - k);
 						break;
 					}
