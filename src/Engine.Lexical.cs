@@ -226,9 +226,10 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
-		// Engine.Tokenize: splits each text unit into tokens (word forms, digits, delimiters), adds
-		// the analyses of every word form and compound as annotations with their transitions, and
-		// records the word forms that have none in hUnknowns. hTokenTexts counts the tokens.
+		// Engine.Tokenize: splits each text unit into tokens (word forms, digits, delimiters; XML tags
+		// are skipped in XML texts), adds the analyses of every word form and compound as annotations
+		// with their transitions, and records the word forms that have none in hUnknowns.
+		// hTokenTexts counts the tokens.
 		//------------------------------------------------------------------
 		public bool Tokenize(Corpus corpus, Ntext text, ArrayList annotations, Hashtable hTokenTexts, out string errorMessage)
 		{
@@ -253,7 +254,7 @@ namespace Nooj
 				for (int i = tuaddress; i < tuend; )
 				{
 					int end = i + 1;
-					if (Char.IsWhiteSpace (buffer[i])) { i++; continue; }
+					if (MoveBegAddressOufOfSpaces (buffer, text.XmlNodes != null, ref i)) continue;
 					if (Language.IsLetter (buffer[i]))
 					{
 						while (end < tuend && Language.IsLetter (buffer[end])) end++;

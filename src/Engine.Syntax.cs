@@ -18,6 +18,7 @@ namespace Nooj
 		public ArrayList	synGrms;	// the syntactic grammars of the preferences
 		ArrayList			morphGrms;	// the morphological grammars (.nom) of the preferences
 		bool				insideWord;	// matching the letters of one word: no word boundaries
+		bool				xmlText;	// the text's units are XML elements: tags are skipped as blanks
 		const int			maxSolutions = 2000;
 
 		// one step of a path, linked to the previous one
@@ -58,9 +59,9 @@ namespace Nooj
 			return true;
 		}
 
-		static int SkipBlanks(string text, int pos)
+		int SkipBlanks(string text, int pos)
 		{
-			while (pos < text.Length && Char.IsWhiteSpace (text[pos])) pos++;
+			MoveBegAddressOufOfSpaces (text, xmlText, ref pos);
 			return pos;
 		}
 
@@ -73,6 +74,7 @@ namespace Nooj
 			ArrayList solutions = new ArrayList ();
 			Gram main = (Gram) grams["Main"];
 			if (main == null) return solutions;
+			xmlText = text.XmlNodes != null;
 			string unit = text.buffer.Substring (text.mft.tuAddresses[tunb], text.mft.tuLengths[tunb]);
 			Explore (grams, main, 0, start, null, null, unit, text.mft.transitions[tunb], annotations, solutions, 0);
 			return solutions;
@@ -297,7 +299,7 @@ namespace Nooj
 		// Engine.Triples: the annotation commands of a solution, as (begin x100, command, end x100):
 		// "<NP+Hum" ... ">" gives (b, "NP+Hum", e), "<N>" gives (p, "<N>", p)
 		//------------------------------------------------------------------
-		static ArrayList Triples(string unit, object[] s)
+		ArrayList Triples(string unit, object[] s)
 		{
 			ArrayList positions = (ArrayList) s[1], outputs = (ArrayList) s[3], afters = (ArrayList) s[4];
 			ArrayList res = new ArrayList ();
@@ -346,7 +348,7 @@ namespace Nooj
 		// Engine.SequenceOfAnnotations: what a concordance row keeps of a solution: { tunb, its
 		// analysis ('#'-separated outputs, lexemes and graph calls), absBeg, absEnd, then its triples }
 		//------------------------------------------------------------------
-		internal static ArrayList SequenceOfAnnotations(string unit, int tunb, int absBeg, int absEnd, object[] s)
+		internal ArrayList SequenceOfAnnotations(string unit, int tunb, int absBeg, int absEnd, object[] s)
 		{
 			ArrayList labels = (ArrayList) s[2], outputs = (ArrayList) s[3];
 			ArrayList items = new ArrayList ();
@@ -375,6 +377,7 @@ namespace Nooj
 		public ArrayList Locate(Grammar grammar, Hashtable grams, Ntext text, ArrayList annotations, bool shortest)
 		{
 			ArrayList res = new ArrayList ();
+			xmlText = text.XmlNodes != null;
 			for (int tunb = 1; tunb < text.mft.tuAddresses.Length; tunb++)
 			{
 				int tuaddress = text.mft.tuAddresses[tunb];

@@ -121,6 +121,7 @@ namespace Nooj
 			Modified = true;
 			UpdateTitle ();
 			UpdateStats ();
+			UpdateResults ();
 		}
 
 		//------------------------------------------------------------------

@@ -241,7 +241,7 @@ namespace Nooj
 		{
 			if (Directory.Exists (fullname + "_dir")) Directory.Delete (fullname + "_dir", true);
 			Directory.CreateDirectory (fullname + "_dir");
-			Corpus corpus = new Corpus (delimpattern, xmlnodes, 0, null, "N/A", languagename);
+			Corpus corpus = new Corpus (delimpattern, xmlnodes, 0, null, "Default", languagename);
 			FormCorpus fc = new FormCorpus (this, fullname, corpus);
 			fc.Save ();
 			fc.Show ();

@@ -17,11 +17,13 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
-		// Zip.UncompressDir: the archive zipFileName into dirName
+		// Zip.UncompressDir: the archive zipFileName into dirName, with the files' times
 		//------------------------------------------------------------------
 		public static void UncompressDir(string dirName, string zipFileName)
 		{
-			new FastZip ().ExtractZip (zipFileName, dirName, null);
+			FastZip fz = new FastZip ();
+			fz.RestoreDateTimeOnExtract = true;
+			fz.ExtractZip (zipFileName, dirName, null);
 		}
 	}
 }

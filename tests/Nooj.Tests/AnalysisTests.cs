@@ -31,6 +31,15 @@ public class AnalysisTests
 		// "knights" and "commanders" alone are not in the dictionary: unknown, as "zorgs"
 		Assert.Equal (new[] { "Knights", "commanders", "zorgs" }, Sorted (t.hUnknowns.Keys));
 		Assert.False (new Engine (t.Lan).Tokenize (null, t, t.annotations, new Hashtable (), out err));
+		// in an XML text, the markup inside a unit is neither a token nor an unknown word
+		Ntext x = new Ntext ("en");
+		x.buffer = "<s>Knights <NP type=\"x\">commanders</NP> stirred 3 zorgs, tables.</s>";
+		x.DelimitXmlTextUnitsAndImportXmlTags (null, e, new[] { "s" }, x.annotations, x.hLexemes, x.hPhrases);
+		x.XmlNodes = new[] { "s" };
+		Assert.True (e.Tokenize (null, x, x.annotations, new Hashtable (), out err), err);
+		Assert.Equal (8, x.nbOfTokens);
+		Assert.Equal (5, x.nbOfWords);
+		Assert.Equal (new[] { "Knights", "commanders", "zorgs" }, Sorted (x.hUnknowns.Keys));
 	}
 
 	static string[] Sorted(ICollection c)

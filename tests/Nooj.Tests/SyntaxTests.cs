@@ -110,6 +110,16 @@ public class SyntaxTests
 		foreach (int[] tr in t.mft.transitions[1]) found |= tr[1] == np && tr[0] == 1700 && tr[2] == 2600;
 		Assert.True (found);
 		Assert.Contains (np, t.aColors.ToArray ());
+		// XML tags between the words of a phrase are skipped
+		Ntext x = new Ntext ("en");
+		x.buffer = "<s>The artist loves the <b>table</b>.</s>";
+		x.XmlNodes = new[] { "s" };
+		x.DelimitXmlTextUnitsAndImportXmlTags (null, e, x.XmlNodes, x.annotations, x.hLexemes, x.hPhrases);
+		Assert.True (e.Tokenize (null, x, x.annotations, new Hashtable (), out err));
+		Assert.True (e.ApplySyntax (null, x, x.annotations, out err), err);
+		found = false;
+		foreach (int[] tr in x.mft.transitions[1]) found |= ((string) x.annotations[tr[1]]).EndsWith (",SYNTAX,NP") && tr[0] == 1700 && tr[2] == 2900;
+		Assert.True (found);
 	}
 
 	[Fact]

@@ -74,18 +74,27 @@ public class TextTests
 		string dir = TempDir ();
 		File.WriteAllText (Path.Combine (dir, "one.txt"), "First line.\nSecond line.\n");
 		File.WriteAllText (Path.Combine (dir, "two.txt"), "Only one line.");
+		Ntext saved = new Ntext ("en");
+		saved.buffer = "A saved text.\nIn two units.";
+		saved.Save (Path.Combine (dir, "three.not"));
 		FormMain fm = new FormMain ();
 		string noc = Path.Combine (dir, "c.noc");
 		FormCorpus fc = fm.NewCorpus (noc, "en", "\\n", null);
-		fc.AddTexts (new[] { Path.Combine (dir, "one.txt"), Path.Combine (dir, "two.txt") });
+		fc.AddTexts (new[] { Path.Combine (dir, "one.txt"), Path.Combine (dir, "two.txt"), Path.Combine (dir, "three.not") });
+		DateTime added = new DateTime (2020, 1, 2, 3, 4, 6);
+		File.SetLastWriteTime (Path.Combine (noc + "_dir", "one.not"), added);
 		fc.Save ();
 		fc.Close ();
 		Directory.Delete (noc + "_dir", true);
 		FormCorpus fc2 = fm.OpenCorpus (noc);
-		Assert.Equal (2, fc2.lvTexts.Items.Count);
+		Assert.Equal (3, fc2.lvTexts.Items.Count);
 		Ntext one = Ntext.LoadForCorpus (Path.Combine (noc + "_dir", "one.not"), fc2.Corpus.Lan);
 		Assert.Equal (2, one.nbOfTextUnits);
 		Assert.Empty (one.annotations);
+		Assert.Equal (added, File.GetLastWriteTime (Path.Combine (noc + "_dir", "one.not")));
+		Ntext three = Ntext.LoadForCorpus (Path.Combine (noc + "_dir", "three.not"), fc2.Corpus.Lan);
+		Assert.Equal (saved.buffer, three.buffer);
+		Assert.Equal (2, three.nbOfTextUnits);
 		Directory.Delete (dir, true);
 	}
 }
