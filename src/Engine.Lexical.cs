@@ -7,7 +7,8 @@ namespace Nooj
 {
 	/// <summary>
 	/// Engine: the dictionaries (.nod, text lines "entry,lemma,CAT+FLX=NAME+feat") and their
-	/// paradigms (.nof, "NAME = expression ;"), each entry inflected when it is loaded.
+	/// paradigms ("NAME = expression ;", in .nof files or in the .nod's "#paradigm " lines), each
+	/// entry inflected when it is loaded.
 	/// </summary>
 	public partial class Engine
 	{
@@ -53,7 +54,7 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
-		// Engine.LoadDictionary: a .nod, with the .nof files it uses
+		// Engine.LoadDictionary: a .nod, with the paradigms it holds and the .nof files it uses
 		//------------------------------------------------------------------
 		bool LoadDictionary(string fullname, out string errorMessage)
 		{
@@ -62,11 +63,12 @@ namespace Nooj
 			try
 			{
 				lines = File.ReadAllLines (fullname);
+				if (!LoadParadigms (fullname, lines, "#paradigm ", out errorMessage)) return false;
 				foreach (string nof in Dictionary.GetAllNofFiles (fullname))
 				{
 					string nofname = Path.Combine (Path.GetDirectoryName (fullname), nof);
 					if (projectMode) nofname = Path.Combine (projectDir, "-" + Lan.IsoName + "-LA-00" + nof);
-					if (!LoadParadigms (nofname, out errorMessage)) return false;
+					if (!LoadParadigms (nofname, File.ReadAllLines (nofname), "", out errorMessage)) return false;
 				}
 			}
 			catch (Exception e)
@@ -101,14 +103,15 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
-		// Engine.LoadParadigms: a .nof file, "NAME = expression ;" ('#' starts a comment line)
+		// Engine.LoadParadigms: the rules "NAME = expression ;" of the lines of file fullname that
+		// start with prefix; prefix "" (a .nof file) takes every line but the comments ('#')
 		//------------------------------------------------------------------
-		bool LoadParadigms(string fullname, out string errorMessage)
+		bool LoadParadigms(string fullname, string[] lines, string prefix, out string errorMessage)
 		{
 			errorMessage = null;
 			StringBuilder sb = new StringBuilder ();
-			foreach (string line in File.ReadAllLines (fullname))
-				if (!line.TrimStart ().StartsWith ("#")) sb.Append (line).Append (' ');
+			foreach (string line in lines)
+				if (prefix == "" ? !line.TrimStart ().StartsWith ("#") : line.StartsWith (prefix)) sb.Append (line.Substring (prefix.Length)).Append (' ');
 			foreach (string rule in sb.ToString ().Split (';'))
 			{
 				if (rule.Trim () == "") continue;
@@ -240,7 +243,7 @@ namespace Nooj
 				return false;
 			}
 			Hashtable hLexemes = corpus != null ? corpus.hLexemes : text.hLexemes;
-			Hashtable hUnknowns = corpus != null ? corpus.hUnknowns : text.hUnknowns;
+			Hashtable hUnknowns = corpus != null ? corpus.hUnknowns : null;	// counted anew by each analysis (FormCorpus resets the corpus's)
 			if (hLexemes == null) hLexemes = new Hashtable ();
 			if (hUnknowns == null) hUnknowns = new Hashtable ();
 			if (corpus != null) { corpus.hLexemes = hLexemes; corpus.hUnknowns = hUnknowns; }

@@ -147,6 +147,7 @@ namespace Nooj
 				(ArrayList) formMain.preferences.lsyn[Corpus.Lan.IsoName], true, out errorMessage)) return false;
 			if (Corpus.annotations == null) Corpus.annotations = new ArrayList ();
 			Corpus.hTokens = new Hashtable ();
+			Corpus.hUnknowns = new Hashtable ();
 			Corpus.nbOfTokens = Corpus.nbOfWords = 0;
 			foreach (string fname in Corpus.ListOfFileTexts)
 			{

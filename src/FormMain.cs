@@ -654,7 +654,15 @@ namespace Nooj
 			CloseProject ();
 			string dir = projname + "_dir";
 			if (Directory.Exists (dir)) Directory.Delete (dir, true);
-			Zip.UncompressDir (dir, projname);
+			try
+			{
+				Zip.UncompressDir (dir, projname);
+			}
+			catch (Exception e)
+			{
+				MessageBox.Show (e.Message, "Cannot load project");
+				return;
+			}
 			Project project = Project.Load (dir);
 			if (project == null) return;
 			projectMode = true;

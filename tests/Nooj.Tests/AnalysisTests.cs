@@ -40,6 +40,15 @@ public class AnalysisTests
 		Assert.Equal (8, x.nbOfTokens);
 		Assert.Equal (5, x.nbOfWords);
 		Assert.Equal (new[] { "Knights", "commanders", "zorgs" }, Sorted (x.hUnknowns.Keys));
+		// a second analysis, once the dictionary (a .nod alone, without its .nof) knows "zorg", counts its own unknown words
+		string la = Path.Combine (Path.GetTempPath (), "ana" + Guid.NewGuid ().ToString ("N"), "en", "Lexical Analysis");
+		Directory.CreateDirectory (la);
+		File.WriteAllText (Path.Combine (la, "english.nod"), File.ReadAllText (Path.Combine (fm.docDir, "en", "Lexical Analysis", "english.nod")) + "zorg,N+FLX=TABLE\n");
+		fm.docDir = Path.GetDirectoryName (Path.GetDirectoryName (la));
+		e = fm.NewEngine (t.Lan);
+		Assert.True (e.LoadResources ((ArrayList) fm.preferences.ldic["en"], null, true, out err), err);
+		Assert.True (e.Tokenize (null, t, t.annotations, new Hashtable (), out err), err);
+		Assert.Equal (new[] { "Knights", "commanders" }, Sorted (t.hUnknowns.Keys));
 	}
 
 	static string[] Sorted(ICollection c)

@@ -27,7 +27,7 @@ public class ProjectTests
 		RichTextBox readme = new RichTextBox ();
 		readme.Text = "Two windows";
 		string nop = Path.Combine (dir, "p.nop");
-		fm.SaveProject (lv.Items, readme, nop, false, true);
+		fm.SaveProject (lv.Items, readme, nop, false, false);
 
 		fm.OpenProject (nop);
 		Assert.True (fm.projectMode);
@@ -46,9 +46,20 @@ public class ProjectTests
 		Assert.True (ft2.LinguisticAnalysis (out err), err);
 		Assert.Contains ("The man,SYNTAX,NP", ft2.MyText.annotations.ToArray ());
 		Assert.True (File.Exists (Path.Combine (fm.projectDir, "-en-LA-01english.nod")));
+		Assert.False (File.Exists (Path.Combine (fm.projectDir, "-en-LA-00english.nof")));
 		fm.CloseProject ();
 		Assert.False (fm.projectMode);
 		Assert.Empty (fm.MdiChildren);
+		fm.SaveProject (lv.Items, readme, nop, false, true);
+		fm.OpenProject (nop);
+		Assert.True (File.Exists (Path.Combine (fm.projectDir, "-en-LA-00english.nof")));
+		fm.CloseProject ();
+		// a file that is not a project: a message, and no project
+		File.WriteAllText (nop, "not a zip");
+		Timer timer = ConcordanceTests.DismissMessageBoxes ();
+		fm.OpenProject (nop);
+		timer.Stop ();
+		Assert.False (fm.projectMode);
 		Directory.Delete (dir, true);
 	}
 }
