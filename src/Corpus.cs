@@ -178,24 +178,26 @@ namespace Nooj
 			}
 
 			string	filename	= Path.Combine (resdirname, "corpus.bin");
+			Stream	s = null;
 			try
 			{
-				Stream	s = File.Create (filename);
+				s = File.Create (filename);
 				BinaryFormatter f = new BinaryFormatter ();
 				f.Serialize (s, this);
-				s.Close ();
 			}
-			catch (Exception)
+			finally
 			{
-				return;
-			}
-
-			if (nbinsertis>0)
-			{
-				for (int k=0; k<nbinsertis; k++) // JAVA4
+				if (s != null)
 				{
-					annotations.RemoveAt (0);
-					annotations.RemoveAt (0);
+					s.Close ();
+				}
+				if (nbinsertis>0)
+				{
+					for (int k=0; k<nbinsertis; k++) // JAVA4
+					{
+						annotations.RemoveAt (0);
+						annotations.RemoveAt (0);
+					}
 				}
 			}
 		}
@@ -384,18 +386,21 @@ namespace Nooj
 		//-------------------------------------------------------------------
 		//  Class Corpus.Binder
 		//
-		//  Class contains code to find the type of an object
-		//  in the provided assembly by providing its name.
+		//  Class contains code to find the type of an object by its name,
+		//  among the types that the program itself saves in corpus.bin,
+		//  .not texts and project.xml; any other type is refused.
 		//-------------------------------------------------------------------
 		internal class Binder : SerializationBinder
 		{
+			static readonly Type[] allowed = { typeof(Corpus), typeof(Ntext), typeof(Mft), typeof(Project),
+				typeof(WindowPosition), typeof(DialogStatus), typeof(ArrayList), typeof(Hashtable) };
 			internal Binder (){}
 			public override Type BindToType(string assemblyName, string typeName)
 			{
-				if (typeName == "Nooj.Corpus")
-					return typeof(Corpus);
-				else
-					return Type.GetType(typeName);
+				foreach (Type t in allowed)
+					if (t.FullName == typeName)
+						return t;
+				throw new SerializationException ("Type not allowed in a saved file: " + typeName);
 			}
 		}
 	}

@@ -699,7 +699,7 @@ namespace Nooj {
 						if (Dictionary.IsALexeme(leftstring) && !Dictionary.IsALexeme(rightstring)) {
 							string dummy1, dummy2, dummy3;
 							Dictionary.ParseLexemeSymbol(leftstring, out dummy1, out dummy2, out dummy3);
-							if (Lan.DoWordFormsMatch(leftstring, dummy1)) {
+							if (Lan.DoWordFormsMatch(dummy1, rightstring)) {
 								// CHK VARIABLE FOR COMPATIBILITY WITH <V OP =V> !!!
 								existEqualValues = true;
 								break;
@@ -743,7 +743,7 @@ namespace Nooj {
 						if (Dictionary.IsALexeme(leftstring) && !Dictionary.IsALexeme(rightstring)) {
 							string dummy1, dummy2, dummy3;
 							Dictionary.ParseLexemeSymbol(leftstring, out dummy1, out dummy2, out dummy3);
-							if (Lan.DoWordFormsMatch(leftstring, dummy1)) {
+							if (Lan.DoWordFormsMatch(dummy1, rightstring)) {
 								// CHK VARIABLE FOR COMPATIBILITY WITH <V OP =V> !!!
 								differentvalues = true;
 								break;

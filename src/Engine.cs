@@ -578,7 +578,7 @@ namespace Nooj
 						string varname2=GetLexFromVariable(variables, i, varname);
 						ArrayList arglist=new ArrayList();
 						arglist.Add(varname2);
-						string[] allresult = ComputeDerivations(varcompletename.Substring(varname.Length), arglist, text, positions, out lan1, compound+1, endindex);
+						string[] allresult = ComputeDerivations(varcompletename.Substring(varname.Length), arglist, text, positions, out lan1, i+1, endindex);
 						results[0]+=allresult[0];
 						i=endindex;
 					}
@@ -603,7 +603,7 @@ namespace Nooj
 						if (flex!=null && flex!="" && varname==flex)
 						{
 							someIput=true;
-							int cpos0=((int) positions[compound]);
+							int cpos0=((int) positions[i]);
 							int end=i;
 							if (varcompletename.Length==varname.Length)
 							{
@@ -614,10 +614,10 @@ namespace Nooj
 							}
 							else 
 							{
-								string varname2= (string)variables[compound];
+								string varname2= (string)variables[i];
 								ArrayList arglist=new ArrayList();
 								arglist.Add(varname2);
-								string[] allresult = ComputeDerivations(varcompletename.Substring(varname.Length), arglist, text, positions, out lan1, compound, end);
+								string[] allresult = ComputeDerivations(varcompletename.Substring(varname.Length), arglist, text, positions, out lan1, i, end);
 								results[0]+=allresult[0];
 								i=end;
 							}
@@ -1152,6 +1152,7 @@ namespace Nooj
 									Language lan2;
 									string [] var_value = New_GetValues(text, elements[i].Substring(1), out c1, positions, 0, variables, ipos, out lan2, null,
 										null, 0,  out varvalues, out errmessage);
+									if (var_value == null) return null;
 									elements[i] = var_value[0];
 								}
 							}

@@ -91,7 +91,7 @@ namespace Nooj
 			try
 			{
 				using (FileStream fs = new FileStream (fullname, FileMode.Open, FileAccess.Read))
-					text = (Ntext) new BinaryFormatter ().Deserialize (fs);
+					text = (Ntext) new BinaryFormatter { Binder = new Corpus.Binder () }.Deserialize (fs);
 			}
 			catch (Exception)
 			{

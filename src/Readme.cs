@@ -62,6 +62,7 @@ namespace Nooj
 	 {
 	    fs = new FileStream(Path.Combine(prjdir, "project.xml"),FileMode.Open,FileAccess.Read);
 	    System.Runtime.Serialization.Formatters.Soap.SoapFormatter formatter = new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
+	    formatter.Binder = new Corpus.Binder();
 	    p = (Project) formatter.Deserialize(fs);		
 	    fs.Close();
 	 }

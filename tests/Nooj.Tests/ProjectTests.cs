@@ -60,6 +60,14 @@ public class ProjectTests
 		fm.OpenProject (nop);
 		timer.Stop ();
 		Assert.False (fm.projectMode);
+		// a project.xml holding a type the program does not save is refused
+		Project foreign = new Project ();
+		foreign.ListOfFiles = new ArrayList (new object[] { new Uri ("http://example.org/") });
+		using (FileStream fs = File.Create (Path.Combine (dir, "project.xml")))
+			new System.Runtime.Serialization.Formatters.Soap.SoapFormatter ().Serialize (fs, foreign);
+		timer = ConcordanceTests.DismissMessageBoxes ();
+		Assert.Null (Project.Load (dir));
+		timer.Stop ();
 		Directory.Delete (dir, true);
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Nooj;
@@ -62,6 +63,11 @@ public class SyntaxTests
 		object[] s = (object[]) sols[0];
 		Assert.Equal (1000, s[0]);
 		Assert.Contains ("<NP+Det=The", ((ArrayList) s[3]).ToArray ());
+		// a continuation naming a variable whose closing label is missing gives no value
+		MethodInfo values = typeof (Engine).GetMethod ("New_GetValues", BindingFlags.NonPublic | BindingFlags.Instance);
+		ArrayList labels = new ArrayList (new[] { "$(X", "tables,table,N", "$)", "$(Y", "are,be,V" });
+		ArrayList positions = new ArrayList (new object[] { 0, 0, 600, 700, 700 });
+		Assert.Null (values.Invoke (English (), new object[] { t.buffer, "X_N+$Y", false, positions, 1000, labels, 0, null, null, null, 1, null, null }));
 		ArrayList seq = English ().Locate (g, g.Grams, t, t.annotations, false);
 		Assert.Equal (new object[] { 0, "NP+Det=The", 1000 }, ((ArrayList) ((object[]) seq[0])[3]).GetRange (4, 3).ToArray ());
 	}
@@ -90,6 +96,11 @@ public class SyntaxTests
 		Engine e = English ();
 		Assert.Single (e.Solve (g, g.Grams, t, t.annotations, 1, 0, false));
 		Assert.Empty (e.Solve (g, g.Grams, t, t.annotations, 1, 6, false));
+		// a lexeme value equals its own form: "=" holds and "!=" fails
+		MethodInfo solve = typeof (Engine).GetMethod ("New_SolveConstraint", BindingFlags.NonPublic | BindingFlags.Instance);
+		ArrayList lexeme = new ArrayList (new[] { "<loves,love,V>" }), form = new ArrayList (new[] { "loves" });
+		Assert.True ((bool) solve.Invoke (e, new object[] { "$X", lexeme, form, "=", false, g, null, new ArrayList (), null }));
+		Assert.False ((bool) solve.Invoke (e, new object[] { "$X", lexeme, form, "!=", false, g, null, new ArrayList (), null }));
 	}
 
 	[Fact]

@@ -95,6 +95,17 @@ public class TextTests
 		Ntext three = Ntext.LoadForCorpus (Path.Combine (noc + "_dir", "three.not"), fc2.Corpus.Lan);
 		Assert.Equal (saved.buffer, three.buffer);
 		Assert.Equal (2, three.nbOfTextUnits);
+		// a failed save leaves the corpus's annotations as they were
+		fc2.Corpus.listOfResources = new ArrayList (new object[] { new Uri ("http://example.org/") });
+		int count = fc2.Corpus.annotations.Count;
+		Assert.ThrowsAny<IOException> (() => fc2.Corpus.SaveIn (Path.Combine (dir, "none")));
+		Assert.Equal (count, fc2.Corpus.annotations.Count);
+		// a corpus.bin or a .not text holding a type the program does not save is refused
+		fc2.Corpus.SaveIn (noc + "_dir");
+		Assert.Null (Corpus.Load (noc, "en"));
+		three.aColors.Add (new Uri ("http://example.org/"));
+		three.Save (Path.Combine (dir, "v.not"));
+		Assert.Null (Ntext.LoadForCorpus (Path.Combine (dir, "v.not"), fc2.Corpus.Lan));
 		Directory.Delete (dir, true);
 	}
 }
