@@ -579,6 +579,7 @@ namespace Nooj
 						ArrayList arglist=new ArrayList();
 						arglist.Add(varname2);
 						string[] allresult = ComputeDerivations(varcompletename.Substring(varname.Length), arglist, text, positions, out lan1, i+1, endindex);
+						if (allresult==null) return null;
 						results[0]+=allresult[0];
 						i=endindex;
 					}
@@ -618,6 +619,7 @@ namespace Nooj
 								ArrayList arglist=new ArrayList();
 								arglist.Add(varname2);
 								string[] allresult = ComputeDerivations(varcompletename.Substring(varname.Length), arglist, text, positions, out lan1, i, end);
+								if (allresult==null) return null;
 								results[0]+=allresult[0];
 								i=end;
 							}
