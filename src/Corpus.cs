@@ -388,12 +388,13 @@ namespace Nooj
 		//
 		//  Class contains code to find the type of an object by its name,
 		//  among the types that the program itself saves in corpus.bin,
-		//  .not texts and project.xml; any other type is refused.
+		//  .not texts, project.xml, Preferences.noj and .sft grammars; any other type is refused.
 		//-------------------------------------------------------------------
 		internal class Binder : SerializationBinder
 		{
 			static readonly Type[] allowed = { typeof(Corpus), typeof(Ntext), typeof(Mft), typeof(Project),
-				typeof(WindowPosition), typeof(DialogStatus), typeof(ArrayList), typeof(Hashtable) };
+				typeof(WindowPosition), typeof(DialogStatus), typeof(ArrayList), typeof(Hashtable),
+				typeof(Preferences), typeof(Gram), typeof(System.Drawing.Font), typeof(System.Drawing.FontStyle), typeof(System.Drawing.GraphicsUnit) };
 			internal Binder (){}
 			public override Type BindToType(string assemblyName, string typeName)
 			{

@@ -229,7 +229,7 @@ namespace Nooj
 			{
 				using (FileStream fs = new FileStream (fullName, FileMode.Open, FileAccess.Read))
 				{
-					Grammar g = new Grammar ((Hashtable) new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter ().Deserialize (fs), type, isoLanguage);
+					Grammar g = new Grammar ((Hashtable) new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new Corpus.Binder () }.Deserialize (fs), type, isoLanguage);
 					g.FullName = fullName;
 					g.engine = engine;
 					return g;

@@ -54,7 +54,7 @@ namespace Nooj
 			{
 				using (FileStream fs = new FileStream (fullname, FileMode.Open, FileAccess.Read))
 				{
-					Preferences p = (Preferences) new SoapFormatter ().Deserialize (fs);
+					Preferences p = (Preferences) new SoapFormatter { Binder = new Corpus.Binder () }.Deserialize (fs);
 					if (p.TFont == null || p.DFont == null) return null;
 					return p;
 				}

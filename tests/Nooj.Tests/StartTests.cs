@@ -59,6 +59,10 @@ public class StartTests
 		Assert.Equal (new object[] { "en", "fr" }, q.languages.ToArray ());
 		Assert.Equal ("01french.nod", ((System.Collections.ArrayList) q.ldic["fr"])[0]);
 		Assert.Equal (p.TFont.Name, q.TFont.Name);
+		// preferences holding a type the program does not save are refused
+		p.languages.Add (new Uri ("http://example.org/"));
+		p.Save (file);
+		Assert.Null (Preferences.Load (file));
 		File.WriteAllText (file, "not soap");
 		Assert.Null (Preferences.Load (file));
 		File.Delete (file);
