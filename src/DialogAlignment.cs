@@ -434,9 +434,10 @@ namespace Nooj
 				{
 					nbofnodesaligned++;
 					g.PosX [k] = max - (int) g.Wid [k];
-					formGrammar.Modify ("right-align "+nbofnodesaligned+" nodes", false, false);
 				}
 			}
+
+			formGrammar.Modify ("right-align "+nbofnodesaligned+" nodes", false, false);
 		}
 
 		//--------------------------------------------------------------------
@@ -514,11 +515,13 @@ namespace Nooj
 			}
 
 			g.DispGrid = cbGrid.Checked;
-			for (int i = 0; i<graph.PosX.Count; ++i)
-			{
-				graph.PosX [i]	= (int) graph.PosX [i] / 20 * 20;
-				graph.PosY [i]	= (int) graph.PosY [i] / 20 * 20;
-			}
+			// Nodes snap to the grid only when it is turned on, as a recorded modification.
+			if (g.DispGrid)
+				for (int i = 0; i<graph.PosX.Count; ++i)
+				{
+					graph.PosX [i]	= (int) graph.PosX [i] / 20 * 20;
+					graph.PosY [i]	= (int) graph.PosY [i] / 20 * 20;
+				}
 			if (g.DispGrid)
 			{
 				formGrammar.Modify ("snap to grid", false, false); //2003-01-19

@@ -45,6 +45,8 @@ namespace Nooj
         }
         public void ReactivateOps()
         {
+            // Generate clears dicname when it stops on an error it has already reported.
+            if (dicname == null) { bGenerate.Enabled = true; return; }
             // Ticks are 100-nanosecond units, so dividing by 10,000,000 gives whole seconds;
             // 35,000,000 ticks report as 3s.
             long l = (DateTime.Now.Ticks - originalTime.Ticks) / 10000000;
@@ -80,20 +82,22 @@ namespace Nooj
             // DateTime.MaxValue means no time limit unless the stop option supplies one.
             DateTime deadline = DateTime.MaxValue;
             originalTime = DateTime.Now;
+            dicname = null;
 
             if (cbStop.Checked)
             {
                 try
                 {
-                    // A non-numeric or overflowing value is swallowed by the empty catch, so the
-                    // deadline stays at DateTime.MaxValue and generation runs without a time
-                    // limit.
+                    // A non-numeric or overflowing value stops before generating, so that the
+                    // limit is not silently dropped.
                     int seconds = int.Parse(tbTime.Text);
                     deadline = DateTime.Now;
                     deadline = deadline.AddSeconds(seconds);
                 }
                 catch
                 {
+                    MessageBox.Show("Invalid time limit: " + tbTime.Text, "NooJ");
+                    return;
                 }
             }
             // The generator takes 1 for an enabled option and -1 for a disabled one.
@@ -189,6 +193,7 @@ namespace Nooj
             catch (Exception ee)
             {
                 sw.Close();
+                dicname = null;
                 MessageBox.Show("Cannot generate language: " + ee.Message, "System Error");
                 return;
             }

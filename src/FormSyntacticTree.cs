@@ -178,7 +178,9 @@ namespace Nooj
 
 			// This wraps the tokens in a synthetic root when the first one does not open a
 			// structure, so Parse always finds an opening token. If every token was filtered out,
-			// toks is empty and toks[0] throws.
+			// there is no structure.
+			if (toks.Count == 0)
+				return null;
 			if (((string) toks[0] != null) && ((string) toks[0] != "") && (((string) toks[0])[0] != '<'))
 			{
 				toks.Insert(0, "<NOSTRUCTURE");
@@ -206,10 +208,10 @@ namespace Nooj
             int type = nb % 3;
 			switch (type)
 			{
-				case 0: p = new Pen (new SolidBrush(Color.Blue));
+				case 0: p = new Pen (Color.Blue);
 					dashValues[0] = 8; dashValues[1] = 2; p.DashPattern = dashValues; break;
-				case 1: p = new Pen (new SolidBrush(Color.Red)); break;
-				default: p = new Pen (new SolidBrush(Color.Green)); dashValues[0] = 8; dashValues[1] = 8; p.DashPattern = dashValues; break;
+				case 1: p = new Pen (Color.Red); break;
+				default: p = new Pen (Color.Green); dashValues[0] = 8; dashValues[1] = 8; p.DashPattern = dashValues; break;
 			}
 			// With details hidden, leaves are only one line tall, so the vertical strokes extend a
 			// further 2*LINE up to reach them.
@@ -226,6 +228,7 @@ namespace Nooj
 				g.DrawLine(p, xsource, ypos + 10*nb, xsource, ypos - 2*STree.LINE);
 				g.DrawLine(p, xdest, ypos + 10*nb, xdest, ypos - 2*STree.LINE);
 			}
+			p.Dispose();
 		}
 
 		private void panel1_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
@@ -275,7 +278,10 @@ namespace Nooj
 			if (analysis.IndexOf('/') != -1)
 				analysis = analysis.Substring(0, analysis.IndexOf('/'));
 			string analysisTags = (string) pos[1];
+			// The clone of the previous pass is released; the font label1 inherits is not its own.
+			Font oldFont = label1.Font;
 			label1.Font= (Font)formMain.preferences.TFont.Clone(); 
+			if (oldFont != pOptions.Font) oldFont.Dispose();
 			label1.Text = analysis;
             tree = ParseSyntacticAnalysis(analysisTags, rbDerivationTree.Checked);
 			if (tree == null)
@@ -285,7 +291,9 @@ namespace Nooj
 				return;
 			}
 
+			oldFont = panel1.Font;
 			panel1.Font =  (Font) formMain.preferences.DFont.Clone();
+			oldFont.Dispose();
 			// The depth of the tree determines the height of this panel.
 			int depth = tree.ComputeDepth();
 
@@ -519,7 +527,7 @@ namespace Nooj
             // 
             // tbUnitNumber
             // 
-            this.tbUnitNumber.Enabled = false;
+            this.tbUnitNumber.Enabled = true;
             this.tbUnitNumber.Location = new System.Drawing.Point(36, 13);
             this.tbUnitNumber.Name = "tbUnitNumber";
             this.tbUnitNumber.Size = new System.Drawing.Size(33, 20);

@@ -20,8 +20,7 @@ public Engine engine;
 #region Init
 
 /// <summary>
-/// Text direction is taken from the grammar's language; the second assignment needs formGrammar.Lan
-/// to be non-null, even though the first one checks for null.
+/// Text direction is taken from the grammar's language when it is set.
 /// </summary>
 public FormTransformation(FormMain fm, FormGrammar fg)
 {
@@ -38,7 +37,8 @@ formGrammar = fg;
 
 lFullname.Text = fg.FullName;
 
-tbText.RightToLeft = formGrammar.Lan.RightToLeft ? RightToLeft.Yes : RightToLeft.No;
+if(formGrammar.Lan != null)
+	tbText.RightToLeft = formGrammar.Lan.RightToLeft ? RightToLeft.Yes : RightToLeft.No;
 
 // The engine belongs to this window and is created with the grammar's language and the main
 // window's folders and preferences.
@@ -1298,9 +1298,7 @@ else if(phrase[ipos] != '$')
 										}
 									else
 										{
-										// This skips one more character than the other branches,
-										// the separator after the constraint.
-										npos = npos2 + 1;
+										npos = npos2;
 										aList = new ArrayList();
 										ArrayList rest = ReplaceVariablesWithValuesInOutput(phrase, npos, hvariables, getLexemes);
 
@@ -1447,13 +1445,13 @@ if(cbStop.Checked)
 	{
 	try
 		{
-		// If the text is not an integer, the exception is ignored and stoptime stays at
-		// DateTime.MaxValue, so a bad entry removes the limit instead of stopping at once.
+		// If the text is not an integer, nothing is produced, so that the limit is not
+		// silently removed.
 		int i = int.Parse(tbTime.Text);
 		stoptime = DateTime.Now;
 		stoptime = stoptime.AddSeconds(i);
 		}
-	catch{}
+	catch{ MessageBox.Show("Invalid time limit: " + tbTime.Text, "NooJ"); return; }
 	}
 
 /* Use the grammar already loaded in the grammar window */

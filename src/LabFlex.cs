@@ -412,7 +412,8 @@ namespace Nooj
 				// Replay state for timer1_Tick. The cursor saved here is put back on both paths
 				// where the timer stops.
 				icommand = 0;
-				oldcursor = Cursor;
+				// While a replay runs, the cursor saved when it started is kept.
+				if (!timer1.Enabled) oldcursor = Cursor;
 				Cursor = Cursors.WaitCursor;
 				Refresh();
 				lbResult.Items.Clear();
@@ -545,6 +546,7 @@ namespace Nooj
 					Engine x = new Engine(Lan, formMain.applicationDir, formMain.docDir, formMain.projectDir, formMain.projectMode, formMain.preferences, formMain.backgroundWorking, formMain.backgroundWorker);
 					string errorMessage;
 					if (!x.LoadResources((ArrayList)formMain.preferences.ldic[Lan.IsoName], null, true, out errorMessage)) {
+						f1.Close(); f2.Close();
 						MessageBox.Show(errorMessage, "NooJ: cannot load linguistic resources");
 						return;
 					}

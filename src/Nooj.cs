@@ -335,6 +335,12 @@ namespace Nooj
         internal void ComputeDrawing(ArrayList annotations, Panel mftpanel, Graphics g)
         {
         	font = mftpanel.Font;
+            // The pens, brushes and font of the previous pass are released before being replaced.
+            if (pen != null)
+            {
+                pen.Dispose(); brush.Dispose(); pen_sel.Dispose(); brush_sel.Dispose();
+                pen_col.Dispose(); font_col.Dispose(); brush_col.Dispose();
+            }
             pen = new Pen(System.Drawing.Color.Black, 1);
             brush = new SolidBrush(System.Drawing.Color.Black);
             pen_sel = new Pen(System.Drawing.Color.Red, 5);
@@ -468,9 +474,9 @@ namespace Nooj
                     {
                         int szPosCrt =
                             (int)stPositions[((TransCell)row[i]).dest];
-                        // This index is not range-checked the way the one for row[j] is. A tokenId
-                        // outside annotations throws here.
-                        string szCrtTok = (string)annotations[((TransCell)row[i]).tokenId];
+                        // A tokenId outside annotations gets the same placeholder as row[j]'s.
+                        int szCrtId = ((TransCell)row[i]).tokenId;
+                        string szCrtTok = (szCrtId < 0 || szCrtId >= annotations.Count) ? "annotation,INVALIDRANGE" : (string)annotations[szCrtId];
                     int szPosSui =
                             (int)stPositions[((TransCell)row[j]).dest];
                         int szTagSui = ((TransCell)row[j]).tokenId;
@@ -919,7 +925,7 @@ namespace Nooj
                         }
                         else
                         {
-                            // A new pen is made for each coloured arrow and is not disposed here.
+                            // A new pen is made for each coloured arrow and is disposed once drawn.
                             mypen = new Pen(color, 2);
                         }
                         g.DrawLine(mypen, posx, posyarrow, posxdest, posyarrow);
@@ -945,6 +951,7 @@ namespace Nooj
                         {
                             TextRenderer.DrawText(g,cstlabel, this.font,new System.Drawing.Point( posx, posylab), color);
                         }                        
+                        if (mypen != this.pen_sel) mypen.Dispose();
                     }
 
                 }
@@ -1018,6 +1025,7 @@ namespace Nooj
                         }
                     }
                 }
+                mypen.Dispose();
             }
             // A final separator is drawn at the last column, which marks the right edge of the
             // graph (the left edge in right-to-left mode).
@@ -1029,7 +1037,7 @@ namespace Nooj
             }
             else
             {
-                g.DrawLine(this.pen_col, x[lastnumber], 0, x[lastnumber],
+                g.DrawLine(this.pen_col, x[lastnumber] - CurrentFrameX, 0, x[lastnumber] - CurrentFrameX,
                     mftpanel.Height);
             }
             g.Flush();

@@ -100,6 +100,8 @@ public class DictionaryTests
 		tg.AddTransition (0, 0, 300);
 		tg.AddTransition (0, 2, 700);
 		tg.AddTransition (0, 2, 700);
+		// a row whose first transition's token id lies outside the annotations
+		tg.AddTransition (300, 9, 700);
 		tg.AddTransition (300, 3, 400);
 		Assert.Equal (2, ((ArrayList) tg.transitions[2]).Count);
 		using (Panel p = new Panel ())

@@ -39,6 +39,17 @@ public class GenerationTests
 		text = File.ReadAllText (dic);
 		Assert.Contains ("the table is loved by A man,Passive", text);
 		Assert.DoesNotContain ("Active", text);
+		// an output left empty by its +ONCE marker keeps its phrase paired
+		string once = Copy ("passive.nog");
+		File.WriteAllText (once, File.ReadAllText (once).Replace ("$)/+Active", "$)/+ONCE"));
+		fg = fm.OpenGrammar (once);
+		Transform (new FormTransformation (fm, fg), "The man helps the artist");
+		text = File.ReadAllText (Path.ChangeExtension (once, ".dic"));
+		Assert.Contains ("The man helps the artist,NOANALYSIS", text);
+		Assert.Contains ("the artist is helped by The man,Passive", text);
+		// the window opens for a grammar whose language is not set
+		fg.Lan = null;
+		new FormTransformation (fm, fg).Show ();
 	}
 
 	static T Get<T>(FormTransformation ft, string field)
@@ -78,5 +89,13 @@ public class GenerationTests
 		Grammar h = Grammar.LoadFSTGrammar (sft, null, GramType.SYNTAX, false, "en", out err);
 		Assert.Null (err);
 		Assert.Equal (main.Labels.Count, ((Gram) h.Grams["Main"]).Labels.Count);
+		// a graph that calls a missing graph: Generate reports it and stops, and the window is ready again
+		FormMain fm = new FormMain ();
+		FormGenerate fgen = new FormGenerate (fm, new FormGrammar (fm, SyntaxTests.MakeGrammar ("Main", new[] { "<E>", "2", "", "", ":NP", "1" })));
+		((CheckBox) typeof (FormGenerate).GetField ("cbExplore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue (fgen)).Checked = false;
+		Timer t = ConcordanceTests.DismissMessageBoxes ();
+		fgen.Generate ();
+		fgen.ReactivateOps ();
+		t.Stop ();
 	}
 }

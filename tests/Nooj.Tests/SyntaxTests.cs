@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Nooj;
@@ -146,6 +147,9 @@ public class SyntaxTests
 		fl.tbGrammar.Text = file + ".nog";
 		fl.Locate ();
 		Assert.Single (ft.formConcordance.lvConcordance.Items);
+		// a structure whose every tag is a hidden variable or a ':' tag has no tree
+		FormSyntacticTree st = new FormSyntacticTree (fm, ft.formConcordance);
+		Assert.Null (typeof (FormSyntacticTree).GetMethod ("ParseSyntacticAnalysis", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (st, new object[] { "$N0#:NP#", false }));
 		int before = ft.MyText.mft.transitions[1].Count;
 		ft.formConcordance.mAnnotate_Click (null, EventArgs.Empty);
 		timer.Stop ();
