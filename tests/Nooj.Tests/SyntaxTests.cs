@@ -157,6 +157,9 @@ public class SyntaxTests
 		fl.tbGrammar.Text = file + ".nog";
 		fl.Locate ();
 		Assert.Single (ft.formConcordance.lvConcordance.Items);
+		// a structure whose every tag is a hidden variable or a ':' tag has no tree
+		FormSyntacticTree st = new FormSyntacticTree (fm, ft.formConcordance);
+		Assert.Null (typeof (FormSyntacticTree).GetMethod ("ParseSyntacticAnalysis", BindingFlags.NonPublic | BindingFlags.Instance).Invoke (st, new object[] { "$N0#:NP#", false }));
 		int before = ft.MyText.mft.transitions[1].Count;
 		ft.formConcordance.mAnnotate_Click (null, EventArgs.Empty);
 		timer.Stop ();
