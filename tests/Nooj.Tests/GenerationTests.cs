@@ -89,6 +89,10 @@ public class GenerationTests
 		Grammar h = Grammar.LoadFSTGrammar (sft, null, GramType.SYNTAX, false, "en", out err);
 		Assert.Null (err);
 		Assert.Equal (main.Labels.Count, ((Gram) h.Grams["Main"]).Labels.Count);
+		// an .sft holding a type the program does not save is refused
+		((Gram) h.Grams["Main"]).Labels.Add (new Uri ("http://example.org/"));
+		Assert.True (h.SaveFSTGrammar (sft, true, out err));
+		Assert.Null (Grammar.LoadFSTGrammar (sft, null, GramType.SYNTAX, false, "en", out err));
 		// a graph that calls a missing graph: Generate reports it and stops, and the window is ready again
 		FormMain fm = new FormMain ();
 		FormGenerate fgen = new FormGenerate (fm, new FormGrammar (fm, SyntaxTests.MakeGrammar ("Main", new[] { "<E>", "2", "", "", ":NP", "1" })));
