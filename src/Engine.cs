@@ -608,7 +608,7 @@ namespace Nooj
 							int end=i;
 							if (varcompletename.Length==varname.Length)
 							{
-								int endi=ipos;
+								int endi=((int) positions[ipos]);
 								string derivedoutput = text.Substring(cpos0, endi - cpos0).Trim();
 								results[0]+=derivedoutput;
 								i=end;
