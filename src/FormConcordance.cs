@@ -720,9 +720,9 @@ namespace Nooj {
 				ListViewItem prevlviitemptr = (ListViewItem)TheItems[1+j];
 				if ( c == prevlviitemptr.ForeColor ) {
 					String cfname = prevlviitemptr.SubItems[0].Text;
-					String clcon = prevlviitemptr.SubItems[1].Text;
+					String clcon = prevlviitemptr.SubItems[NoojRightToLeft ? 3 : 1].Text;
 					String cmseq = prevlviitemptr.SubItems[2].Text;
-					String crcon = prevlviitemptr.SubItems[3].Text;
+					String crcon = prevlviitemptr.SubItems[NoojRightToLeft ? 1 : 3].Text;
 					if ( cfname == fname && clcon == lcon && cmseq == mseq && crcon == rcon ) {
 						return false; // we want to see something new!
 					}
@@ -914,6 +914,7 @@ namespace Nooj {
 
             if ( TheItems == null || TheItems.Count == 0 ) {
 				MessageBox.Show("Concordance is empty", "NooJ: No match");
+				lvConcordance.EndUpdate();
 				return;
 			} else {
 				Random rnd = new Random();
@@ -962,6 +963,7 @@ namespace Nooj {
 						if ( newname != prevtext ) {
 							Ntext lmytext = Ntext.LoadJustBufferForCorpus(newname, formCorpus.Corpus.Lan);
 							if ( lmytext == null ) {
+								lvConcordance.EndUpdate();
 								return;
 							}
 							mytextbuffer = lmytext.buffer;
@@ -981,6 +983,7 @@ namespace Nooj {
 					if ( begaddr > mytextbuffer.Length || endaddr > mytextbuffer.Length ) {
 						// definitely corrupt
 						MessageBox.Show("Concordance is not synced with text", "NooJ Sync Error");
+						lvConcordance.EndUpdate();
 						return;
 					}
 					ArrayList seqofannotations = (ArrayList) ((ArrayList)itx.Tag)[1];
@@ -1166,12 +1169,7 @@ namespace Nooj {
 				// locate it in arraylist
 				for( int i=0; i<TheItems.Count; i+=4 ) {
 					ListViewItem it = (ListViewItem) TheItems[i+1];
-					if ( it.SubItems[0].Text == lvi.SubItems[0].Text &&
-						it.SubItems[1].Text == lvi.SubItems[1].Text &&
-						it.SubItems[2].Text == lvi.SubItems[2].Text &&
-						it.SubItems[3].Text == lvi.SubItems[3].Text &&
-						it.ForeColor == lvi.ForeColor &&
-						it.Tag == lvi.Tag ) {
+					if ( it.Tag == lvi.Tag ) {
 						lQueryName.Text = (String) TheItems[i];
 						break;
 					}
@@ -1639,7 +1637,7 @@ namespace Nooj {
 						prevbuffer = mytext;
 					}
 					if ( mytext == null ) {
-						return;
+						break;
 					}
 
 					int startnbannotations = formCorpus.Corpus.annotations.Count;
@@ -1859,13 +1857,13 @@ namespace Nooj {
 		}
 
 		/// <summary>
-		/// shop holds five slots per entry: file, unit, begin, end, command. Returns the entry
-		/// number (slot index / 5) of an entry with the same file, unit and positions but a
-		/// different command, or -1. Identical repeats are not conflicts.
+		/// shop holds six slots per entry: file, unit, begin, end, command, row. Returns the row
+		/// of an entry with the same file, unit and positions but a different command, or -1.
+		/// Identical repeats are not conflicts.
 		/// </summary>
 		private int DisambFilteralreadyThereIncompatible(ArrayList shop, string fname, int tunb, int absolutebegaddressL, int absoluteendaddressL, string soutput)
 		{
-			for (int i = 0; i < shop.Count; i+=5) {
+			for (int i = 0; i < shop.Count; i+=6) {
 				string fname1 = (string) shop[i];
 				if ( fname != fname1 ) {
 					continue;
@@ -1884,7 +1882,7 @@ namespace Nooj {
 				}
 				string soutput1 = (string) shop[i+4];
 				if ( soutput != soutput1 ) {
-					return (i) / 5;
+					return (int) shop[i+5];
 				}
 			}
 			return -1;
@@ -1948,6 +1946,7 @@ namespace Nooj {
 						ishop.Add(globalbegposition);
 						ishop.Add(globalendposition);
 						ishop.Add(dis);
+						ishop.Add(currentLine);
 					}
 				}
 			}
@@ -2158,6 +2157,9 @@ namespace Nooj {
 					if ( mytext == null ) {
                         sw.WriteLine("Error: cannot load text " + System.Net.WebUtility.HtmlEncode(fname1) + ".");
 						sw.Close();
+						if ( sw1 != null ) {
+							sw1.Close();
+						}
 						return;
 					}
 

@@ -224,8 +224,8 @@ namespace Nooj
             int N = freq_numberofterms;
             if (N > 30) N = 30;
             // Up to 30 ranks are spread over 700 pixels; with 10 terms, each column is 70 pixels
-            // wide.
-            int dx = 700 / N;
+            // wide. An empty concordance has no column to size.
+            int dx = N == 0 ? 700 : 700 / N;
 
             g.DrawLine(pen, 50, 5, 50, 550);
             g.DrawLine(pen, 50, 5, 47, 15);
@@ -256,7 +256,7 @@ namespace Nooj
             g.DrawString("" + freq_maxfrequency, font, brush, (float)20, 50);
             g.DrawLine(dashpen, 50, 50, 795, 50);
 
-            for (int n = 0; n < freq_sortedterms.Count; n += 2)
+            for (int n = 0; n < freq_sortedterms.Count && n / 2 < N; n += 2)
             {
                 string s = (string)freq_sortedterms[n];
                 int i = (int)freq_sortedterms[n + 1];
@@ -557,7 +557,7 @@ namespace Nooj
                 for (int i = 0; i < N; ++i)
                 {
                     if (i < filenames.Length)
-                        if (i % every == 0 || i == N-1)
+                        if (i % every == 0 || i == filenames.Length - 1)
                         {
                             g.DrawLine(pen, 50 + (int)(dx * i), 297, 50 + (int)(dx * i), 303);
                             g.TranslateTransform(45 + (int)(dx * (i + 1)), 290);
@@ -640,6 +640,7 @@ namespace Nooj
                         lastpoint.X = 50 + (int)(dx * i);
                         lastpoint.Y = (int)(300 - (float)value * dy);
                     }
+                    pen.Dispose();
                 }
             }
         }
@@ -686,7 +687,7 @@ namespace Nooj
                 fout.WriteLine("");
 
                 fout.Write(LenFormat("Text", 15) + "\t");
-                fout.Write("Size   \t");
+                fout.WriteLine("Size   \t");
             }
             else
             {
@@ -809,6 +810,7 @@ namespace Nooj
                 this.tfidf_sizeofeachtext = new int[N];
                 this.tfidf_filenames = new string[N];
                 int i = 0;
+                sizeofcorpus = 0;
                 foreach (string s in formCorpus.Corpus.ListOfFileTexts)
                 {
                     string filename = Path.Combine(dir, s);
@@ -1044,8 +1046,8 @@ namespace Nooj
                     string tdv = li.SubItems[j].Text;
                     if (tdv == "") continue;
                     // The weight being tested was formatted with F10 and parsed back, so the row's
-                    // maximum is found with a tolerance of 0.001 instead of an exact match.
-                    if (double.Parse(tdv) >= (max - 0.001))
+                    // maximum is rounded the same way before the two are compared.
+                    if (double.Parse(tdv) >= double.Parse(max.ToString("F10")))
                     {
                         li.SubItems[j].ForeColor = Color.Red;
                         li.SubItems[j].BackColor = Color.Yellow;
@@ -1328,13 +1330,16 @@ namespace Nooj
 			{
 				if (components != null) 
 				{
-					pen.Dispose();
-					pen2.Dispose();
-					pen2.Dispose();
-					pen2r.Dispose();
-					brush.Dispose();
 					components.Dispose();
 				}
+				pen.Dispose();
+				pen2.Dispose();
+				penr.Dispose();
+				pen2r.Dispose();
+				dashpen.Dispose();
+				brush.Dispose();
+				brush2.Dispose();
+				font.Dispose();
 			}
 			base.Dispose(disposing);
 		}

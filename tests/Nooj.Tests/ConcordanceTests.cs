@@ -82,6 +82,41 @@ public class ConcordanceTests
 		Assert.NotSame (((ListViewItem) cd.TheItems[1]).Tag, ((ListViewItem) cd.TheItems[5]).Tag);
 		File.WriteAllText (ncc, "garbage");
 		Assert.Null (ConcordanceData.Load (ncc));
+
+		// a refresh that stops at a match past the text's end leaves its rows drawn, and a
+		// rebuilt row still names its query
+		BindingFlags np = BindingFlags.NonPublic | BindingFlags.Instance;
+		fc.TheItems.AddRange (new object[] { "query", new ListViewItem ("") { Tag = new ArrayList { 1, null, 90, 95 } }, true, "" });
+		Timer t = DismissMessageBoxes ();
+		fc.RefreshConcordance ();
+		t.Stop ();
+		Assert.False (fc.lvConcordance.Items[2].Bounds.IsEmpty);
+		fc.lvConcordance.Items[2].Selected = true;
+		Assert.Equal ("query", ((Label) typeof (FormConcordance).GetField ("lQueryName", np).GetValue (fc)).Text);
+
+		// row 0 holds two filters, row 1 a different one at the second filter's place
+		fc.lvConcordance.Items.Clear ();
+		fc.lvConcordance.Items.Add ("a").Tag = new ArrayList { 1, new ArrayList { 1, "<DET>", 0, 0, 0, "<DET>", 0, 400, "<N>", 400 }, 0, 0 };
+		fc.lvConcordance.Items.Add ("b").Tag = new ArrayList { 1, new ArrayList { 1, "<V>", 0, 0, 400, "<V>", 400 }, 0, 0 };
+		int prev, cur;
+		Assert.False (fc.CheckDisambConsistency (out prev, out cur));
+		Assert.Equal (new[] { 0, 1 }, new[] { prev, cur });
+
+		// the frequency chart of an empty concordance
+		fc.lvConcordance.Items.Clear ();
+		typeof (FormStats).GetMethod ("ComputeFrequency", np).Invoke (fs, null);
+		typeof (FormStats).GetMethod ("PaintFrequency", np).Invoke (fs, new object[] { Graphics.FromImage (new Bitmap (800, 600)) });
+
+		// the corpus size is the same after Standard Score, then Relevance
+		string dir = Path.Combine (Path.GetTempPath (), "st" + Guid.NewGuid ().ToString ("N"));
+		Directory.CreateDirectory (dir);
+		File.WriteAllText (Path.Combine (dir, "one.txt"), "He loves.");
+		FormCorpus fco = fm.NewCorpus (Path.Combine (dir, "c.noc"), "en", "\\n", null);
+		fco.AddTexts (new[] { Path.Combine (dir, "one.txt") });
+		FormStats cs = new FormStats (fm, null, fco, new FormConcordance (fco, fm));
+		foreach (string m in new[] { "ComputeStandardScore", "ComputeTfidf" }) typeof (FormStats).GetMethod (m, np).Invoke (cs, null);
+		Assert.Equal (9, typeof (FormStats).GetField ("sizeofcorpus", np).GetValue (cs));
+		Directory.Delete (dir, true);
 	}
 
 	[Fact]
@@ -105,5 +140,10 @@ public class ConcordanceTests
 		t.Stop ();
 		Assert.Equal (2, ft.formConcordance.lvConcordance.Items.Count);
 		Assert.Equal ("loves", ft.formConcordance.lvConcordance.Items[0].SubItems[2].Text.Split ('/')[0].Trim ());
+		// a right-to-left row holds its right context in cell 1; the same match again is dropped
+		FormConcordance fc = ft.formConcordance;
+		typeof (FormConcordance).GetField ("NoojRightToLeft", BindingFlags.NonPublic | BindingFlags.Instance).SetValue (fc, true);
+		fc.AddData (ft.MyText, "", Color.Blue, 1, 0, 4, 10, null, false, "q");
+		Assert.False (fc.AddData (ft.MyText, "", Color.Blue, 1, 0, 4, 10, null, false, "q"));
 	}
 }

@@ -128,7 +128,7 @@ public class SyntaxTests
 		FormMain fm = new FormMain ();
 		fm.Show ();
 		string file = Path.Combine (Path.GetTempPath (), "loc" + Guid.NewGuid ().ToString ("N") + ".txt");
-		File.WriteAllText (file, "The man helps the artist.\nA man stirs.");
+		File.WriteAllText (file, "The man helps the artist.\nA man stirs.\nHe loves.");
 		FormText ft = fm.OpenText (file);
 		string err;
 		Assert.True (ft.LinguisticAnalysis (out err), err);
@@ -148,11 +148,18 @@ public class SyntaxTests
 		Assert.Single (ft.formConcordance.lvConcordance.Items);
 		int before = ft.MyText.mft.transitions[1].Count;
 		ft.formConcordance.mAnnotate_Click (null, EventArgs.Empty);
-		timer.Stop ();
 		ArrayList a = ft.MyText.annotations;
 		Assert.Contains ("helps,SYNTAX,VP", a.ToArray ());
 		// "helps" gains VP, and the filter <DET> at "the" keeps its DET reading only (it has no other)
 		Assert.Equal (before + 1, ft.MyText.mft.transitions[1].Count);
+
+		// a filter in the third unit: "loves" keeps its verb reading only
+		MakeGrammar ("Main", new[] { "<E>", "2", "", "", "loves/<V>", "1" }).Save (file + ".nog");
+		fl.Locate ();
+		before = ft.MyText.mft.transitions[3].Count;
+		ft.formConcordance.mAnnotate_Click (null, EventArgs.Empty);
+		timer.Stop ();
+		Assert.Equal (before - 1, ft.MyText.mft.transitions[3].Count);
 	}
 
 	[Fact]
