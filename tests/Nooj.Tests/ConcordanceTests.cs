@@ -86,11 +86,11 @@ public class ConcordanceTests
 		// a refresh that stops at a match past the text's end leaves its rows drawn, and a
 		// rebuilt row still names its query
 		BindingFlags np = BindingFlags.NonPublic | BindingFlags.Instance;
-		fc.TheItems.AddRange (new object[] { "query", new ListViewItem ("") { Tag = new ArrayList { 1, null, 90, 95 } }, true, "" });
+		fc.TheItems.AddRange (new object[] { "query", new ListViewItem (new[] { "", "", "", "" }) { Tag = new ArrayList { 1, null, 90, 95 } }, true, "" });
 		Timer t = DismissMessageBoxes ();
 		fc.RefreshConcordance ();
 		t.Stop ();
-		Assert.False (fc.lvConcordance.Items[2].Bounds.IsEmpty);
+		Assert.NotEqual (0, fc.lvConcordance.Items[2].Bounds.Width);
 		fc.lvConcordance.Items[2].Selected = true;
 		Assert.Equal ("query", ((Label) typeof (FormConcordance).GetField ("lQueryName", np).GetValue (fc)).Text);
 
