@@ -530,9 +530,10 @@ namespace Nooj
             g.DrawLine(pen, 5, 300, 795, 300);
             g.DrawLine(pen, 795, 300, 785, 297);
             g.DrawLine(pen, 795, 300, 785, 303);
-            // Each vector begins with its colour, so N is the number of parts plus one; this is
-            // why labels check i against filenames.Length.
-            int N = ((ArrayList)allss[0]).Count;
+            // Each vector begins with its colour, so N is the number of parts plus one, also when
+            // an empty concordance gives no vector; this is why labels check i against
+            // filenames.Length.
+            int N = filenames.Length + 1;
             double dx = 700.0 / N;
             if (N <= 30)
             {

@@ -102,10 +102,13 @@ public class ConcordanceTests
 		Assert.False (fc.CheckDisambConsistency (out prev, out cur));
 		Assert.Equal (new[] { 0, 1 }, new[] { prev, cur });
 
-		// the frequency chart of an empty concordance
+		// the frequency and standard score charts of an empty concordance
 		fc.lvConcordance.Items.Clear ();
-		typeof (FormStats).GetMethod ("ComputeFrequency", np).Invoke (fs, null);
-		typeof (FormStats).GetMethod ("PaintFrequency", np).Invoke (fs, new object[] { Graphics.FromImage (new Bitmap (800, 600)) });
+		foreach (string m in new[] { "Frequency", "StandardScore" })
+		{
+			typeof (FormStats).GetMethod ("Compute" + m, np).Invoke (fs, null);
+			typeof (FormStats).GetMethod ("Paint" + m, np).Invoke (fs, new object[] { Graphics.FromImage (new Bitmap (800, 600)) });
+		}
 
 		// the corpus size is the same after Standard Score, then Relevance
 		string dir = Path.Combine (Path.GetTempPath (), "st" + Guid.NewGuid ().ToString ("N"));
