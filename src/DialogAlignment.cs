@@ -517,13 +517,12 @@ namespace Nooj
 			g.DispGrid = cbGrid.Checked;
 			// Nodes snap to the grid only when it is turned on, as a recorded modification.
 			if (g.DispGrid)
+			{
 				for (int i = 0; i<graph.PosX.Count; ++i)
 				{
 					graph.PosX [i]	= (int) graph.PosX [i] / 20 * 20;
 					graph.PosY [i]	= (int) graph.PosY [i] / 20 * 20;
 				}
-			if (g.DispGrid)
-			{
 				formGrammar.Modify ("snap to grid", false, false); //2003-01-19
 			}
 			formGrammar.Refresh ();
