@@ -257,7 +257,7 @@ namespace Nooj
 				for (int i = tuaddress; i < tuend; )
 				{
 					int end = i + 1;
-					if (MoveBegAddressOufOfSpaces (buffer, text.XmlNodes != null, ref i)) continue;
+					if (MoveBegAddressOutOfSpaces (buffer, text.XmlNodes != null, ref i)) continue;
 					if (Language.IsLetter (buffer[i]))
 					{
 						while (end < tuend && Language.IsLetter (buffer[end])) end++;

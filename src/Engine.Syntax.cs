@@ -61,7 +61,7 @@ namespace Nooj
 
 		int SkipBlanks(string text, int pos)
 		{
-			MoveBegAddressOufOfSpaces (text, xmlText, ref pos);
+			MoveBegAddressOutOfSpaces (text, xmlText, ref pos);
 			return pos;
 		}
 

@@ -57,7 +57,7 @@ namespace Nooj
 			{
 				int end = m.Success ? m.Index : buffer.Length;
 				int address = beg;
-				MoveBegAddressOufOfSpaces (buffer, false, ref address);
+				MoveBegAddressOutOfSpaces (buffer, false, ref address);
 				int last = end;
 				while (last > address && Char.IsWhiteSpace (buffer[last - 1])) last--;
 				if (last > address)
@@ -73,9 +73,9 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
-		// Engine.MoveBegAddressOufOfSpaces: moves address past blanks (and XML tags); true if it moved
+		// Engine.MoveBegAddressOutOfSpaces: moves address past blanks (and XML tags); true if it moved
 		//------------------------------------------------------------------
-		public bool MoveBegAddressOufOfSpaces(string buffer, bool isXml, ref int address)
+		public bool MoveBegAddressOutOfSpaces(string buffer, bool isXml, ref int address)
 		{
 			int start = address;
 			while (address < buffer.Length)

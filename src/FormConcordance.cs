@@ -1664,7 +1664,7 @@ namespace Nooj {
 							// The begin address may be moved past spaces. The scaled position is
 							// then recomputed from the moved address so that it refers to the same
 							// place.
-							bool moved = engine.MoveBegAddressOufOfSpaces(mytext.buffer, mytext.XmlNodes != null, ref localbegposition);
+							bool moved = engine.MoveBegAddressOutOfSpaces(mytext.buffer, mytext.XmlNodes != null, ref localbegposition);
 							int localbegposition2 = globalbegposition;
 							if ( moved ) {
 								localbegposition2 = (localbegposition - mytext.mft.tuAddresses[tunb]) * 100;
@@ -1702,7 +1702,7 @@ namespace Nooj {
 						for (int i = 4; i < seqofannotations.Count; i+=3) {
 							int globalbegposition = (int)seqofannotations[i];
 							int localbegposition = (globalbegposition / 100) + mytext.mft.tuAddresses[tunb]; 
-							bool moved = engine.MoveBegAddressOufOfSpaces(mytext.buffer, formCorpus.Corpus.XmlNodes != null, ref localbegposition);
+							bool moved = engine.MoveBegAddressOutOfSpaces(mytext.buffer, formCorpus.Corpus.XmlNodes != null, ref localbegposition);
 							int localbegposition2 = globalbegposition;
 							if ( moved ) {
 								localbegposition2 = (localbegposition - mytext.mft.tuAddresses[tunb]) * 100;
@@ -1773,7 +1773,7 @@ namespace Nooj {
 							// Here the zero-width test compares the positions after dividing by
 							// 100, so two positions inside the same character count as equal.
 							if ( localbegposition == localendposition ) {
-								bool moved = engine.MoveBegAddressOufOfSpaces(formText.MyText.buffer, formText.MyText.XmlNodes != null, ref localbegposition);
+								bool moved = engine.MoveBegAddressOutOfSpaces(formText.MyText.buffer, formText.MyText.XmlNodes != null, ref localbegposition);
 								int localbegposition2 = globalbegposition;
 								if ( moved ) {
 									localbegposition2 = (localbegposition - formText.MyText.mft.tuAddresses[tunb]) * 100;
@@ -1805,7 +1805,7 @@ namespace Nooj {
 						for (int i = 4; i < seqofannotations.Count; i += 3) {
 							int globalbegposition = (int)seqofannotations[i];
 							int localbegposition = globalbegposition / 100 + formText.MyText.mft.tuAddresses[tunb]; 
-							bool moved = engine.MoveBegAddressOufOfSpaces(formText.MyText.buffer, formText.MyText.XmlNodes != null, ref localbegposition);
+							bool moved = engine.MoveBegAddressOutOfSpaces(formText.MyText.buffer, formText.MyText.XmlNodes != null, ref localbegposition);
 							int localbegposition2 = globalbegposition;
 							if ( moved ) {
 								localbegposition2 = (localbegposition - formText.MyText.mft.tuAddresses[tunb]) * 100;

@@ -59,13 +59,13 @@ public class TextTests
 	{
 		Engine e = new Engine (new Language ("en"));
 		int a = 0;
-		Assert.True (e.MoveBegAddressOufOfSpaces (" \t<b> <i>word", true, ref a));
+		Assert.True (e.MoveBegAddressOutOfSpaces (" \t<b> <i>word", true, ref a));
 		Assert.Equal (9, a);
 		a = 0;
-		Assert.True (e.MoveBegAddressOufOfSpaces (" <b>word", false, ref a));
+		Assert.True (e.MoveBegAddressOutOfSpaces (" <b>word", false, ref a));
 		Assert.Equal (1, a);
 		a = 4;
-		Assert.False (e.MoveBegAddressOufOfSpaces ("ab  ", false, ref a));
+		Assert.False (e.MoveBegAddressOutOfSpaces ("ab  ", false, ref a));
 	}
 
 	[Fact]
