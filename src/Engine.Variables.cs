@@ -50,7 +50,7 @@ namespace Nooj {
 						label[i+endvar] != '>' && label[i+endvar] != ' ')) {
 						endvar++;
 					}
-					string varName = label.ToString().Substring(i, endvar);
+					string varName = label.Substring(i, endvar);
 					// A '#' right after the name ends it and is consumed, not copied.
 					if (i+endvar < label.Length && label[i+endvar] == '#') {
 						endvar++;
@@ -182,13 +182,13 @@ namespace Nooj {
 					int newpos;
 					string fullVarName = Dictionary.getFullVariableName(singleoutput, i, out newpos);
 					i = newpos;
-					Language _La = null;
+					Language lan = null;
 					// select what variable group $xxx is in 
-					bool dummyerror;
+					bool compoundvariable;
 					// A variable with no values is left out, and the current alternatives are kept
 					// unchanged.
-					string[] varValues = GetValues(currentline, fullVarName, out dummyerror, position, 
-						rightmargin, variable, cpos, ipos, out _La, textmft, annotations, tunb);
+					string[] varValues = GetValues(currentline, fullVarName, out compoundvariable, position, 
+						rightmargin, variable, cpos, ipos, out lan, textmft, annotations, tunb);
 					if (varValues != null) {
 						// For every value, each earlier alternative is extended. Alternatives
 						// {r1,r2} with values {v1,v2} give r1v1, r2v1, r1v2, r2v2.
@@ -272,11 +272,10 @@ namespace Nooj {
 					}
 				}
 				// extract lexeme and DELAF
-				string lexeme;
-				string feature;
-				string category;
-				bool ok1 = Dictionary.ParseDELAF(varval, out lexeme, out feature, out category);
-				if (ok1) {
+				string entry;
+				string lemma;
+				string info;
+				if (Dictionary.ParseDELAF(varval, out entry, out lemma, out info)) {
 					return varval;
 				}
 			}
@@ -311,12 +310,12 @@ namespace Nooj {
 			// h1 is read first, so its value wins on a shared key.
 			foreach(string key in h1.Keys) {
 				if (!result.ContainsKey(key)) {
-					result.Add(key, (string)h1[key]);
+					result.Add(key, h1[key]);
 				}
 			}
 			foreach(string key in h2.Keys) {
 				if (!result.ContainsKey(key)) {
-					result.Add(key, (string)h2[key]);
+					result.Add(key, h2[key]);
 				}
 			}
 			return result;
@@ -383,9 +382,8 @@ namespace Nooj {
 				}
 				return true;
 			}
-			int iso = 0;
-			string fullVarName = Dictionary.getFullVariableName(soutput, recindex, out iso);
-			int firstpos = iso;
+			int firstpos;
+			string fullVarName = Dictionary.getFullVariableName(soutput, recindex, out firstpos);
 			// SPECIAL CASE
 			if (fullVarName[0] >= '0' && fullVarName[0] <= '9') {
 				// previously, it was $1#12, which is a specific attribute-value 
@@ -423,37 +421,37 @@ namespace Nooj {
 					}
 					else {
 						if (variabletrace != null) {
-							Language _La = null;
-							bool dummyerror;
+							Language lan = null;
+							bool compoundvariable;
 							ArrayList fitvars;
 							string errmessage;
-							string[] varValues = New_GetValues(currentline, fullVarName, out dummyerror,
+							string[] varValues = New_GetValues(currentline, fullVarName, out compoundvariable,
 								positiontrace, 
-								rightmargin, variabletrace, ipos, out _La, textmft, annotations, tunb, out fitvars, out errmessage);
+								rightmargin, variabletrace, ipos, out lan, textmft, annotations, tunb, out fitvars, out errmessage);
 							if (varValues != null && fitvars != null) {
 								for(int k = 0; k < fitvars.Count; k++) {
 									// varValues[k] is taken as the value that goes with the
 									// bindings in fitvars[k]. Both lists are read by the same
 									// index.
-									string res = (string) varValues[k];
+									string res = varValues[k];
 									newresoutputs.Add(res);
 									// Each new value gets its own shallow copy of the table, so
 									// sibling alternatives never share bindings. Keys already
 									// present are kept, never overwritten.
-									Hashtable noo = (Hashtable)h.Clone();
+									Hashtable hcopy = (Hashtable)h.Clone();
 									// merge variable set and affected index $1 $2 ...
 									Hashtable newmatchingvar = (Hashtable)fitvars[k];
 
 									// add variable only if not exists?
-									if (!noo.Contains(fullVarName)) {
-										noo.Add(fullVarName, (string)newmatchingvar[fullVarName]);
+									if (!hcopy.Contains(fullVarName)) {
+										hcopy.Add(fullVarName, newmatchingvar[fullVarName]);
 									}
 									// add LU_variable only if exists and not listed already
-									if(newmatchingvar.Contains("LU_"+fullVarName) && ! noo.Contains("LU_"+fullVarName)) {
-										noo.Add("LU_"+fullVarName, (string)newmatchingvar["LU_"+fullVarName]);
+									if(newmatchingvar.Contains("LU_"+fullVarName) && ! hcopy.Contains("LU_"+fullVarName)) {
+										hcopy.Add("LU_"+fullVarName, newmatchingvar["LU_"+fullVarName]);
 									}
 
-									newresvariables.Add(noo);
+									newresvariables.Add(hcopy);
 								}
 							}
 						}
@@ -488,8 +486,7 @@ namespace Nooj {
 				string newres = (string) newresoutputs[newnum];
 				for(int k = 0; k < suffixes.Count; k++) {
 					string suffix = (string) suffixes[k];
-					string cross = newres + suffix;
-					resoutputs.Add(cross);
+					resoutputs.Add(newres + suffix);
 				}
 			}
 			// group newresoutputs crossproducted with resvariables...
@@ -535,9 +532,8 @@ namespace Nooj {
 				}
 				return true;
 			}
-			int iso = 0;
-			string fullVarName = Dictionary.getFullVariableName(soutput, recindex, out iso);
-			int firstpos = iso;
+			int firstpos;
+			string fullVarName = Dictionary.getFullVariableName(soutput, recindex, out firstpos);
 			// SPECIAL CASE
 			if (fullVarName[0] >= '0' && fullVarName[0] <= '9') {
 				// previously, it was $1#12, which is a specific attribute-value 
@@ -587,11 +583,11 @@ namespace Nooj {
 						return false;
 					}
 					newresoutputs = new ArrayList();
-					Language _L; 
+					Language lan;
 					string errmessage;
 					foreach(string lexeme in lexemes) {
 						ArrayList result = ComputeDerivations(fullVarName.Substring(baseVarName.Length), 
-							lexeme, out _L, out errmessage);
+							lexeme, out lan, out errmessage);
 						if (result != null) {
 							newresoutputs.AddRange(result) ;
 						}
@@ -622,8 +618,7 @@ namespace Nooj {
 				string newres = (string) newresoutputs[newnum];
 				for(int k = 0; k < suffixes.Count; k++) {
 					string suffix = (string) suffixes[k];
-					string cross = newres + suffix;
-					resoutputs.Add(cross);
+					resoutputs.Add(newres + suffix);
 				}
 			}
 			// group newresoutputs crossproducted with resvariables...
@@ -697,18 +692,18 @@ namespace Nooj {
 				foreach(string leftstring in leftstrings) {
 					foreach(string rightstring in rightstrings) {
 						if (Dictionary.IsALexeme(leftstring) && !Dictionary.IsALexeme(rightstring)) {
-							string dummy1, dummy2, dummy3;
-							Dictionary.ParseLexemeSymbol(leftstring, out dummy1, out dummy2, out dummy3);
-							if (Lan.DoWordFormsMatch(dummy1, rightstring)) {
+							string entry, lemma, info;
+							Dictionary.ParseLexemeSymbol(leftstring, out entry, out lemma, out info);
+							if (Lan.DoWordFormsMatch(entry, rightstring)) {
 								// CHK VARIABLE FOR COMPATIBILITY WITH <V OP =V> !!!
 								existEqualValues = true;
 								break;
 							}
 						}
 						else if (!Dictionary.IsALexeme(leftstring) && Dictionary.IsALexeme(rightstring)) {
-							string dummy1, dummy2, dummy3;
-							Dictionary.ParseLexemeSymbol(rightstring, out dummy1, out dummy2, out dummy3);
-							if (Lan.DoWordFormsMatch(leftstring, dummy1)) {
+							string entry, lemma, info;
+							Dictionary.ParseLexemeSymbol(rightstring, out entry, out lemma, out info);
+							if (Lan.DoWordFormsMatch(leftstring, entry)) {
 								// CHK VARIABLE FOR COMPATIBILITY WITH <V OP =V> !!!
 								existEqualValues = true;
 								break;
@@ -741,18 +736,18 @@ namespace Nooj {
 				foreach(string leftstring in leftstrings) {
 					foreach(string rightstring in rightstrings) {
 						if (Dictionary.IsALexeme(leftstring) && !Dictionary.IsALexeme(rightstring)) {
-							string dummy1, dummy2, dummy3;
-							Dictionary.ParseLexemeSymbol(leftstring, out dummy1, out dummy2, out dummy3);
-							if (Lan.DoWordFormsMatch(dummy1, rightstring)) {
+							string entry, lemma, info;
+							Dictionary.ParseLexemeSymbol(leftstring, out entry, out lemma, out info);
+							if (Lan.DoWordFormsMatch(entry, rightstring)) {
 								// CHK VARIABLE FOR COMPATIBILITY WITH <V OP =V> !!!
 								differentvalues = true;
 								break;
 							}
 						}
 						else if (!Dictionary.IsALexeme(leftstring) && Dictionary.IsALexeme(rightstring)) {
-							string dummy1, dummy2, dummy3;
-							Dictionary.ParseLexemeSymbol(rightstring, out dummy1, out dummy2, out dummy3);
-							if (Lan.DoWordFormsMatch(leftstring, dummy1)) {
+							string entry, lemma, info;
+							Dictionary.ParseLexemeSymbol(rightstring, out entry, out lemma, out info);
+							if (Lan.DoWordFormsMatch(leftstring, entry)) {
 								// CHK VARIABLE FOR COMPATIBILITY WITH <V OP =V> !!!
 								differentvalues = true;
 								break;
@@ -1009,14 +1004,12 @@ namespace Nooj {
 			int rightmargin, ArrayList annotations, int tunb,
 			ArrayList positiontrace, ArrayList variabletrace, 
 			string soutput, Grammar grammar, out ArrayList resoutputs, 
-			ref ArrayList resvariables, int recindex, out int iso) {
+			ref ArrayList resvariables, int recindex, out int nextindex) {
 
-			// This method expands only the variable that starts at recindex. iso is set to the
+			// This method expands only the variable that starts at recindex. nextindex is set to the
 			// index just past its name, even when the call fails.
 			resoutputs = new ArrayList();
-			int lastindex;
-			string fullVarName = Dictionary.getFullVariableName(soutput, recindex, out lastindex);
-			iso = lastindex;
+			string fullVarName = Dictionary.getFullVariableName(soutput, recindex, out nextindex);
 			ArrayList newresvariables = new ArrayList();
 			// SPECIAL CASE
 			if (fullVarName[0] >= '0' && fullVarName[0] <= '9') {
@@ -1035,14 +1028,14 @@ namespace Nooj {
 						resoutputs.Add(h[fullVarName]); 
 					}
 					else {
-						Language _La = null;
-						bool dummyerror;
+						Language lan = null;
+						bool compoundvariable;
 						ArrayList fitvarsThis;
 						string errmessage;
 						string[] newvarValues = 
 							New_GetValues(currentline, fullVarName, 
-								out dummyerror, positiontrace, rightmargin, variabletrace, ipos, 
-								out _La, textmft, annotations, tunb, 
+								out compoundvariable, positiontrace, rightmargin, variabletrace, ipos, 
+								out lan, textmft, annotations, tunb, 
 								out fitvarsThis, out errmessage);
 						// A missing value list becomes "*UNDEFINED*". It is only read when
 						// fitvarsThis is not null.
@@ -1051,20 +1044,20 @@ namespace Nooj {
 						}
 						if (fitvarsThis != null) {
 							for(int k = 0; k < fitvarsThis.Count; k++) {
-								string res = (string) newvarValues[k];
+								string res = newvarValues[k];
 								resoutputs.Add(res);
-								Hashtable noo = (Hashtable)h.Clone();
+								Hashtable hcopy = (Hashtable)h.Clone();
 								// merge variable set and affected index $1 $2 ...
 								Hashtable newmatchingvar = (Hashtable)fitvarsThis[k];
 								// Only names starting with '@' are recorded in the copied table.
 								// Other variables add a value but no binding.
 								if (fullVarName[0] == '@') {
-									noo.Add(fullVarName, (string)newmatchingvar[fullVarName]);
+									hcopy.Add(fullVarName, newmatchingvar[fullVarName]);
 									if(newmatchingvar.Contains("LU_"+fullVarName)) {
-										noo.Add("LU_"+fullVarName, (string)newmatchingvar["LU_"+fullVarName]);
+										hcopy.Add("LU_"+fullVarName, newmatchingvar["LU_"+fullVarName]);
 									}
 								}
-								newresvariables.Add(noo);
+								newresvariables.Add(hcopy);
 							}
 						}
 					}
@@ -1083,9 +1076,7 @@ namespace Nooj {
 			out int nextindex, out ArrayList resoutputs, out string errmessage) {
 			errmessage = null;
 			resoutputs = new ArrayList();
-			int lastindex;
-			string fullVarName = Dictionary.getFullVariableName(soutput, recindex, out lastindex);
-			nextindex = lastindex;
+			string fullVarName = Dictionary.getFullVariableName(soutput, recindex, out nextindex);
 			// SPECIAL CASE
 			if (fullVarName[0] >= '0' && fullVarName[0] <= '9') {
 				// previously, it was $1#12, which is a specific attribute-value 
