@@ -524,7 +524,7 @@ namespace Nooj
 					return ComputeDerivations(varcompletename.Substring(varname.Length), arglist, text, positions, out lan1, localvarpos+1, endindex);
 				}
 			}
-			bool someIput=false;
+			bool someInput=false;
 			string[] results = new string[1];
 			results[0]="";
 			for (int i=0; i<variables.Count; i++)
@@ -532,7 +532,7 @@ namespace Nooj
 				string str=(string) variables[i];
 				if (str!=null && str.Length!=0 && str==("$("+varname))
 				{
-					someIput=true;
+					someInput=true;
 					int cpos0=((int) positions[i]);
 					int end;
 					int endindex;
@@ -586,7 +586,7 @@ namespace Nooj
 				}
 			}
 
-			if (!someIput) 
+			if (!someInput) 
 			{	
 				// With no "$(" occurrence, labels whose DELAF lex part equals the name are used
 				// instead.
@@ -603,7 +603,7 @@ namespace Nooj
 
 						if (flex!=null && flex!="" && varname==flex)
 						{
-							someIput=true;
+							someInput=true;
 							int cpos0=((int) positions[i]);
 							int end=i;
 							if (varcompletename.Length==varname.Length)
@@ -1035,8 +1035,8 @@ namespace Nooj
 					// derivation.
 					string lu1 = (string)(((Hashtable)varvalues[0])["LU_" + str.Substring(3)]);
 
-					string pos, masd, inflinfo; // Not in use
-					if (lu1!=null && Dictionary.ParseDELAF(lu1, out pos, out masd, out inflinfo))
+					string entry, lemma, info; // Not in use
+					if (lu1!=null && Dictionary.ParseDELAF(lu1, out entry, out lemma, out info))
 					{
 						ArrayList lexargs = new ArrayList();
 						lexargs.Add(lu1);
@@ -1086,9 +1086,9 @@ namespace Nooj
 				{
 					// Positions are divided by 100 before they index text, so 1200 and 1750 select
 					// Substring(12, 5). GetValues indexes text with positions undivided.
-					int rtrim=thisvaluepos/100; // Issues with the utf-8 encoding
+					int beglocal=thisvaluepos/100; // Issues with the utf-8 encoding
 					int endlocal=localnextvarpos/100; // Issues with the utf-8 encoding
-					derivedoutput=Dictionary.CleanupText(text.Substring(rtrim, endlocal - rtrim), false); 
+					derivedoutput=Dictionary.CleanupText(text.Substring(beglocal, endlocal - beglocal), false); 
 				}
 				results[0]=derivedoutput;
 				// Don't trim the text
@@ -1265,9 +1265,9 @@ namespace Nooj
 						$)
 					  The variable can be listed more than once (2x) in a transducer because of the visualization.
 					*/
-					foreach (object aux in values)
+					foreach (StringBuilder aux in values)
 					{
-						((StringBuilder)aux).Append(label[i]);
+						aux.Append(label[i]);
 					}
 
 					i++;
@@ -1278,9 +1278,9 @@ namespace Nooj
 					{
 						if (label[i+1]=='(' || label[i+1]==')')
 						{
-							foreach (object aux in values)
+							foreach (StringBuilder aux in values)
 							{
-								((StringBuilder)aux).Append(label[i]);
+								aux.Append(label[i]);
 							}
 
 							// Only the '$' is copied here. The '(' or ')' is copied on the next
@@ -1292,18 +1292,18 @@ namespace Nooj
 
 					if (i+1<label.Length && label[i+1]=='>') 
 					{
-						foreach (object aux in values)
+						foreach (StringBuilder aux in values)
 						{
-							((StringBuilder)aux).Append(label[i]);
+							aux.Append(label[i]);
 						}
 
 						i++;
 					}
 					else if (i+1 == label.Length) 
 					{
-						foreach (object aux in values)
+						foreach (StringBuilder aux in values)
 						{
-							((StringBuilder)aux).Append(label[i]);
+							aux.Append(label[i]);
 						}
 
 						i++;
@@ -1317,9 +1317,9 @@ namespace Nooj
 						Language lan=null;
 						if (variable.Count==0) 
 						{	
-							foreach (object aux in values)
+							foreach (StringBuilder aux in values)
 							{
-								((StringBuilder)aux).Append("*UNDEFINED*");
+								aux.Append("*UNDEFINED*");
 							}
 							return null;
 						}
@@ -1330,9 +1330,9 @@ namespace Nooj
 						string[] aa= GetValues(currentline, varcompletename, out compoundvariable, position, rightmargin, variable, cpos, variable.Count-1, out lan, textmft, annotations, tunb);
 						if (aa==null) 
 						{
-							foreach (object aux in values)
+							foreach (StringBuilder aux in values)
 							{
-								((StringBuilder)aux).Append("*UNDEFINED*");
+								aux.Append("*UNDEFINED*");
 							}
 							return null;
 						}
@@ -1345,7 +1345,7 @@ namespace Nooj
 						{
 							for (int j=0; j<values.Count; j++)
 							{
-								StringBuilder newsb = new StringBuilder((values[j]).ToString());
+								StringBuilder newsb = new StringBuilder(values[j].ToString());
 								newsb.Append(aa[k]);
 								newvalues.Add(newsb);
 							}
