@@ -152,18 +152,18 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
-		// Dictionary.ParseSymbol: a lexeme symbol, or a plain word form (flag false)
+		// Dictionary.ParseSymbol: a lexeme symbol, or a plain word form (isLexeme false)
 		//------------------------------------------------------------------
-		public static bool ParseSymbol(string symbol, out string lexeme, out string lemma, out string analysis, out string[] features, out bool flag)
+		public static bool ParseSymbol(string symbol, out string lexeme, out string lemma, out string analysis, out string[] features, out bool isLexeme)
 		{
-			flag = ParseLexemeSymbol (symbol, out lexeme, out lemma, out analysis, out features);
-			if (!flag)
+			isLexeme = ParseLexemeSymbol (symbol, out lexeme, out lemma, out analysis, out features);
+			if (!isLexeme)
 			{
 				lexeme = symbol;
 				lemma = analysis = null;
 				features = null;
 			}
-			return flag;
+			return isLexeme;
 		}
 
 		//------------------------------------------------------------------
