@@ -141,8 +141,7 @@ namespace Nooj
 				  ntext.DelimitTextUnits (engine);
 			}
 			string filename = Path.GetFileNameWithoutExtension (textfullname) + ".not";
-			string	fullname	= Path.Combine (corpusdirname, filename);
-			ntext.SaveForCorpus (fullname);
+			ntext.SaveForCorpus (Path.Combine (corpusdirname, filename));
 
 			if (ListOfFileTexts == null)
 			{
@@ -160,20 +159,20 @@ namespace Nooj
 		//---------------------------------------------------------------	
 		internal void SaveIn (string resdirname)
 		{
-			int nbinsertis = 0; // JAVA4;
+			int nbInsertedPairs = 0; // JAVA4;
 			if (annotations != null)
 			{
 				if (hTokens != null)
 				{
 					annotations.Insert (0, "$tokens$");
 					annotations.Insert (1, hTokens);
-					nbinsertis++; // JAVA4
+					nbInsertedPairs++; // JAVA4
 				}
 				if (listOfResources != null)
 				{
 					annotations.Insert (0, "$resources$");
 					annotations.Insert (1, listOfResources);
-					nbinsertis++; // JAVA4
+					nbInsertedPairs++; // JAVA4
 				}
 			}
 
@@ -182,8 +181,7 @@ namespace Nooj
 			try
 			{
 				s = File.Create (filename);
-				BinaryFormatter f = new BinaryFormatter ();
-				f.Serialize (s, this);
+				new BinaryFormatter ().Serialize (s, this);
 			}
 			finally
 			{
@@ -191,9 +189,9 @@ namespace Nooj
 				{
 					s.Close ();
 				}
-				if (nbinsertis>0)
+				if (nbInsertedPairs>0)
 				{
-					for (int k=0; k<nbinsertis; k++) // JAVA4
+					for (int k=0; k<nbInsertedPairs; k++) // JAVA4
 					{
 						annotations.RemoveAt (0);
 						annotations.RemoveAt (0);
@@ -216,8 +214,7 @@ namespace Nooj
 			{
 				DateTime dt1	= File.GetLastWriteTime (resdirname);
 				DateTime dt2	= File.GetLastWriteTime (corpusname);
-				int	c			= DateTime.Compare (dt1, dt2);
-				if (c < 0)
+				if (DateTime.Compare (dt1, dt2) < 0)
 				{
 					Directory.Delete (resdirname, true);
 				}
@@ -254,8 +251,7 @@ namespace Nooj
 			// JAVA4
 			crp.ListOfFileTexts	= new ArrayList ();
 			// JAVA WITH REFINEMENT LATER
-			string[]	lf = Directory.GetFiles (resdirname); 
-			foreach (string fn in lf)
+			foreach (string fn in Directory.GetFiles (resdirname))
 			{
 				if (Path.GetExtension (fn) == ".not" && File.Exists (fn)) // java4.2 ! tester si le fichier existe pour ne pas planter si des .ntx on été enlevés
 				{
@@ -279,24 +275,24 @@ namespace Nooj
 			{
 				for (int k=0; k<crp.annotations.Count; k++)
 				{
-					string	lemma = (string) crp.annotations [k];
-					if (lemma!=null)
+					string	annotation = (string) crp.annotations [k];
+					if (annotation!=null)
 					{
-						string	lemma1, info, entrytype;
-						if (!Dictionary.ParseDELAF (lemma, out lemma1, out info, out entrytype))
+						string	entry, lemma, info;
+						if (!Dictionary.ParseDELAF (annotation, out entry, out lemma, out info))
 						{
-							ConsoleLog.WriteLog ("Error: invalid annotation: \"" + lemma + "\"");
+							ConsoleLog.WriteLog ("Error: invalid annotation: \"" + annotation + "\"");
 						}
-                        else if (info == "SYNTAX")
+                        else if (lemma == "SYNTAX")
 						{
-							if (!crp.hPhrases.Contains (lemma))
+							if (!crp.hPhrases.Contains (annotation))
 							{
-								crp.hPhrases.Add (lemma, k);
+								crp.hPhrases.Add (annotation, k);
 							}
 						}
-						else if (!crp.hLexemes.Contains (lemma))
+						else if (!crp.hLexemes.Contains (annotation))
 						{
-							crp.hLexemes.Add (lemma, k);
+							crp.hLexemes.Add (annotation, k);
 						}
 					}
 				}

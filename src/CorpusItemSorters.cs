@@ -24,8 +24,8 @@ namespace Nooj
 		{
 			ListViewItem iX   = (ListViewItem)x;
 			ListViewItem iY   = (ListViewItem)y;
-			string sx     = ((ListViewItem.ListViewSubItem)(iX.SubItems[CurrentColumn])).Text;
-			string sy     = ((ListViewItem.ListViewSubItem)(iY.SubItems[CurrentColumn])).Text;
+			string sx     = iX.SubItems[CurrentColumn].Text;
+			string sy     = iY.SubItems[CurrentColumn].Text;
 			// Case-sensitive, culture-aware comparison; an empty string sorts before any other
 			// text.
 			return ( String.Compare(sx, sy , false) );
@@ -44,8 +44,8 @@ namespace Nooj
 		{
 			ListViewItem iX   = (ListViewItem)x;
 			ListViewItem iY   = (ListViewItem)y;
-			string sx     = ((ListViewItem.ListViewSubItem)(iX.SubItems[CurrentColumn])).Text;
-			string sy     = ((ListViewItem.ListViewSubItem)(iY.SubItems[CurrentColumn])).Text;
+			string sx     = iX.SubItems[CurrentColumn].Text;
+			string sy     = iY.SubItems[CurrentColumn].Text;
 			return ( String.Compare(sx, sy , false) );
 		}
 	}
@@ -59,8 +59,8 @@ namespace Nooj
 		}
 		public int Compare( Object x, Object y ) 
 		{
-			string sx     = ((ListViewItem.ListViewSubItem)((ListViewItem)x).SubItems[CurrentColumn]).Text;
-			string sy     = ((ListViewItem.ListViewSubItem)((ListViewItem)y).SubItems[CurrentColumn]).Text;
+			string sx     = ((ListViewItem)x).SubItems[CurrentColumn].Text;
+			string sy     = ((ListViewItem)y).SubItems[CurrentColumn].Text;
 			// Text must be an integer; int.Parse throws on empty or non-numeric text, and a value
 			// over int.MaxValue overflows and throws, so one bad row aborts the whole sort.
 			int    nx     = int.Parse(sx);
