@@ -216,17 +216,17 @@ namespace Nooj
 			// The cell stores the destination's row index, not its text position. Readers must go
 			// through stPositions to get the position.
 			TransCell cell = new TransCell(tokenId, rowend);
-			bool redondant = false;
+			bool redundant = false;
 			// A repeat of the same tokenId and destination on the same start row is dropped, so
 			// adding a transition twice has no effect.
 			foreach (TransCell c in vec) {
 				if (cell.tokenId == c.tokenId &&
 					cell.dest == c.dest) {
-					redondant = true;
+					redundant = true;
 				break;
 				}
 			}
-			if (!redondant) vec.Add(cell);
+			if (!redundant) vec.Add(cell);
 		}
 
         /// <summary>
@@ -430,8 +430,7 @@ namespace Nooj
                             s = family + Dictionary.GetRidOfSpecialFeaturesPlus(features);
                         }
                         else {
-                            string feanorsr = Dictionary.GetRidOfSpecialFeatures(features);
-							s = tag + "," + family + feanorsr;
+							s = tag + "," + family + Dictionary.GetRidOfSpecialFeatures(features);
                     }
                         int width = (int)g.MeasureString(s, this.font).Width;
                         // change the representation of column if necessary
@@ -479,21 +478,21 @@ namespace Nooj
                         string szCrtTok = (szCrtId < 0 || szCrtId >= annotations.Count) ? "annotation,INVALIDRANGE" : (string)annotations[szCrtId];
                     int szPosSui =
                             (int)stPositions[((TransCell)row[j]).dest];
-                        int szTagSui = ((TransCell)row[j]).tokenId;
-                        string szTagSui2;
-                        if (szTagSui < 0 || szTagSui >= annotations.Count)
+                        int szSuiId = ((TransCell)row[j]).tokenId;
+                        string szSuiTok;
+                        if (szSuiId < 0 || szSuiId >= annotations.Count)
                         {
-                            szTagSui2 = "annotation,INVALIDRANGE";
+                            szSuiTok = "annotation,INVALIDRANGE";
                         }
                         else
                         {
-                            szTagSui2 = (string)annotations[szTagSui];
+                            szSuiTok = (string)annotations[szSuiId];
                         }
                         // When either of the two transitions carries an XREF feature, ordering by
                         // destination is skipped. A non-XREF transition is swapped ahead of an
                         // XREF one, so cross-reference transitions gather at the end of the row.
                         if ((szCrtTok!=null && szCrtTok.IndexOf("XREF=") != -1) ||
-                            (szTagSui2!=null && szTagSui2.IndexOf("XREF=") != -1))
+                            (szSuiTok!=null && szSuiTok.IndexOf("XREF=") != -1))
                         {
                             if (szCrtTok==null || szCrtTok.IndexOf("XREF=") == -1)
                             {
@@ -631,10 +630,9 @@ namespace Nooj
         private string DuplicateAmpersand(string label)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            string str = label;
-            for (int i = 0; i < str.Length; i++)
+            for (int i = 0; i < label.Length; i++)
             {
-                char c = str[i];
+                char c = label[i];
                 sb.Append(c);
                 if (c == '&')
                 {
@@ -684,7 +682,7 @@ namespace Nooj
                 }
                 else
                 {
-                    posx = (int)x[i];
+                    posx = x[i];
                     // x values increase with rank, so once a column lies past the right edge of
                     // the frame, every later column does as well.
                     if (posx > CurrentFrameX + mftpanel.Size.Width) break;
@@ -697,9 +695,8 @@ namespace Nooj
                     // Positions encode a token index times 100 plus a sub-position. A sub-position
                     // is shown as ".cc" and a whole token as its index. Example: 1203 shows ".3",
                     // and 1200 shows "12".
-                    int Intbeg = pos;
-                    int bebeg = Intbeg / 100;
-                    int cebeg = Intbeg % 100;
+                    int bebeg = pos / 100;
+                    int cebeg = pos % 100;
                     if (cebeg != 0)
                     {
                         beg = ("." + cebeg.ToString());
@@ -757,7 +754,7 @@ namespace Nooj
                     }
                     else
                     {
-                        posxdest = (int)x[colNumber[cell.dest]];
+                        posxdest = x[colNumber[cell.dest]];
                         posxdest -= CurrentFrameX;
                     }
                     int posylab;
@@ -800,13 +797,13 @@ namespace Nooj
                         string xref = Dictionary.LookFor("XREF", features);
 
                         // An XREF-family annotation is parsed again with the other ParseDELAF
-                        // overload. The link name is then read from the start of the raw feature
-                        // string instead of from the features array.
+                        // overload. The link name is then read from the start of the info string
+                        // instead of from the features array.
                         if (family == "XREF")
                         {
-                            string features2;
-                            if (!Dictionary.ParseDELAF(cst, out lab, out tag, out features2)) continue;
-                            string xref2 = Dictionary.LookForAtBeg("XREF", features2);
+                            string info;
+                            if (!Dictionary.ParseDELAF(cst, out lab, out tag, out info)) continue;
+                            string xref2 = Dictionary.LookForAtBeg("XREF", info);
                             // Each link adds four entries in a fixed order: name, source x, arrow
                             // y, destination x. The link loop below reads them at offsets 0 to 3
                             // and steps by 4.
