@@ -26,7 +26,7 @@ namespace Nooj
    public class DialogStatus
    {
       public WindowPosition winp;
-      public string rexp;                   // not used
+      public string rexp;                   // regular expression of the query
       public string gram;                   // name of the graph
       public string radioQuery;             // normal query, raw, analysis or identified
       public string parentWindowName;       // name of window where the dialog was created
@@ -102,17 +102,17 @@ namespace Nooj
 		   Directory.CreateDirectory(language_dir);
 	       }
 
-	    bool b = false;
+	    bool listed = false;
 
 	    foreach (Object o in ListOfLanguages)
 	    {
 		if ((string) o == language)
 		{
-		    b = true;
+		    listed = true;
 		    break;
 		}
 	    }
-	    if (b == false)
+	    if (listed == false)
 	       ListOfLanguages.Add(language);
 		
 
@@ -156,16 +156,16 @@ namespace Nooj
 		   Directory.CreateDirectory(language_dir);
 	       }
 
-	    bool b = false;
+	    bool listed = false;
 	    foreach ( Object o in ListOfLanguages)
 	    {
 		if ((string) o == language)
 		{
-		    b=true; 
+		    listed=true; 
 		    break;
 		}
 	    }
-	    if (b == false)
+	    if (listed == false)
 	       ListOfLanguages.Add(language);
 	    
 	    
@@ -276,17 +276,17 @@ namespace Nooj
 		fm.preferences.lsyn[language] = new ArrayList();
 	    }
 
-	    bool b = false;
+	    bool listed = false;
 
 	    foreach (Object o in ListOfLanguages)
 	    {
 		if ((string) o == language)
 		{
-		    b = true;
+		    listed = true;
 		    break;
 		}
 	    }
-	    if (b == false)
+	    if (listed == false)
 	       ListOfLanguages.Add(language);
 		
 
@@ -434,16 +434,16 @@ namespace Nooj
 		 fm.preferences.lsyn[language] = new ArrayList();
 	     }
 
-	    bool b = false;
+	    bool listed = false;
 	    foreach ( Object o in ListOfLanguages)
 	    {
 		if ((string) o == language)
 		{
-		    b=true; 
+		    listed=true; 
 		    break;
 		}
 	    }
-	    if (b == false)
+	    if (listed == false)
 	       ListOfLanguages.Add(language);
 	 
 	    string file = (string) languagesResourcesSyn[pos+1];
