@@ -699,8 +699,7 @@ namespace Nooj {
 				for( int i=0; i<TheItems.Count; i+=4 ) { // query, lvi, checked, annotation
 					ListViewItem ito = (ListViewItem) TheItems[i+1];
                     if (c == ito.ForeColor) {
-                        String mjs = ito.SubItems[2].Text;
-                        if (realresult == mjs)
+                        if (realresult == ito.SubItems[2].Text)
                         { 
                             return false;
                         }
@@ -1161,7 +1160,7 @@ namespace Nooj {
 				tbAfter.Text = "60";
 			}
 			RefreshConcordance();
-		} // tbKeyPressed
+		} // tbBefore_KeyPress
 
 		private void lvConcordance_SelectedIndexChanged(object sender, System.EventArgs e) {
 			if ( lvConcordance.SelectedItems.Count > 0 ) {
@@ -1340,7 +1339,7 @@ namespace Nooj {
 				formText.Show();
 				formText.Focus();
 			}
-		} // mColorText()
+		} // mColorText_Click
 
 		/// <summary>
 		/// Writes every text unit that holds at least one checked match, each unit between
@@ -1391,7 +1390,7 @@ namespace Nooj {
 							return;
 						}
 						int absoluteaddress = (int)info[2];
-						int absoluteendadress = (int)info[3];
+						int absoluteendaddress = (int)info[3];
 						if (!ht.Contains(fullname)) {
 							// One flag per text unit. The array has one slot beyond
 							// tuAddresses.Length, and units are read from index 1 up, so unit
@@ -1507,7 +1506,7 @@ namespace Nooj {
 							return;
 						}
 						int absoluteaddress = (int)info[2];
-						int absoluteendadress = (int)info[3];
+						int absoluteendaddress = (int)info[3];
 						if (!ht.Contains(fullname)) {
 							ht.Add(fullname, new bool[parenttext.mft.tuAddresses.Length + 1]);
 						}
@@ -1609,10 +1608,10 @@ namespace Nooj {
 			Refresh();
 
 			string prevtext = null;
-			Ntext prevbuffer = null;
+			Ntext prevntext = null;
 			if ( formCorpus != null && formCorpus.formText != null ) {
 				prevtext = formCorpus.formText.FullName;
-				prevbuffer = formCorpus.formText.MyText;
+				prevntext = formCorpus.formText.MyText;
 			}
 			
 			Engine engine = null;
@@ -1630,11 +1629,11 @@ namespace Nooj {
  					string fullname = Path.Combine(corpusdir, fname);
 					Ntext mytext;
 					if ( fullname == prevtext ) { 
-						mytext = prevbuffer;
+						mytext = prevntext;
 					} else {
 						mytext = Ntext.LoadForCorpus(fullname, formCorpus.Corpus.Lan);
 						prevtext = fullname;
-						prevbuffer = mytext;
+						prevntext = mytext;
 					}
 					if ( mytext == null ) {
 						break;
@@ -1716,7 +1715,7 @@ namespace Nooj {
 								if (formCorpus.Corpus.hPhrases == null) {
 									formCorpus.Corpus.hPhrases = new Hashtable();
 								}
-								string resut = Dictionary.CleanupText(mytext.buffer.Substring(localbegposition, absoluteendposition - localbegposition), false);
+								string result = Dictionary.CleanupText(mytext.buffer.Substring(localbegposition, absoluteendposition - localbegposition), false);
 								if ( dis != null && dis.IndexOf("XREF") != -1 ) {
 									// Example: 12 annotations before this row and 2 XREF commands
 									// turn "XREF" into "XREF=12.2", linking the pieces of this
@@ -1728,14 +1727,14 @@ namespace Nooj {
 								// annotation on the matched text. If that is still not well
 								// formed, it is stored as INVALIDANNOTATION.
 								if ( ! Dictionary.IsALexicalAnnotation(dis) ) {
-									String newres = resut + ",SYNTAX," + dis;
+									String newres = result + ",SYNTAX," + dis;
 									if ( Dictionary.IsALexicalAnnotation(newres) ) {
 										engine.AddSyntaxToCorpus(mainannotations, mytext.aColors, formCorpus.Corpus.hPhrases, newres, mytext.mft, tunb, localbegposition2, globalendposition, false);
 									} else {
-										engine.AddSyntaxToCorpus(mainannotations, mytext.aColors, formCorpus.Corpus.hPhrases, resut + ",INVALIDANNOTATION", mytext.mft, tunb, localbegposition2, globalendposition, false);
+										engine.AddSyntaxToCorpus(mainannotations, mytext.aColors, formCorpus.Corpus.hPhrases, result + ",INVALIDANNOTATION", mytext.mft, tunb, localbegposition2, globalendposition, false);
 									}
 								} else {
-									engine.AddLexemeToCorpus(mainannotations, formCorpus.Corpus.hPhrases, resut + "," + dis, mytext.mft, tunb, localbegposition2, globalendposition);
+									engine.AddLexemeToCorpus(mainannotations, formCorpus.Corpus.hPhrases, result + "," + dis, mytext.mft, tunb, localbegposition2, globalendposition);
 								}
 								nbadded++;
 							}
@@ -1819,15 +1818,15 @@ namespace Nooj {
 								if (formText.MyText.hPhrases == null) {
 									formText.MyText.hPhrases = new Hashtable();
 								}
-								string resut = Dictionary.CleanupText(formText.MyText.buffer.Substring(localbegposition, absoluteendposition - localbegposition), false);
+								string result = Dictionary.CleanupText(formText.MyText.buffer.Substring(localbegposition, absoluteendposition - localbegposition), false);
 								if ( dis != null && dis.IndexOf("XREF") != -1 ) {
 									dis = dis.Replace("XREF", "XREF=" + startnbannotations.ToString() + "." + k.ToString());
 								}
 								dis = Dictionary.CleanUpDoubleQuotesInInfo(dis);
 								if ( ! Dictionary.IsALexicalAnnotation(dis) ) {
-									engine.AddLexemeToText(mainannotations, formText.MyText.hPhrases, resut + ",SYNTAX," + dis, formText.MyText.mft, tunb, localbegposition2, globalendposition);
+									engine.AddLexemeToText(mainannotations, formText.MyText.hPhrases, result + ",SYNTAX," + dis, formText.MyText.mft, tunb, localbegposition2, globalendposition);
 								} else {
-									engine.AddLexemeToText(mainannotations, formText.MyText.hPhrases, resut + "," + dis, formText.MyText.mft, tunb, localbegposition2, globalendposition);
+									engine.AddLexemeToText(mainannotations, formText.MyText.hPhrases, result + "," + dis, formText.MyText.mft, tunb, localbegposition2, globalendposition);
 								}
 								nbadded++;
 							}
@@ -1857,32 +1856,32 @@ namespace Nooj {
 		}
 
 		/// <summary>
-		/// shop holds six slots per entry: file, unit, begin, end, command, row. Returns the row
+		/// filters holds six slots per entry: file, unit, begin, end, command, row. Returns the row
 		/// of an entry with the same file, unit and positions but a different command, or -1.
 		/// Identical repeats are not conflicts.
 		/// </summary>
-		private int DisambFilteralreadyThereIncompatible(ArrayList shop, string fname, int tunb, int absolutebegaddressL, int absoluteendaddressL, string soutput)
+		private int DisambFilteralreadyThereIncompatible(ArrayList filters, string fname, int tunb, int absolutebegaddressL, int absoluteendaddressL, string soutput)
 		{
-			for (int i = 0; i < shop.Count; i+=6) {
-				string fname1 = (string) shop[i];
+			for (int i = 0; i < filters.Count; i+=6) {
+				string fname1 = (string) filters[i];
 				if ( fname != fname1 ) {
 					continue;
 				}
-				int tunb1 = (int) shop[i+1];
+				int tunb1 = (int) filters[i+1];
 				if ( tunb != tunb1 ) {
 					continue;
 				}
-				int absolutebegaddressL1 = (int) shop[i+2];
+				int absolutebegaddressL1 = (int) filters[i+2];
 				if ( absolutebegaddressL != absolutebegaddressL1 ) {
 					continue;
 				}
-				int absoluteendaddressL1 = (int) shop[i+3];
+				int absoluteendaddressL1 = (int) filters[i+3];
 				if ( absoluteendaddressL1 != absoluteendaddressL ) {
 					continue;
 				}
-				string soutput1 = (string) shop[i+4];
+				string soutput1 = (string) filters[i+4];
 				if ( soutput != soutput1 ) {
-					return (int) shop[i+5];
+					return (int) filters[i+5];
 				}
 			}
 			return -1;
@@ -1900,7 +1899,7 @@ namespace Nooj {
 			} else {
 				mainannotations = formText.MyText.annotations; 
 			}
-			ArrayList ishop = new ArrayList();
+			ArrayList filters = new ArrayList();
 
 			foreach (ListViewItem itx in lvConcordance.Items) {
 				currentLine++;
@@ -1933,7 +1932,7 @@ namespace Nooj {
 							continue;
 						}
 
-						previousLine = DisambFilteralreadyThereIncompatible(ishop, fname, tunb, globalbegposition, globalendposition, dis);
+						previousLine = DisambFilteralreadyThereIncompatible(filters, fname, tunb, globalbegposition, globalendposition, dis);
 						if ( previousLine != -1 ) {
 							// The current row is selected here; the caller selects rows again by
 							// index.
@@ -1941,12 +1940,12 @@ namespace Nooj {
 							return false;
 						}
 
-						ishop.Add(fname);
-						ishop.Add(tunb);
-						ishop.Add(globalbegposition);
-						ishop.Add(globalendposition);
-						ishop.Add(dis);
-						ishop.Add(currentLine);
+						filters.Add(fname);
+						filters.Add(tunb);
+						filters.Add(globalbegposition);
+						filters.Add(globalendposition);
+						filters.Add(dis);
+						filters.Add(currentLine);
 					}
 				}
 			}
@@ -1989,7 +1988,7 @@ namespace Nooj {
 			if ( formCorpus != null ) {
 				String corpusdir = formCorpus.FullName + "_dir";
 				string prevtext = null;
-				Ntext prevbuffer = null;
+				Ntext prevntext = null;
 
 				for( int i=0; i<TheItems.Count; i+=4 ) { // query, lvi, checked, annotation
 					if ( (bool)TheItems[i+2] == true ) {
@@ -1999,11 +1998,11 @@ namespace Nooj {
 						String newname = Path.Combine(corpusdir, fname);
 						Ntext mytext;
 						if ( newname == prevtext ) { 
-							mytext = prevbuffer;
+							mytext = prevntext;
 						} else {
 							mytext = Ntext.LoadJustBufferForCorpus(newname, formCorpus.Corpus.Lan);
 							prevtext = newname;
-							prevbuffer = mytext;
+							prevntext = mytext;
 						}
 						if ( mytext == null ) {
 							sw.WriteLine("Error: cannot load text " + fname + ".");
@@ -2028,8 +2027,7 @@ namespace Nooj {
                         }
                         String lcon, rcon, mseq;
                         String realresult = mytextbuffer.Substring(begaddr, endaddr - begaddr);
-						// The output is passed to Compute only when Outputs is ticked, so a match
-						// with no output shows its input even if Matches is unticked.
+						// The output is passed to Compute only when Outputs is ticked.
 						if ( cbShowOutput.Checked ) {
                             realresult = realresult + "\0" + representativeannotation;
 						}
@@ -2101,7 +2099,7 @@ namespace Nooj {
 "<body>\n";
         }
 
-        private String html_tailer()
+        private String html_trailer()
         {
             return
 "</body>\n" +
@@ -2132,14 +2130,14 @@ namespace Nooj {
 			}
 
             String dname = Path.GetDirectoryName(saveFileDialogConcordanceHtml.FileName);
-            String fname = Path.Combine(dname, "concord");
+            String pageprefix = Path.Combine(dname, "concord");
             int nind = 0;
 
 			if ( formCorpus != null ) {
 				String corpusdir = formCorpus.FullName + "_dir";
 				string prevtext = null;
-				Ntext prevbuffer = null;
-                string prevka = null;
+				Ntext prevntext = null;
+                string prevkey = null;
 				// Rows are taken in display order. A new page starts whenever the key differs from
 				// that of the previous row, so the list must be sorted by sequence to get one page
 				// per distinct sequence.
@@ -2148,11 +2146,11 @@ namespace Nooj {
 					String newname = Path.Combine(corpusdir, fname1);
 					Ntext mytext;
 					if ( newname == prevtext ) { 
-						mytext = prevbuffer;
+						mytext = prevntext;
 					} else {
 						mytext = Ntext.LoadJustBufferForCorpus(newname, formCorpus.Corpus.Lan);
 						prevtext = newname;
-						prevbuffer = mytext;
+						prevntext = mytext;
 					}
 					if ( mytext == null ) {
                         sw.WriteLine("Error: cannot load text " + System.Net.WebUtility.HtmlEncode(fname1) + ".");
@@ -2189,22 +2187,22 @@ namespace Nooj {
                     String lcon, rcon, mseq;
                     Compute(rbCharacters.Checked, begaddr, endaddr, mytextbuffer, before, after, realresultwithamb,
                             out lcon, out mseq, out rcon);
-                    if (realresultplaintext != prevka)
+                    if (realresultplaintext != prevkey)
                     {   // a new page
                         if (sw1 != null) {
                             sw1.Close();
                         }
                         nind++;
-                        String newfname = fname + nind.ToString() + ".htm";
+                        String newfname = pageprefix + nind.ToString() + ".htm";
                         sw1 = new StreamWriter(newfname);
                         sw1.WriteLine(html_header("Concordance for \"" + realresultplaintext + "\""));
                         
 
                         sw.WriteLine("<p><a href=\"" + System.Net.WebUtility.HtmlEncode(newfname) + "\">" + System.Net.WebUtility.HtmlEncode(realresultplaintext) + "</a></p>");
-                        prevka = realresultplaintext;
+                        prevkey = realresultplaintext;
                     } 
                     if ( sw1 == null ) 
-                        sw1 = new StreamWriter(fname + nind.ToString() + ".htm");
+                        sw1 = new StreamWriter(pageprefix + nind.ToString() + ".htm");
                     
 					sw1.Write("<p>");
                     // write filename
@@ -2219,13 +2217,13 @@ namespace Nooj {
                     sw1.Write("</p>");
 				}
                 if (sw1 != null) {
-                    sw1.WriteLine(html_tailer());
+                    sw1.WriteLine(html_trailer());
                     sw1.Close();
                 }
-                sw.WriteLine(html_tailer());
+                sw.WriteLine(html_trailer());
 				sw.Close();
 			} else {
-                String prevka = null;
+                String prevkey = null;
                 foreach(ListViewItem itx in lvConcordance.Items) {
                     String mytextbuffer = formText.MyText.buffer;
 
@@ -2256,18 +2254,18 @@ namespace Nooj {
                     Compute(rbCharacters.Checked, begaddr, endaddr, mytextbuffer, before, after, realresultwithamb,
                             out lcon, out mseq, out rcon);
 
-                    if (realresultplaintext != prevka)
+                    if (realresultplaintext != prevkey)
                     {   // a new page
                         if (sw1 != null) {
                             sw1.Close();
                         }
                         nind++;
-                        String newfname = fname + nind.ToString() + ".htm";
+                        String newfname = pageprefix + nind.ToString() + ".htm";
                         sw1 = new StreamWriter(newfname);
                         sw1.WriteLine(html_header("Concordance for \"" + realresultplaintext + "\""));
 
                         sw.WriteLine("<p><a href=\"" + System.Net.WebUtility.HtmlEncode(newfname) + "\">" + System.Net.WebUtility.HtmlEncode(realresultplaintext) + "</a></p>");
-                        prevka = realresultplaintext;
+                        prevkey = realresultplaintext;
                     } 
                     // insert display line in concord files
 
@@ -2283,10 +2281,10 @@ namespace Nooj {
 					sw1.Write("</p>");
 				}
                 if (sw1 != null) {
-                    sw1.WriteLine(html_tailer());
+                    sw1.WriteLine(html_trailer());
                     sw1.Close();
                 }
-                sw.WriteLine(html_tailer());
+                sw.WriteLine(html_trailer());
 				sw.Close();
             }
 
@@ -2323,7 +2321,7 @@ namespace Nooj {
                 // the same index in all three.
                 ArrayList[] ar = {new ArrayList(), new ArrayList(), new ArrayList()}; // seq, fname, page absdress
 				string prevtext = null;
-				Ntext prevbuffer = null;
+				Ntext prevntext = null;
 				for( int i=0; i<TheItems.Count; i+=4 ) { // query, lvi, checked, annotation
 					if ( (bool)TheItems[i+2] == true ) {
 						ListViewItem itx = (ListViewItem) TheItems[i+1];
@@ -2332,11 +2330,11 @@ namespace Nooj {
 						String newname = Path.Combine(corpusdir, fname);
 						Ntext mytext;
 						if ( newname == prevtext ) { 
-							mytext = prevbuffer;
+							mytext = prevntext;
 						} else {
 							mytext = Ntext.LoadJustBufferForCorpus(newname, formCorpus.Corpus.Lan);
 							prevtext = newname;
-							prevbuffer = mytext;
+							prevntext = mytext;
 						}
 						if ( mytext == null ) {
 							sw.Close();
@@ -2384,7 +2382,7 @@ namespace Nooj {
                             ar[1][j] = tmpst;
 
                             int tmpi = (int) ar[2][i];
-                            ar[2][i] = (int) ar[2][j];
+                            ar[2][i] = ar[2][j];
                             ar[2][j] = tmpi;
                         }
                     }
@@ -2407,33 +2405,33 @@ namespace Nooj {
                                 ar[1][j] = tmpst;
 
                                 int tmpi = (int)ar[2][i];
-                                ar[2][i] = (int)ar[2][j];
+                                ar[2][i] = ar[2][j];
                                 ar[2][j] = tmpi;
                             }
                         }
                     }
                 }
                 // display
-                String pearri = "";
-                String peart = "";
+                String prevseq = "";
+                String prevtxtname = "";
                 for(int i=0; i<ar[0].Count; i++) {
-                    String arri = (String) ar[0][i];
-                    String artx = (String) ar[1][i];
+                    String seq = (String) ar[0][i];
+                    String txtname = (String) ar[1][i];
                     int arad = (int) ar[2][i];
                     // Each sequence is written once, followed by its distinct files, for example
                     // "cat, a.txt, b.txt". A file is repeated only if it appears again after
                     // another file for the same sequence.
-                    if ( arri == pearri && artx == peart ) {
+                    if ( seq == prevseq && txtname == prevtxtname ) {
 
                     } else {
-                        if ( arri != pearri) {
-                            sw.Write("\n" + arri + ", " + artx);
-                            peart = artx;
-                            pearri = arri;
+                        if ( seq != prevseq) {
+                            sw.Write("\n" + seq + ", " + txtname);
+                            prevtxtname = txtname;
+                            prevseq = seq;
                         } else {
-                            if (artx != peart) {
-                                sw.Write(", " + artx);
-                                peart = artx;
+                            if (txtname != prevtxtname) {
+                                sw.Write(", " + txtname);
+                                prevtxtname = txtname;
                             }
                         }
                     }
@@ -2482,20 +2480,20 @@ namespace Nooj {
                             ar[j] = tmps;
 
                             int tmpi = (int)addr[i];
-                            addr[i] = (int)addr[j];
+                            addr[i] = addr[j];
                             addr[j] = tmpi;
                         }
                     }
                 }
-				String pearri = "";
+				String prevseq = "";
                 // Single-text index: each sequence followed by the begin addresses of its matches,
                 // for example "cat, 15, 240".
                 for(int i=0; i<ar.Count; i++) {
-					String arri = (String)ar[i];
+					String seq = (String)ar[i];
 					int addri = (int)addr[i];
-					if (arri != pearri) {
-						sw.Write("\n" + arri + ", " + addri.ToString());
-						pearri = arri;
+					if (seq != prevseq) {
+						sw.Write("\n" + seq + ", " + addri.ToString());
+						prevseq = seq;
 					} else {
 						sw.Write(", " + addri.ToString());
 					}
@@ -2537,8 +2535,7 @@ namespace Nooj {
 				if (Object.ReferenceEquals(item, lvi)) {
 					continue;
 				}
-				string lab2 = lvi.SubItems[2].Text;
-				if ( orig == lab2 ) {
+				if ( orig == lvi.SubItems[2].Text ) {
 					return false;
 				}
 			}
