@@ -259,9 +259,9 @@ namespace Nooj
             for (int n = 0; n < freq_sortedterms.Count && n / 2 < N; n += 2)
             {
                 string s = (string)freq_sortedterms[n];
-                int i = (int)freq_sortedterms[n + 1];
+                int frequency = (int)freq_sortedterms[n + 1];
                 int x = 50 + (n / 2) * dx + dx;
-                int y = 550 - (int)(i * 500.0 / freq_maxfrequency);
+                int y = 550 - (int)(frequency * 500.0 / freq_maxfrequency);
                 // The origin is moved to the foot of the bar and rotated so the term reads
                 // vertically; the two following calls undo this in reverse order, so later drawing
                 // uses the panel's own coordinates.
@@ -346,8 +346,8 @@ namespace Nooj
             for (int n = 0; n < freq_sortedterms.Count; n += 2)
             {
                 string s = (string)freq_sortedterms[n];
-                int i = (int)freq_sortedterms[n + 1];
-                fout.WriteLine((n / 2 + 1) + "\t" + s + "\t" + i);
+                int frequency = (int)freq_sortedterms[n + 1];
+                fout.WriteLine((n / 2 + 1) + "\t" + s + "\t" + frequency);
             }
 
             fout.WriteLine("");
@@ -392,15 +392,15 @@ namespace Nooj
                 }
 
                 // computes colors
-                foreach (ListViewItem i2 in formConcordance.lvConcordance.Items)
+                foreach (ListViewItem row in formConcordance.lvConcordance.Items)
                 {
-                    Color s = i2.ForeColor;
+                    Color color = row.ForeColor;
                     // Each distinct row colour is treated as one series, indexed in the order it
                     // is first met; every later lookup depends on these indices.
-                    if (!colorlist.ContainsKey(s))
+                    if (!colorlist.ContainsKey(color))
                     {
-                        colorlist.Add(s, nbofcolors);
-                        listofcolors.Add(s);
+                        colorlist.Add(color, nbofcolors);
+                        listofcolors.Add(color);
                         ++nbofcolors;
                     }
                 }
@@ -443,13 +443,13 @@ namespace Nooj
                 }
 
                 // computes colors
-                foreach (ListViewItem i2 in formConcordance.lvConcordance.Items)
+                foreach (ListViewItem row in formConcordance.lvConcordance.Items)
                 {
-                    Color s = i2.ForeColor;
-                    if (!colorlist.ContainsKey(s))
+                    Color color = row.ForeColor;
+                    if (!colorlist.ContainsKey(color))
                     {
-                        colorlist.Add(s, nbofcolors);
-                        listofcolors.Add(s);
+                        colorlist.Add(color, nbofcolors);
+                        listofcolors.Add(color);
                         ++nbofcolors;
                     }
                 }
@@ -508,7 +508,7 @@ namespace Nooj
             for (int i = 0; i < freqineachtext.Length; ++i)
             {
                 ArrayList vector = new ArrayList();
-                vector.Add(((Color)listofcolors[i]));
+                vector.Add(listofcolors[i]);
                 for (int j = 0; j < filenames.Length; ++j)
                 {
                     UInt32 NOBS = freqineachtext[i][j];
@@ -1103,14 +1103,14 @@ namespace Nooj
             distances = new Hashtable();
             foreach (string s in tfidf_allterms.Keys)
             {
-                ArrayList ondist = new ArrayList();
+                ArrayList termdistances = new ArrayList();
                 foreach (string s2 in tfidf_allterms.Keys)
                 {
                     double d = ComputeDistance(s, s2);
-                    ondist.Add(s2);
-                    ondist.Add(d);
+                    termdistances.Add(s2);
+                    termdistances.Add(d);
                 }
-                distances.Add(s, ondist);
+                distances.Add(s, termdistances);
             }
         }
         private void FillInLvDist()
@@ -1126,16 +1126,16 @@ namespace Nooj
             {
                 ArrayList row = new ArrayList();
                 row.Add(term1);
-                ArrayList ondist = (ArrayList)distances[term1];
+                ArrayList termdistances = (ArrayList)distances[term1];
                 foreach (string term2 in distances.Keys)
                 {
                     // The -1 remains when term2 is not found in the pair list.
                     double d = -1;
-                    for (int jj = 0; jj < ondist.Count; jj+=2)
+                    for (int jj = 0; jj < termdistances.Count; jj+=2)
                     {
-                        if ((string)ondist[jj] == term2)
+                        if ((string)termdistances[jj] == term2)
                         {
-                            d = (double)ondist[jj + 1];
+                            d = (double)termdistances[jj + 1];
                             break;
                         }
                     }
@@ -1213,15 +1213,15 @@ namespace Nooj
                 fout.Write(s + "\t");
                 ArrayList row = new ArrayList();
                 row.Add(s);
-                ArrayList ondist = (ArrayList)distances[s];
+                ArrayList termdistances = (ArrayList)distances[s];
                 foreach (string s2 in distances.Keys)
                 {
                     double d = -1;
-                    for (int jj = 0; jj < ondist.Count; jj += 2)
+                    for (int jj = 0; jj < termdistances.Count; jj += 2)
                     {
-                        if ((string)ondist[jj] == s2)
+                        if ((string)termdistances[jj] == s2)
                         {
-                            d = (double)ondist[jj + 1];
+                            d = (double)termdistances[jj + 1];
                             break;
                         }
                     }
