@@ -70,7 +70,7 @@ namespace Nooj
                 formMain.ComputeAmbiguities(formText);
         }
 
-        #region InitializeComponent
+        #region Token list
 
         /// <summary>
         /// Reduces each symbol to its category, taken as the run of upper-case letters right after
@@ -83,20 +83,19 @@ namespace Nooj
             StringBuilder res = new StringBuilder();
             foreach (string s in parse_tokens)
             {
-                // The variable is named colon, but the separator searched for is a comma.
-                int colon = s.IndexOf(',');
-                if (colon == -1)
+                int comma = s.IndexOf(',');
+                if (comma == -1)
                     res.Append(s);
                 else
                 {
-                    colon++;
+                    comma++;
                     int q = 0;
-                    while ((colon + q < s.Length) && Char.IsUpper(s[colon + q])) q++;
+                    while ((comma + q < s.Length) && Char.IsUpper(s[comma + q])) q++;
                     if (q == 0)
                         res.Append(s);
                     else
                     {
-                        string category = s.Substring(colon, q);
+                        string category = s.Substring(comma, q);
                         res.Append("<" + category + "> ");
                     }
                 }
@@ -150,8 +149,7 @@ namespace Nooj
                     lvAmbiguities.Items.Add(item);
                 }
             }
-            int n = lvAmbiguities.Items.Count;
-            this.label1.Text = n.ToString() + " different types of ambiguities";
+            this.label1.Text = lvAmbiguities.Items.Count.ToString() + " different types of ambiguities";
             // -2 sizes the column to its header, -1 to the widest content.
             lvAmbiguities.Columns[0].Width = -2;
             lvAmbiguities.Columns[1].Width = -1;
@@ -214,12 +212,12 @@ namespace Nooj
         /// </summary>
         private ArrayList computeseqofannotations(int tunb, int absolutebegaddress, int absoluteendaddress, string analysis)
         {
-            ArrayList ks = new ArrayList();
-            ks.Add(tunb);
-            ks.Add(analysis);
-            ks.Add(absolutebegaddress);
-            ks.Add(absoluteendaddress);
-            return ks;
+            ArrayList seqofannotations = new ArrayList();
+            seqofannotations.Add(tunb);
+            seqofannotations.Add(analysis);
+            seqofannotations.Add(absolutebegaddress);
+            seqofannotations.Add(absoluteendaddress);
+            return seqofannotations;
         }
 
         private void bLocate_Click(object sender, EventArgs e)
@@ -259,14 +257,14 @@ namespace Nooj
                         {
                             int absolutebegaddress = (int)locationlist[k];
                             int absoluteendaddress = (int)locationlist[k + 1];
-                            ArrayList ks;
+                            ArrayList seqofannotations;
                             // Only occurrences recorded for this file are added, so each one is
                             // paired with the text it was loaded from.
                             if ((string)locationlist[k + 2] == filename) // Match document
                             {
                                 int thetu = (int)locationlist[k + 3];
-                                ks = computeseqofannotations(thetu, absolutebegaddress, absoluteendaddress, analysis);
-                                formConcordance.AddData(thetext, filename, c, thetu, 0, absolutebegaddress, absoluteendaddress, ks,
+                                seqofannotations = computeseqofannotations(thetu, absolutebegaddress, absoluteendaddress, analysis);
+                                formConcordance.AddData(thetext, filename, c, thetu, 0, absolutebegaddress, absoluteendaddress, seqofannotations,
                                      false, "Selected Tokens");
                             }
                         }
@@ -289,11 +287,11 @@ namespace Nooj
                     {
                         int absolutebegaddress = (int)locationlist[k];
                         int absoluteendaddress = (int)locationlist[k + 1];
-                        ArrayList ks;
+                        ArrayList seqofannotations;
                         int thetu = (int)locationlist[k + 2];
                         // Texts pass 0 as the first entry, whereas corpora pass the unit number.
-                        ks = computeseqofannotations(0, absolutebegaddress, absoluteendaddress, analysis);
-                        formConcordance.AddData(formText.MyText, null, c, thetu, 0, absolutebegaddress, absoluteendaddress, ks, false, "Selected Tokens");
+                        seqofannotations = computeseqofannotations(0, absolutebegaddress, absoluteendaddress, analysis);
+                        formConcordance.AddData(formText.MyText, null, c, thetu, 0, absolutebegaddress, absoluteendaddress, seqofannotations, false, "Selected Tokens");
                     }
                 }
 
@@ -519,13 +517,10 @@ namespace Nooj
 
             public int Compare(object x, object y)
             {
-                int returnVal = -1;
                 // Case-sensitive comparison under the language's culture, so order follows that
                 // language's collation.
-                returnVal = String.Compare(((ListViewItem)x).SubItems[CurrentColumn].Text,
+                return String.Compare(((ListViewItem)x).SubItems[CurrentColumn].Text,
                         ((ListViewItem)y).SubItems[CurrentColumn].Text, false, Language.CultureInfo);
-
-                return returnVal;
             }
         }
 
@@ -556,9 +551,7 @@ namespace Nooj
                     tmp1.Append(x1[s]);
                 for (int s = y1.Length - 1; s >= 0; s--)
                     tmp2.Append(y1[s]);
-                int returnVal = String.Compare(tmp1.ToString(), tmp2.ToString(), false, Language.CultureInfo);
-
-                return returnVal;
+                return String.Compare(tmp1.ToString(), tmp2.ToString(), false, Language.CultureInfo);
             }
         }
     }
