@@ -78,7 +78,7 @@ namespace Nooj
 			// Tokens before the first opening "<xxx" are skipped.
 			while (itokens < tokens.Length)
 			{
-				token = (string) tokens[itokens];
+				token = tokens[itokens];
 				if ( (token.Length!=0) &&
 					(token[0] == '<') &&
 					(token[token.Length-1]!='>'))
@@ -94,18 +94,17 @@ namespace Nooj
 
 			// This reads tokens[itokens] without a bounds check, so an opening token must never be
 			// the last one.
-			if (isAClosingStructure((string) tokens[itokens]))
+			if (isAClosingStructure(tokens[itokens]))
 			{
 				// This structure has no children.
-				STree x = new STree("X", panel1);
-				node.AddChild(x);
+				node.AddChild(new STree("X", panel1));
 			}
 			else while (itokens<tokens.Length)
 				 {
 					 if (tokens[itokens] != null && tokens[itokens] != "")
 					 {
-						 if (Dictionary.IsALexicalSymbol((string) tokens[itokens]))
-							 node.AddChild(new STree((string) tokens[itokens], panel1));
+						 if (Dictionary.IsALexicalSymbol(tokens[itokens]))
+							 node.AddChild(new STree(tokens[itokens], panel1));
 						 else if ((tokens[itokens][0]=='<')&&
 							 (tokens[itokens][tokens[itokens].Length-1]=='>'))
 							 // there should not be an empty structure but it happens.
@@ -113,17 +112,17 @@ namespace Nooj
 						 else if (tokens[itokens][0]=='<')
 							 node.AddChild(Parse());
 						 else if (tokens[itokens][0]=='$')
-							 node.AddChild(new STree((string) tokens[itokens], panel1));
+							 node.AddChild(new STree(tokens[itokens], panel1));
 						 else node.Label = node.Label+tokens[itokens];
 					 }
 					 itokens++;
 					 // The closing token is left unconsumed so the caller's loop sees it too after
 					 // the recursive call returns.
-					 if ((itokens >= tokens.Length)||(isAClosingStructure((string) tokens[itokens])))
+					 if ((itokens >= tokens.Length)||(isAClosingStructure(tokens[itokens])))
 						 break;
 				 }
 
-			if ((itokens < tokens.Length)&&(isAClosingStructure((string) tokens[itokens])))
+			if ((itokens < tokens.Length)&&(isAClosingStructure(tokens[itokens])))
 				node.Label = node.Label+tokens[itokens].Substring(0, tokens[itokens].Length-1);
 			return node;
 		}
@@ -154,11 +153,11 @@ namespace Nooj
 				{
 					if (tokens[i] == ":")
 						toks.Add(">");
-					else if ((((string) tokens[i]).Length > 1) && (((string) tokens[i])[0] == ':'))
-						toks.Add("<" + ((string) tokens[i]).Substring(1,((string) tokens[i]).Length-1));		            
-					else if ((((string) tokens[i]).Length > 2) && 
-						(((string) tokens[i])[0] == '<') && 
-						(((string) tokens[i])[((string) tokens[i]).Length - 1] == '>'))
+					else if ((tokens[i].Length > 1) && (tokens[i][0] == ':'))
+						toks.Add("<" + tokens[i].Substring(1,tokens[i].Length-1));		            
+					else if ((tokens[i].Length > 2) && 
+						(tokens[i][0] == '<') && 
+						(tokens[i][tokens[i].Length - 1] == '>'))
 						toks.Add(tokens[i]);
 				}
 				toks.Add(">");
@@ -169,9 +168,9 @@ namespace Nooj
 				{
 					// In the structure view, empty and ':'-prefixed tokens are dropped, and so are
 					// '$' variables unless displayVariables is set.
-					if (((string) tokens[i]).Length == 0) continue;
-					if (((string) tokens[i])[0] == ':') continue;
-					if ((!displayVariables) && (((string) tokens[i])[0] == '$')) continue;
+					if (tokens[i].Length == 0) continue;
+					if (tokens[i][0] == ':') continue;
+					if ((!displayVariables) && (tokens[i][0] == '$')) continue;
 					toks.Add(tokens[i]);
 				}
 			}
@@ -205,8 +204,7 @@ namespace Nooj
 			Pen p;
 			float[] dashValues = {8,2};
 
-            int type = nb % 3;
-			switch (type)
+			switch (nb % 3)
 			{
 				case 0: p = new Pen (Color.Blue);
 					dashValues[0] = 8; dashValues[1] = 2; p.DashPattern = dashValues; break;
@@ -271,13 +269,13 @@ namespace Nooj
 			ListViewItem lvi = formConcordance.lvConcordance.Items[concordanceIndex];
 			// The tag holds a list whose second element is another list, and its second element is
 			// the '#'-separated analysis string.
-			ArrayList pos = (ArrayList) ((ArrayList) lvi.Tag)[1];
+			ArrayList seqofannotations = (ArrayList) ((ArrayList) lvi.Tag)[1];
 
 			string analysis = lvi.SubItems[2].Text;
 			// Only the text before the first '/' is shown as the caption.
 			if (analysis.IndexOf('/') != -1)
 				analysis = analysis.Substring(0, analysis.IndexOf('/'));
-			string analysisTags = (string) pos[1];
+			string analysisTags = (string) seqofannotations[1];
 			// The clone of the previous pass is released; the font label1 inherits is not its own.
 			Font oldFont = label1.Font;
 			label1.Font= (Font)formMain.preferences.TFont.Clone(); 
@@ -643,11 +641,11 @@ namespace Nooj
 			else
 			{
 				int max = 0;
-				foreach (object obj0 in Children)
+				foreach (object childobj in Children)
 				{
-					if (obj0 != null)
+					if (childobj != null)
 					{
-						STree child = (STree) obj0;
+						STree child = (STree) childobj;
 						int d = child.ComputeDepth();
 						if (d > max)
 							max = d;
@@ -691,11 +689,11 @@ namespace Nooj
 			// For example, with panel height 300 and a step of 75, a depth-4 root sits at Y = 0.
 			Y = panelheight-depth*height;
 			if (Children != null)
-				foreach (object obj0 in Children)
+				foreach (object childobj in Children)
 				{
-					if (obj0 != null)
+					if (childobj != null)
 					{
-						STree child = (STree) obj0;
+						STree child = (STree) childobj;
 						child.ComputeYPosition(panelheight, height);
 					}
 				}
@@ -734,11 +732,11 @@ namespace Nooj
 			{
 				// An inner node's own width counts only its label, not its children.
 				width = (int) g.MeasureString(Label, f).Width;
-				foreach (object obj0 in Children)
+				foreach (object childobj in Children)
 				{
-					if (obj0 != null)
+					if (childobj != null)
 					{
-						STree child = (STree) obj0;
+						STree child = (STree) childobj;
 						child.ComputeWidth(g, f, dispLexeme);
 					}
 				}
@@ -823,10 +821,10 @@ namespace Nooj
 						information = Dictionary.GetRidOfSpecialFeatures(lexSyms);
 						DrawLeaf(g, dispLexeme, fbrush, fpen, entry, lemma, category, information);
 						string xrefvalue = null;
-						foreach (string propertyname in lexSyms)
+						foreach (string lexsym in lexSyms)
 						{
 							string propertyName, propertyValue;
-							Dictionary.GetPropertyNameValue(propertyname, out propertyName, out propertyValue);
+							Dictionary.GetPropertyNameValue(lexsym, out propertyName, out propertyValue);
 							if (propertyName == "XREF")
 							{
 								xrefvalue = propertyValue;
@@ -852,11 +850,11 @@ namespace Nooj
 				else
 					g.DrawString(Label, boldFont, bbrush, X, Y);
 
-				foreach (object obj0 in Children)
+				foreach (object childobj in Children)
 				{
-					if (obj0 != null)
+					if (childobj != null)
 					{
-						STree child = (STree) obj0;
+						STree child = (STree) childobj;
 						child.Draw(g, dispLexeme, bridges);
 						// '$' variable leaves get no connecting line from their parent.
 						if ((child.Children != null)||
