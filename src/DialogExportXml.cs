@@ -306,8 +306,7 @@ namespace Nooj
                     // original extension, e.g. "a.txt" becomes "a.txt.xml.txt".
                     xmlFileName = formText.FullName + ".xml.txt";
                 }
-                Language Lan = formText.MyText.Lan;
-                ExportXmlAnnotations(xmlFileName, formText.MyText, formText.MyText.annotations, xmlannotations, true, cbOnly.Checked, Lan);
+                ExportXmlAnnotations(xmlFileName, formText.MyText, formText.MyText.annotations, xmlannotations, true, cbOnly.Checked, formText.MyText.Lan);
             }
             // The dialog is hidden rather than closed so it can be shown again with its settings
             // kept.
