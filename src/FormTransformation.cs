@@ -200,8 +200,7 @@ while(i < solvariables.Count)
 				{
 				if(!hvar.ContainsKey(key))
 					{
-					string annot = (string) hloc[key];
-					hvar.Add(key, annot);
+					hvar.Add(key, (string) hloc[key]);
 					}
 				}
 			if(!hvar.ContainsKey(variable))
@@ -327,10 +326,10 @@ else if(phrase[ipos + 1] == '(')
 	int j = 0;
 	while (npos2 + j < phrase.Length && phrase[npos2 + j] != ' ') j++;
 	string variablename = phrase.Substring(npos2, j);
-	ArrayList stemp = new ArrayList();
-	// stemp collects the outer variable name and the names of all nested "$(" variables, since all
+	ArrayList constrainednames = new ArrayList();
+	// constrainednames collects the outer variable name and the names of all nested "$(" variables, since all
 	// of them receive the same derived value below.
-	stemp.Add(variablename);
+	constrainednames.Add(variablename);
 	npos2 = npos2 + j;
 
 	/* Read the risky constraint */
@@ -387,7 +386,7 @@ else if(phrase[ipos + 1] == '(')
 				int m = 0;
 				while(npos2 + 2 + m < phrase.Length && phrase[npos2 + 2 + m] != ' ')
 					m++;
-				stemp.Add(phrase.Substring(npos2 + 2, m));
+				constrainednames.Add(phrase.Substring(npos2 + 2, m));
 				level++;
 				npos2 = npos2 + 2;
 				while(npos2 < phrase.Length && phrase[npos2] != ' ')
@@ -427,10 +426,10 @@ else if(phrase[ipos + 1] == '(')
 				// is a single lexeme.
 				if(constraints.Length == 1)
 					{
-					foreach (string sas in stemp)
+					foreach (string name in constrainednames)
 						{
-						if (hvariables[sas] == null)
-							hvariables[sas] = constraints[0];
+						if (hvariables[name] == null)
+							hvariables[name] = constraints[0];
 						}
 					}
 				}
@@ -480,8 +479,8 @@ else if(phrase[ipos + 1] == '(')
 							break;
 							}
 
-						Dictionary.ParseSymbol(input, out string lexeme2, out string lemma2, out string analysis2, out string[] unused1, out bool unused2);
-						if(formGrammar.Grammar.MatchLexeme(lexeme2, lemma2, analysis2, unused1, constr))
+						Dictionary.ParseSymbol(input, out string lexeme2, out string lemma2, out string analysis2, out string[] features2, out bool unused2);
+						if(formGrammar.Grammar.MatchLexeme(lexeme2, lemma2, analysis2, features2, constr))
 							{
 							if(getLexemes) 
 								{
@@ -520,8 +519,8 @@ else if(phrase[ipos + 1] == '(')
 							// npos is set before the match is tried, because the derivation branch
 							// below recurses from it straight away.
 							npos = npos2;
-							Dictionary.ParseSymbol(input, out string lexeme3, out string lemma3, out string analysis3, out string[] unused3, out bool unused4);
-							if(formGrammar.Grammar.MatchLexeme(lexeme3, lemma3, analysis3, unused3, constr))
+							Dictionary.ParseSymbol(input, out string lexeme3, out string lemma3, out string analysis3, out string[] features3, out bool unused4);
+							if(formGrammar.Grammar.MatchLexeme(lexeme3, lemma3, analysis3, features3, constr))
 								{
 								if(getLexemes) 
 									{
@@ -562,17 +561,17 @@ else if(phrase[ipos + 1] == '(')
 
 										foreach(string variable in hvariables.Keys)
 											{
-											bool Ccasevariable = false;
-											foreach (string variable2 in stemp)
+											bool isconstrained = false;
+											foreach (string variable2 in constrainednames)
 												{
 												if (variable2 == variable) 
 													{
 													hcopy.Add(variable, derivation);
-													Ccasevariable = true;
+													isconstrained = true;
 													break;
 													}
 												}
-											if (!Ccasevariable)
+											if (!isconstrained)
 												hcopy.Add(variable, (string)hvariables[variable]);
 											}
 
@@ -922,8 +921,8 @@ else if(phrase[ipos] != '$')
 								break;
 								}
 
-							Dictionary.ParseSymbol(input, out string lexeme2, out string lemma2, out string analysis2, out string[] unused1, out bool unused2);
-							if(formGrammar.Grammar.MatchLexeme(lexeme2, lemma2, analysis2, unused1, constr))
+							Dictionary.ParseSymbol(input, out string lexeme2, out string lemma2, out string analysis2, out string[] features2, out bool unused2);
+							if(formGrammar.Grammar.MatchLexeme(lexeme2, lemma2, analysis2, features2, constr))
 								{
 								if(getLexemes) 
 									{
@@ -959,8 +958,8 @@ else if(phrase[ipos] != '$')
 							else
 								{
 								npos = npos2;
-								Dictionary.ParseSymbol(input, out string lexeme3, out string lemma3, out string analysis3, out string[] unused3, out bool unused4);
-								if(formGrammar.Grammar.MatchLexeme(lexeme3, lemma3, analysis3, unused3, constr))
+								Dictionary.ParseSymbol(input, out string lexeme3, out string lemma3, out string analysis3, out string[] features3, out bool unused4);
+								if(formGrammar.Grammar.MatchLexeme(lexeme3, lemma3, analysis3, features3, constr))
 									{
 									if(getLexemes) 
 										{
@@ -1238,8 +1237,8 @@ else if(phrase[ipos] != '$')
 								break;
 								}
 
-							Dictionary.ParseSymbol(input, out string lexeme2, out string lemma2, out string analysis2, out string[] unused1, out bool unused2);
-							if(formGrammar.Grammar.MatchLexeme(lexeme2, lemma2, analysis2, unused1, constr))
+							Dictionary.ParseSymbol(input, out string lexeme2, out string lemma2, out string analysis2, out string[] features2, out bool unused2);
+							if(formGrammar.Grammar.MatchLexeme(lexeme2, lemma2, analysis2, features2, constr))
 								{
 								if(getLexemes) 
 									{
@@ -1274,8 +1273,8 @@ else if(phrase[ipos] != '$')
 								}
 							else
 								{
-								Dictionary.ParseSymbol(input, out string lexeme3, out string lemma3, out string analysis3, out string[] unused3, out bool unused4);
-								if(formGrammar.Grammar.MatchLexeme(lexeme3, lemma3, analysis3, unused3, constr))
+								Dictionary.ParseSymbol(input, out string lexeme3, out string lemma3, out string analysis3, out string[] features3, out bool unused4);
+								if(formGrammar.Grammar.MatchLexeme(lexeme3, lemma3, analysis3, features3, constr))
 									{
 									if(getLexemes) 
 										{
@@ -1426,11 +1425,11 @@ private bool AreFeaturesCompatible(string grammaroutput, string[] constraints)
 {
 foreach(string s in constraints)
 	{
-	bool blvfvcs = s[0] == '+';
-	bool lvfv2 = grammaroutput.IndexOf(s.Substring(1), 0, StringComparison.Ordinal) != -1;
-	if(!(lvfv2 & blvfvcs))
+	bool required = s[0] == '+';
+	bool present = grammaroutput.IndexOf(s.Substring(1), 0, StringComparison.Ordinal) != -1;
+	if(!(present & required))
 		{
-		if (lvfv2 || blvfvcs) return false;
+		if (present || required) return false;
 		}
 	}
 return true;
@@ -1604,53 +1603,53 @@ if(G.GramType == GramType.SYNTAX)
 		MessageBox.Show("Grammar " + G.FullName + " has no Main graph", "NooJ: no main graph in grammar");
 		return;
 		}
-	ArrayList outputs, outvariables, olocations, ostructures;
+	ArrayList ends, positiontraces, outputtraces, variabletraces;
 
 	nt.mft.lasttunb = 0;
 
 	// A grammar loaded from an FST file needs its engine set before matching.
 	G.engine = engine; // important when loading FST grammars..
 	// CheckSyntaxMatch returns the number of matches; zero means no match, and a positive count
-	// means outputs, outvariables, olocations and ostructures hold one entry per match at the same
+	// means ends, positiontraces, outputtraces and variabletraces hold one entry per match at the same
 	// index.
-	int kk = G.CheckSyntaxMatch(phrase, nt.mft, nt.annotations, gtLocated, out outputs, out outvariables, out olocations, out ostructures, true);
-	if(kk == 0)
+	int nmatches = G.CheckSyntaxMatch(phrase, nt.mft, nt.annotations, gtLocated, out ends, out positiontraces, out outputtraces, out variabletraces, true);
+	if(nmatches == 0)
 		{
 		MessageBox.Show("Sequence does not match grammar (see Debug)");
 		return;
 		}
-	if(kk > 0)
+	if(nmatches > 0)
 		{
 		/* remove the matches that do not cover the whole phrase */
-		for(int ix = 0; ix < outputs.Count;)
+		for(int ix = 0; ix < ends.Count;)
 			{
-			// Each entry of outputs is the end position of its match; a match that ends before
+			// Each entry of ends is the end position of its match; a match that ends before
 			// phrase.Length covers only a prefix of the phrase.
-			int j = (int) outputs[ix];
+			int j = (int) ends[ix];
 			if(j < phrase.Length)
 				{
-				outputs.RemoveAt(ix);
-				outvariables.RemoveAt(ix);
-				olocations.RemoveAt(ix);
-				ostructures.RemoveAt(ix);
+				ends.RemoveAt(ix);
+				positiontraces.RemoveAt(ix);
+				outputtraces.RemoveAt(ix);
+				variabletraces.RemoveAt(ix);
 				}
 			else
 				{
 				/* if there remain constraints */
-				if(Dictionary.IsThereALexicalConstraint((ArrayList)olocations[ix]))
+				if(Dictionary.IsThereALexicalConstraint((ArrayList)outputtraces[ix]))
 					{
-					int IBX = 0;
+					int cpos = 0;
 					/* ensure that constraints in variables are valid */
 					ArrayList cal = null;
 					ArrayList gv = new ArrayList();
 					gv.Add(new Hashtable());
-					if(!engine.New_ProcessConstraints(phrase, nt.mft, nt.annotations, 1, G, (ArrayList)outvariables[ix], j,
-						(ArrayList)ostructures[ix], IBX, (ArrayList)olocations[ix], out cal, ref gv, 0, out cerr))
+					if(!engine.New_ProcessConstraints(phrase, nt.mft, nt.annotations, 1, G, (ArrayList)positiontraces[ix], j,
+						(ArrayList)variabletraces[ix], cpos, (ArrayList)outputtraces[ix], out cal, ref gv, 0, out cerr))
 						{
-						outputs.RemoveAt(ix);
-						outvariables.RemoveAt(ix);
-						ostructures.RemoveAt(ix);
-						olocations.RemoveAt(ix);
+						ends.RemoveAt(ix);
+						positiontraces.RemoveAt(ix);
+						variabletraces.RemoveAt(ix);
+						outputtraces.RemoveAt(ix);
 						continue;
 						}
 					}
@@ -1659,17 +1658,17 @@ if(G.GramType == GramType.SYNTAX)
 				ix++;
 				}
 			}
-		// After filtering, kk holds the number of surviving matches, so the check below also
+		// After filtering, nmatches holds the number of surviving matches, so the check below also
 		// catches the case where every match was removed.
-		kk = outputs.Count;
+		nmatches = ends.Count;
 		}
-	if(kk == 0)
+	if(nmatches == 0)
 		{
 		MessageBox.Show("Sequence does not match grammar constraints\r(use debugger)");
 		return;
 		}
 
-	bool badds = (!cbConstraint.Checked);
+	bool hidefailures = (!cbConstraint.Checked);
 	gtLocated.missingsome = false;
 
 	StreamWriter gsw = null;
@@ -1689,15 +1688,15 @@ if(G.GramType == GramType.SYNTAX)
 	engine.HashForms = null;
 	/* loop on the matches of the original phrase while computing transformed phrases */
 	ArrayList alpairs = new ArrayList();
-	foreach(ArrayList output in ostructures)
+	foreach(ArrayList variabletrace in variabletraces)
 		{
 		/* Store variables in the hash */
 		Hashtable hcst = null;
 
-		int is333;
+		int ifollow;
 		// The topmost call collects every variable in the match structure, including nested ones,
 		// into hcst.
-		StoreVariablesInHash(output, 0, /* topmost */ true, out is333, out hcst);
+		StoreVariablesInHash(variabletrace, 0, /* topmost */ true, out ifollow, out hcst);
 		int i = 0;
 		while(i < gvOutputAndConstraints.Count)
 			{
@@ -1712,14 +1711,14 @@ if(G.GramType == GramType.SYNTAX)
 			Hashtable hlocalscopy = (Hashtable) hcst.Clone();
 			gvLocalCop.Add(hlocalscopy);
 			// gvLocalCop is replaced by the out parameter; its entries stay aligned with
-			// localsesh, so index ss in both refers to the same phrase and variable table.
-			ArrayList localsesh = ReplaceVariablesWithValuesInInput(szOutput, 0, hlocalscopy, out gvLocalCop, cbLexemes.Checked);
-			if(localsesh != null)
+			// localphrases, so index ss in both refers to the same phrase and variable table.
+			ArrayList localphrases = ReplaceVariablesWithValuesInInput(szOutput, 0, hlocalscopy, out gvLocalCop, cbLexemes.Checked);
+			if(localphrases != null)
 				{
 				ArrayList localres;
-				for(int ss = 0; ss < localsesh.Count; ss++)
+				for(int ss = 0; ss < localphrases.Count; ss++)
 					{
-					string more = (string) localsesh[ss];
+					string more = (string) localphrases[ss];
 					Hashtable hh = (Hashtable) gvLocalCop[ss];
 					if(engine.New_ProcessConstraintsInStringForTransformed(szConstraint, hh, 0, G, out localres, out cerr))
 						{
@@ -1737,7 +1736,7 @@ if(G.GramType == GramType.SYNTAX)
 									{
 									// With "display constraint failures" off, phrases that contain
 									// a '*' error message are dropped; with it on, they are kept.
-									if(!badds || more.IndexOf("*") == -1)
+									if(!hidefailures || more.IndexOf("*") == -1)
 										{
 										/* select on the features of each output */
 										if(constraints == null || AreFeaturesCompatible(outspeech, constraints))
@@ -1827,8 +1826,7 @@ if(G.GramType == GramType.SYNTAX)
 					// information, while a sequence of annotations is written unchanged.
 					if(IsASingleAnnotation(info))
 						{
-						string buffer = RemoveAllStructureButRoot(info);
-						sb.Append(buffer);
+						sb.Append(RemoveAllStructureButRoot(info));
 						}
 					else
 						sb.Append(info);
