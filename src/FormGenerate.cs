@@ -39,7 +39,7 @@ namespace Nooj
         /// <summary>
         /// Disabling the button keeps a second generation from starting while one is running.
         /// </summary>
-        public void DesactivateOps()
+        public void DeactivateOps()
         {
             bGenerate.Enabled = false;
         }
@@ -49,8 +49,8 @@ namespace Nooj
             if (dicname == null) { bGenerate.Enabled = true; return; }
             // Ticks are 100-nanosecond units, so dividing by 10,000,000 gives whole seconds;
             // 35,000,000 ticks report as 3s.
-            long l = (DateTime.Now.Ticks - originalTime.Ticks) / 10000000;
-            MessageBox.Show("Sequences generated (in " + l + "s.) stored in file:" + dicname, "Success");
+            long seconds = (DateTime.Now.Ticks - originalTime.Ticks) / 10000000;
+            MessageBox.Show("Sequences generated (in " + seconds + "s.) stored in file:" + dicname, "Success");
             bGenerate.Enabled = true;
             // Files of 10,000,000 bytes or more are not opened in an editor; only their size in
             // megabytes is reported, e.g. 25,000,000 bytes shows as 25.

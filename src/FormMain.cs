@@ -561,7 +561,7 @@ namespace Nooj
 			backgroundWorker.DoWork += work;
 			backgroundWorker.RunWorkerCompleted += done;
 			backgroundWorking = true;
-			fg.DesactivateOps ();
+			fg.DeactivateOps ();
 			backgroundWorker.RunWorkerAsync ();
 		}
 
