@@ -645,17 +645,17 @@ namespace Nooj
 			// icommand never exceeds command.Length here, because the tick that pushes it past the
 			// length also stops the timer.
 			string command1 = command.Substring(0, icommand);
-			int errorPosition;
-			// errorPosition is the index in s where the "│" marker is placed, splitting the result
+			int cursorPosition;
+			// cursorPosition is the index in s where the "│" marker is placed, splitting the result
 			// into the part before and the part after that position.
-			string s = Gram.ProcessInflection(Lan, word, command1, out errorPosition);
+			string s = Gram.ProcessInflection(Lan, word, command1, out cursorPosition);
 
 			// A '<' left in the result ends the replay early, on the same tick that displays that
 			// result.
 			int i = s.IndexOf('<');
 			
 			lbResult.Items.Clear();
-			lbResult.Items.Add(s.Substring(0, errorPosition) + "│" + s.Substring(errorPosition) + " " + command.Substring(icommand));
+			lbResult.Items.Add(s.Substring(0, cursorPosition) + "│" + s.Substring(cursorPosition) + " " + command.Substring(icommand));
 
 			if (i != -1) {
 				timer1.Stop(); 
