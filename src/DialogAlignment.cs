@@ -273,7 +273,7 @@ namespace Nooj
 		}
 
 		//--------------------------------------------------------------------
-		// DialogAlignment.HAlignment_JButtonTopActionPerformed
+		// DialogAlignment.bHTop_Click
 		//--------------------------------------------------------------------
 		private void bHTop_Click(object sender, System.EventArgs e)
 		{
@@ -313,7 +313,7 @@ namespace Nooj
 		}
 
 		//--------------------------------------------------------------------
-		// DialogAlignment.HAlignment_JButtonCenterActionPerformed
+		// DialogAlignment.bHCenter_Click
 		//--------------------------------------------------------------------
 		private void bHCenter_Click(object sender, System.EventArgs e)
 		{
@@ -328,21 +328,21 @@ namespace Nooj
 			}
 
 			int cum	= 0;
-			int num	= 0;
+			int nselected	= 0;
 			for (int k=0; k<g.Selected.Count; k++)
 			{
 				if ((bool) g.Selected [k])
 				{
 					int y = (int) g.PosY [k];
 					cum += y;
-					num++;
+					nselected++;
 				}
 			}
-			if (num<2)
+			if (nselected<2)
 			{
 				return;
 			}
-			cum /= num;
+			cum /= nselected;
 			nbofnodesaligned = 0;
 			for (int k=0; k<g.Selected.Count; k++)
 			{
@@ -361,7 +361,7 @@ namespace Nooj
 		//////////////////////////////////////////
 
 		//--------------------------------------------------------------------
-		// DialogAlignment.bLeft_Click_1
+		// DialogAlignment.bVLeft_Click
 		//--------------------------------------------------------------------
 		private void bVLeft_Click(object sender, System.EventArgs e)
 		{
@@ -401,7 +401,7 @@ namespace Nooj
 		}
 
 		//--------------------------------------------------------------------
-		// DialogAlignment.bRight_Click
+		// DialogAlignment.bVRight_Click
 		//--------------------------------------------------------------------
 		private void bVRight_Click(object sender, System.EventArgs e)
 		{
@@ -441,7 +441,7 @@ namespace Nooj
 		}
 
 		//--------------------------------------------------------------------
-		// DialogAlignment.VAlignment_JButtonCenterActionPerformed
+		// DialogAlignment.bVCenter_Click
 		//--------------------------------------------------------------------
 		private void bVCenter_Click(object sender, System.EventArgs e)
 		{
@@ -456,23 +456,23 @@ namespace Nooj
 			}
 
 			int cum	= 0;
-			int num	= 0;
+			int nselected	= 0;
 			nbofnodesaligned = 0;
 			for (int k=0; k<g.Selected.Count; k++)
 			{
 				if ((bool) g.Selected [k])
 				{
 					nbofnodesaligned++;
-					num++;
+					nselected++;
 					int x = (int) g.PosX [k] + (int) ((int) g.Wid [k]/2.0);
 					cum += x;
 				}
 			}
-			if (num<2)
+			if (nselected<2)
 			{
 				return;
 			}
-			cum /= num;
+			cum /= nselected;
 			nbofnodesaligned = 0;
 			for (int k=0; k<g.Selected.Count; k++)
 			{
@@ -487,7 +487,7 @@ namespace Nooj
 		}
 
 		//--------------------------------------------------------------------
-		// DialogAlignment.Ok_actionPerformed_1
+		// DialogAlignment.bOk_Click
 		//--------------------------------------------------------------------
 		private void bOk_Click(object sender, System.EventArgs e)
 		{
@@ -529,7 +529,7 @@ namespace Nooj
 		}
 
 		//------------------------------------------------------------------
-		// DailogAlignment
+		// DialogAlignment.DialogAlignment_Enter
 		//------------------------------------------------------------------
 		private void DialogAlignment_Enter(object sender, System.EventArgs e)
 		{
